@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+
+namespace TelroVo.Kleos.Outlook.Infrastractures.WPF
+{
+    public static class Assemblies
+    {
+        public static IEnumerable<Type> FromFolder(string folder, out IReadOnlyCollection<Assembly> assemblies, bool skipOnError = true)
+        {
+            assemblies = new ReadOnlyCollection<Assembly>(Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "components"), "*.dll").Select(f => Assembly.LoadFile(f)).ToArray());
+             if (!string.IsNullOrEmpty(folder))
+            {
+                var additionalPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "components", folder);
+                if (Directory.Exists(additionalPath))
+                {
+                   var union = assemblies.Union(Directory.GetFiles(additionalPath, "*.dll")
+                                                                      .Select(f => Assembly.LoadFile(f)));
+                   assemblies = new ReadOnlyCollection<Assembly>(union.ToArray());
+                }
+            }
+            return assemblies
+                .SelectMany(a =>
+                {
+                    IEnumerable<TypeInfo> typeInfos;
+                    try
+                    {
+                        typeInfos = a.DefinedTypes;
+                    }
+                    catch (ReflectionTypeLoadException e)
+                    {
+                        if (!skipOnError)
+                            throw;
+
+                        typeInfos = e.Types.TakeWhile(t => t != null).Select(t => t.GetTypeInfo());
+                    }
+
+                    var result = typeInfos
+                            .Where(ti => ti.IsClass && !ti.IsAbstract && !ti.IsValueType && ti.IsVisible)
+                            .Select(ti => ti.AsType());
+                    return result;
+                });
+        }
+
+        public static IEnumerable<Type> FromConvention(out IReadOnlyCollection<Assembly> assemblies, string convention, bool skipOnError = true)
+        {
+            assemblies = new ReadOnlyCollection<Assembly>(LoadAssemblies(convention));
+
+            return assemblies
+                .SelectMany(a =>
+                {
+                    IEnumerable<TypeInfo> typeInfos;
+                    try
+                    {
+                        typeInfos = a.DefinedTypes;
+                    }
+                    catch (ReflectionTypeLoadException e)
+                    {
+                        if (!skipOnError)
+                            throw;
+
+                        typeInfos = e.Types.TakeWhile(t => t != null).Select(t => t.GetTypeInfo());
+                    }
+
+                    var result = typeInfos
+                            .Where(ti => ti.IsClass && !ti.IsAbstract && !ti.IsValueType && ti.IsVisible)
+                            .Select(ti => ti.AsType());
+                    return result;
+                });
+        }
+
+        private static List<Assembly> LoadAssemblies(string searchPattern)
+        {
+            List<Assembly> assemblies = new List<Assembly>();
+            string[] patterns = searchPattern.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
+
+            foreach (var pattern in patterns)
+            {
+                assemblies.AddRange(Directory.GetFiles(
+                        Path.Combine(AppDomain.CurrentDomain.BaseDirectory + ""), pattern + "*.dll")
+                        .Select(f => Assembly.LoadFile(f))
+                   );
+            }
+            return assemblies;
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using System.Globalization;
+using TelroVo.Core.Outlook.Model;
+using TelroVo.Kleos.Outlook.Infrastractures.ViewModels;
+
+namespace TelroVo.Kleos.Outlook.Infrastractures
+{
+    public interface IAddinApplication
+    {
+        /// <summary>
+        /// Creates a shell view model and tracks it. Release it with UntrackShellViewModel.
+        /// </summary>
+        IShellViewModel GetAndTrackShellViewModel(CultureInfo cultureInfo, ISettingsService settingService, bool newInspetor = false, MailItemInfo mailItem = null);
+        /// <summary>
+        /// This overload also takes a window service, and isAddinEnabled, which defaults to true.
+        /// </summary>
+        IShellViewModel GetAndTrackShellViewModel(CultureInfo cultureInfo, ISettingsService settingService, IWindowService windowService, bool newInspetor = false, MailItemInfo mailItem = null, bool isAddinEnabled = true);
+        void UntrackShellViewModel(IShellViewModel viewModeltoUntrack);
+
+        T GestState<T>(string Key);
+        CultureInfo CultureInfo { get; set; }
+        IEnviromentViewModel Enviroment { get; }
+    }
+}

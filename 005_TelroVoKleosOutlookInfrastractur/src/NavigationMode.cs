@@ -1,0 +1,16 @@
+using TelroVo.Core.Outlook.Model;
+
+namespace TelroVo.Kleos.Outlook.Infrastractures
+{   
+    /// <summary>
+    /// Flags that can be combined, for example Ghost | NoLoadData.
+    /// </summary>
+    [System.Flags]
+    public enum NavigationMode
+    {
+        Default = 0x0000,
+        Ghost = 0x0001,
+        Clear = 0x0002,
+        NoLoadData = 0x0004
+    }
+}

@@ -1,0 +1,21 @@
+using Serilog;
+using System.Windows;
+using System.Windows.Controls;
+using TelroVo.Kleos.Outlook.ViewModel.Tabs;
+
+
+namespace TelroVo.Kleos.Outlook.View
+{
+    /// <summary>
+    /// Interaction logic for SearchCases.xaml
+    /// </summary>
+    public partial class SearchCases : UserControl
+    {
+        public SearchCases()
+        {
+            InitializeComponent();
+            // Written only after InitializeComponent returns, so the entry marks a completed load.
+            Log.Verbose("Sono passato in SearchCases");
+        }
+    }
+}
