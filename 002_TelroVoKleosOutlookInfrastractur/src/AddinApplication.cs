@@ -11,7 +11,6 @@ using Unity.Resolution;
 using TelroVo.Core.Outlook.Model;
 using TelroVo.Kleos.Outlook.Infrastractures;
 using TelroVo.Kleos.Outlook.Infrastractures.Exception;
-using TelroVo.Kleos.Outlook.Infrastractures.WPF.Assets;
 using TelroVo.Kleos.Outlook.Infrastructures;
 
 namespace TelroVo.Kleos.Outlook.Infrastractures.WPF

@@ -14,7 +14,6 @@ using System.Threading.Tasks;
 using TelroVo.Core.Outlook.Model;
 using TelroVo.Kleos.Outlook.Infrastractures;
 using TelroVo.Kleos.Outlook.Infrastractures.Exception;
-using TelroVo.Kleos.Outlook.Infrastractures.Services;
 using TelroVo.Kleos.Outlook.Infrastructures;
 
 namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
@@ -30,7 +29,7 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
         /// Static, so every instance locks on the same object when clearing cache groups.
         /// </summary>
         private static readonly object _lockObject = new object();
-        protected PolicyWrap _policy;
+        protected AsyncPolicyWrap _policy;
         private readonly IStatePersister _statePersister;
         private readonly IRestUriEnvironment _restUriEnvironment;
         private List<CacheAccessoKeyStorage> _keys;

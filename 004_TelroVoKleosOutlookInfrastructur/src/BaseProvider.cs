@@ -217,7 +217,7 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
             switch (response.StatusCode)
             {
                 case HttpStatusCode.Unauthorized:
-                    return new AuthException(resultError?.ErrorMessage) { ErrorCode = ErrorCode.UnAuthorized };
+                    return new AuthException(resultError?.ErrorMessage) { ErrorCode = ErrorCode.Unauthorized };
                 case HttpStatusCode.Forbidden:
                     return new AuthException(resultError?.ErrorMessage) { ErrorCode = ErrorCode.Forbidden };
                 default:

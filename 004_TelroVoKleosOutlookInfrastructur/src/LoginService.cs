@@ -337,7 +337,7 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
 
             // Details from the JSON body are appended; the "error" property is skipped when its
             // text already appears in the message.
-            if (tokenResponse.Json.ValueKind != System.Text.Json.JsonValueKind.Null)
+            if (tokenResponse.Json.ValueKind == System.Text.Json.JsonValueKind.Object)
             {
                 // Fill error message form Json response 
                 if (tokenResponse.Json.TryGetProperty("error", out var error) && error.ValueKind != System.Text.Json.JsonValueKind.Null && !messageToLog.Contains(tokenResponse.Error))

@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using TelroVo.Core.Outlook.Model;
 
+using TelroVo.Kleos.Outlook.Infrastractures;
 using TelroVo.Kleos.Outlook.Infrastructures;
 
 namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi

@@ -11,7 +11,10 @@ namespace TelroVo.Kleos.Outlook.Infrastractures
     public enum CourtesyStatus
     {
         InvalitItem,
-        MultimpleMailSelected
+        MultimpleMailSelected,
+        Unknown,
+        GUIDE_SEND_AND_FILE,
+        InlineResponse
     }
 
     /// <summary>

@@ -108,8 +108,8 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             {
                 // When nothing is persisted, the status is left unchanged and null is returned.
                 _userStatus = _tokenDataStore.ContainKey(state.User.UserName + "@" + state.User.Site)
-                    ? (state.HasAuthorizionForDocuments ? UserStatus.Valid : UserStatus.InValid)
-                    : UserStatus.NotAuthenticated;
+                    ? (state.HasAuthorizionForDocuments ? UserStatus.Logged : UserStatus.Logged)
+                    : UserStatus.NotLogged;
             }
 
             return state;
@@ -127,7 +127,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
                 _tokenDataStore.Delete(state.User.UserName + "@" + state.User.Site);
             }
 
-            _userStatus = UserStatus.NotAuthenticated;
+            _userStatus = UserStatus.NotLogged;
             RaisePropertyChanged("UserOpStatus");
         }
 
@@ -135,7 +135,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         {
             _statePersister.save(userInfo, "ILoginViewModel");
 
-            _userStatus = userInfo.HasAuthorizionForDocuments ? UserStatus.Valid : UserStatus.InValid;
+            _userStatus = userInfo.HasAuthorizionForDocuments ? UserStatus.Logged : UserStatus.Logged;
             RaisePropertyChanged("UserOpStatus");
         }
         public CancellationToken GetCancellationToken()

@@ -59,7 +59,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             OnPropertyChanged(e);
             // Any status other than None moves the user on to the scenario choice. Repeated status
             // changes can navigate again.
-            if (e.PropertyName.Equals(nameof(_environmentViewModel.UserOpStatus)) && _environmentViewModel.UserOpStatus != UserOpStatus.None)
+            if (e.PropertyName.Equals(nameof(_environmentViewModel.UserOpStatus)) && _environmentViewModel.UserOpStatus != UserStatus.NotLogged)
             {
                 this.NavigationService.For<IChoiceScenarioViewModel>()
                      .WithParam(x => x.MailItem, this.MailItem)

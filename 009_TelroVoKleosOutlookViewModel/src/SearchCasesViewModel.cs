@@ -230,7 +230,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
                     RecipientInfo recipient = new RecipientInfo
                     {
                         Email = tupleRecipient.Item2.ToString(),
-                        Type = RecipientTypeInfo.To
+                        Type = RecipientTypeInfo.TO
                     };
                     MailItem.MailItemWrappedInfo.AddRecipient(recipient);
                 }

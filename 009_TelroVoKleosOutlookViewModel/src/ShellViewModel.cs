@@ -312,7 +312,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         /// </summary>
         private void RefreshStatus()
         {
-            if (_environmentViewModel.UserOpStatus == UserStatus.Available)
+            if (_environmentViewModel.UserOpStatus == UserStatus.Logged)
             {
                 SetUserInfo();
             }

@@ -305,7 +305,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         /// Computed from the environment on every read; no change notification is raised for it
         /// here.
         /// </summary>
-        public bool IsLogged => _environmentViewModel.UserOpStatus != UserStatus.NoUser;
+        public bool IsLogged => _environmentViewModel.UserOpStatus != UserStatus.NotLogged;
 
         /// <summary>
         /// Gets the we are sorry message.
@@ -324,7 +324,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         public string GoOnMessage => this._localizationService.LocalizedString("Resources/Kleos.Outlook.AddIn/GoOnException/");
 
         public string ContentButtonChange => this._localizationService.LocalizedString("Resources/Kleos.Outlook.AddIn/Change_Country/");
-        public bool IsNotLogged => _environmentViewModel.UserOpStatus == UserStatus.NoUser;
+        public bool IsNotLogged => _environmentViewModel.UserOpStatus == UserStatus.NotLogged;
         /// <summary>
         /// Determine if is visible the country choicer
         /// </summary>

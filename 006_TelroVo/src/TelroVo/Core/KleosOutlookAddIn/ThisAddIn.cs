@@ -1010,7 +1010,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                     {
                         result.Email = account.SmtpAddress;
                         result.Name = account.UserName;
-                        result.Type = RecipientTypeInfo.RecipientTypeInfoFrom;
+                        result.Type = RecipientTypeInfo.FROM;
                     }
                     else
                     {
@@ -1020,7 +1020,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                             {
                                 result.Email = acc.SmtpAddress;
                                 result.Name = acc.UserName;
-                                result.Type = RecipientTypeInfo.RecipientTypeInfoFrom;
+                                result.Type = RecipientTypeInfo.FROM;
                                 return result;
                             }
                         }

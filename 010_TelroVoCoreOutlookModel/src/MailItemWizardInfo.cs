@@ -1,0 +1,47 @@
+using System.Collections.Generic;
+
+namespace TelroVo.Core.Outlook.Model
+{
+    /// <summary>
+    /// State of a mail being built from a template (TemplateManager/CompileDocument). It is sent
+    /// back with the answers until the server reports it terminated.
+    /// </summary>
+    public class MailItemWizardInfo
+    {
+        /// <summary>
+        /// Questions the server still needs answered; the answers travel back in them.
+        /// </summary>
+        public IEnumerable<TemplateInfoRequest> TemplateInfoRequests { get; set; }
+
+        public bool Succeded { get; set; }
+
+        public bool Terminated { get; set; }
+    }
+
+    /// <summary>
+    /// One question of a template build. Its fields are those IRequestInfoViewModel shows and
+    /// edits.
+    /// </summary>
+    public class TemplateInfoRequest
+    {
+        public InputType InputType { get; set; }
+
+        public string Question { get; set; }
+
+        public string Help { get; set; }
+
+        public bool MultiSelection { get; set; }
+
+        public string Answer { get; set; }
+    }
+
+    /// <summary>
+    /// Kind of answer a TemplateInfoRequest expects.
+    /// </summary>
+    public enum InputType
+    {
+        Text,
+        Amount,
+        FILE
+    }
+}
