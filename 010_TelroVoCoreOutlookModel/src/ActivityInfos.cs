@@ -1,13 +1,17 @@
+using System;
+using System.Collections.Generic;
+
 namespace TelroVo.Core.Outlook.Model
 {
-    // Types of the ActivitiesManager routes (IActivityService). They are only passed between the
-    // server and the callers; none of their fields is read or set by the add-in.
+    // Types of the ActivitiesManager routes (IActivityService).
 
     /// <summary>
     /// Answer of ActivitiesManager/GetAppointmentTypes.
     /// </summary>
     public class AppointmentTypeInfos
     {
+        public IList<ActivityTypeItem> Items { get; set; }
+        public int DefaultID { get; set; }
     }
 
     /// <summary>
@@ -15,6 +19,16 @@ namespace TelroVo.Core.Outlook.Model
     /// </summary>
     public class AppointmentData
     {
+        public int ID { get; set; }
+        public int CaseID { get; set; }
+        public int DocumentID { get; set; }
+        public int AppointmentTypeID { get; set; }
+        public int OwnerID { get; set; }
+        public string Subject { get; set; }
+        public string Description { get; set; }
+        public string Location { get; set; }
+        public DateTime StartDate { get; set; }
+        public DateTime EndDate { get; set; }
     }
 
     /// <summary>
@@ -22,6 +36,15 @@ namespace TelroVo.Core.Outlook.Model
     /// </summary>
     public class TaskData
     {
+        public int ID { get; set; }
+        public int CaseID { get; set; }
+        public int DocumentID { get; set; }
+        public int TaskTypeID { get; set; }
+        public int TaskStateID { get; set; }
+        public int OwnerID { get; set; }
+        public string Subject { get; set; }
+        public string Description { get; set; }
+        public DateTime? DueDate { get; set; }
     }
 
     /// <summary>
@@ -29,6 +52,8 @@ namespace TelroVo.Core.Outlook.Model
     /// </summary>
     public class ActivityOwnersInfos
     {
+        public IList<OfficeMemberInfo> Items { get; set; }
+        public int DefaultID { get; set; }
     }
 
     /// <summary>
@@ -36,6 +61,9 @@ namespace TelroVo.Core.Outlook.Model
     /// </summary>
     public class OfficeMemberInfo
     {
+        public int ID { get; set; }
+        public string Name { get; set; }
+        public string Email { get; set; }
     }
 
     /// <summary>
@@ -43,6 +71,8 @@ namespace TelroVo.Core.Outlook.Model
     /// </summary>
     public class TaskTypeInfos
     {
+        public IList<ActivityTypeItem> Items { get; set; }
+        public int DefaultID { get; set; }
     }
 
     /// <summary>
@@ -50,5 +80,15 @@ namespace TelroVo.Core.Outlook.Model
     /// </summary>
     public class TaskState
     {
+        public int ID { get; set; }
+        public string Name { get; set; }
+    }
+    /// <summary>
+    /// One appointment or task type.
+    /// </summary>
+    public class ActivityTypeItem
+    {
+        public int ID { get; set; }
+        public string Name { get; set; }
     }
 }

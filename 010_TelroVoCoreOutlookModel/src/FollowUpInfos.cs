@@ -1,13 +1,16 @@
+using System;
+
 namespace TelroVo.Core.Outlook.Model
 {
-    // Types of the follow-up routes (IFollowUpService). None of their fields is read or set by
-    // the add-in.
+    // Types of the follow-up routes (IFollowUpService).
 
     /// <summary>
     /// One entry of DocumentManager/GetFollowUpActions.
     /// </summary>
     public class FollowUpAction
     {
+        public int ID { get; set; }
+        public string Name { get; set; }
     }
 
     /// <summary>
@@ -16,5 +19,14 @@ namespace TelroVo.Core.Outlook.Model
     /// </summary>
     public class FollowUpData
     {
+        public int ID { get; set; }
+        public int DocumentID { get; set; }
+        public int ActionID { get; set; }
+        public string ActionName { get; set; }
+        public int OwnerID { get; set; }
+        public DateTime? DueDate { get; set; }
+        public string Note { get; set; }
+        public bool Done { get; set; }
+        public DateTime CreationDate { get; set; }
     }
 }

@@ -1,10 +1,12 @@
 namespace TelroVo.Core.Outlook.Model
 {
     /// <summary>
-    /// A language offered by the server (LanguageManager/GetLanguageID). Only stored and passed
-    /// on; none of its fields is read.
+    /// A language offered by the server (LanguageManager/GetLanguageID).
     /// </summary>
     public class LanguageInfo
     {
+        public int ID { get; set; }
+        public string Code { get; set; }
+        public string Name { get; set; }
     }
 }

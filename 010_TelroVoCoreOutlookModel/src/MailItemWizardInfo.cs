@@ -16,6 +16,12 @@ namespace TelroVo.Core.Outlook.Model
         public bool Succeded { get; set; }
 
         public bool Terminated { get; set; }
+        public int TemplateId { get; set; }
+        public int CaseID { get; set; }
+        public string Subject { get; set; }
+        public string Body { get; set; }
+        public string BodyHtml { get; set; }
+        public IList<RecipientInfo> TO { get; set; }
     }
 
     /// <summary>
@@ -24,7 +30,9 @@ namespace TelroVo.Core.Outlook.Model
     /// </summary>
     public class TemplateInfoRequest
     {
+        public int Id { get; set; }
         public InputType InputType { get; set; }
+        public IList<string> Choices { get; set; }
 
         public string Question { get; set; }
 

@@ -6,6 +6,8 @@ namespace TelroVo.Core.Outlook.Model
     public class TemplateInfo
     {
         public int Id { get; set; }
+        public string Name { get; set; }
+        public string Description { get; set; }
 
         /// <summary>
         /// True for a template of the law firm, false for a common one.
