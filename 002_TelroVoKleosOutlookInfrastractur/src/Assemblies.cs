@@ -28,14 +28,14 @@ namespace TelroVo.Kleos.Outlook.Infrastractures.WPF
                     IEnumerable<TypeInfo> typeInfos;
                     try
                     {
-                        typeInfos = a.DefinedTypes;
+                        typeInfos = a.DefinedTypes.ToArray();
                     }
                     catch (ReflectionTypeLoadException e)
                     {
                         if (!skipOnError)
                             throw;
 
-                        typeInfos = e.Types.TakeWhile(t => t != null).Select(t => t.GetTypeInfo());
+                        typeInfos = e.Types.Where(t => t != null).Select(t => t.GetTypeInfo());
                     }
 
                     var result = typeInfos
@@ -55,21 +55,41 @@ namespace TelroVo.Kleos.Outlook.Infrastractures.WPF
                     IEnumerable<TypeInfo> typeInfos;
                     try
                     {
-                        typeInfos = a.DefinedTypes;
+                        typeInfos = a.DefinedTypes.ToArray();
                     }
                     catch (ReflectionTypeLoadException e)
                     {
                         if (!skipOnError)
                             throw;
 
-                        typeInfos = e.Types.TakeWhile(t => t != null).Select(t => t.GetTypeInfo());
+                        typeInfos = e.Types.Where(t => t != null).Select(t => t.GetTypeInfo());
                     }
 
                     var result = typeInfos
                             .Where(ti => ti.IsClass && !ti.IsAbstract && !ti.IsValueType && ti.IsVisible)
+                            .Where(ti => !skipOnError || Loads(ti))
                             .Select(ti => ti.AsType());
                     return result;
                 });
+        }
+
+        /// <summary>
+        /// False for a type listed by its assembly that cannot be loaded in full, e.g. one with a
+        /// field of a type from an assembly missing on this runtime (Mono has no PresentationCore).
+        /// </summary>
+        private static bool Loads(TypeInfo typeInfo)
+        {
+            try
+            {
+                // Asking for its interfaces loads the type in full.
+                typeof(IDisposable).IsAssignableFrom(typeInfo);
+                return true;
+            }
+            catch (TypeLoadException e)
+            {
+                Serilog.Log.Warning(e, "Type {type} skipped", typeInfo.FullName);
+                return false;
+            }
         }
 
         private static List<Assembly> LoadAssemblies(string searchPattern)

@@ -106,7 +106,7 @@ namespace TelroVo.Kleos.Outlook.Infrastractures.WPF
 
         public void Clear()
         {
-            for (int i = 0; i < _history.Count - 1; i++)
+            while (_history.Count > 1)
             {
                 _history.Pop();
             }
@@ -128,7 +128,7 @@ namespace TelroVo.Kleos.Outlook.Infrastractures.WPF
         {
             get
             {
-                if (_history.Count > 1)
+                if (_history.Count > 0)
                 {
                     return _history.Peek();
                 }

@@ -48,7 +48,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             _loginService = loginService;
             _settingsService = settingsService;
             _environmentViewModel = enviromentViewModel;
-            LoginCommand = new DelegateCommand(async () => await DoLogin());
+            LoginCommand = new DelegateCommand(async () => await DoLogin(), CanDoLogin);
 
             LoadUserInfo();
 
@@ -119,7 +119,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
                     {
                         // The country code is the last dot-separated part of the site, so
                         // "acme.example.it" gives "it". A site without dots yields the whole site.
-                        var countryCode = splitSite[splitSite.Length - 1];
+                        countryCode = splitSite[splitSite.Length - 1];
                         _settingsService.SaveSettings(countryCode, "CountryCode");
                         // For choice country control
                         MessageBroker.Publish<ChoiceCountryEvent, ChoiceCountryEventArgs>(new ChoiceCountryEventArgs() { Visibility = false, CountryCode = countryCode });

@@ -17,7 +17,6 @@ using TelroVo.Kleos.Outlook.Infrastractures;
 using TelroVo.Kleos.Outlook.Infrastractures.Exception;
 using TelroVo.Kleos.Outlook.Infrastractures.ViewModels;
 using TelroVo.Kleos.Outlook.Infrastructures;
-using TelroVo.Kleos.Outlook.Infrastructures.Core;
 using TelroVo.Kleos.Outlook.Infrastructures.Services;
 using TelroVo.Kleos.Outlook.ViewModel.Events;
 using TelroVo.Kleos.Outlook.ViewModel.Events.NetworkStatus;
@@ -212,8 +211,8 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             catch (SecurityPersisterException e)
             {
                 Log.Error("Error on state persister", e);
-                _isOnError = true;
-                _errorMessage = _localizationService.LocalizedString("Resources/Kleos.Outlook.AddIn/Shell_TokenError/", "There was an error during recovery or saving of data user. Please do login again.");
+                IsOnError = true;
+                ErrorMessage = _localizationService.LocalizedString("Resources/Kleos.Outlook.AddIn/Shell_TokenError/", "There was an error during recovery or saving of data user. Please do login again.");
             }
         }
 
@@ -766,8 +765,8 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             catch (SecurityPersisterException e)
             {
                 Log.Error("Error on state persister", e);
-                _isOnError = true;
-                _errorMessage = _localizationService.LocalizedString("Resources/Kleos.Outlook.AddIn/Shell_TokenError/", "There was an error during recovery or saving of data user. Please do login again.");
+                IsOnError = true;
+                ErrorMessage = _localizationService.LocalizedString("Resources/Kleos.Outlook.AddIn/Shell_TokenError/", "There was an error during recovery or saving of data user. Please do login again.");
             }
         }
 

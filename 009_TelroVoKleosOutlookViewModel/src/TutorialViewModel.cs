@@ -4,7 +4,6 @@ using TelroVo.Core.Outlook.Model;
 using TelroVo.Kleos.Outlook.Commons;
 using TelroVo.Kleos.Outlook.Infrastractures;
 using TelroVo.Kleos.Outlook.Infrastractures.ViewModels;
-using TelroVo.Kleos.Outlook.ViewModel.Cache;
 using TelroVo.Kleos.Outlook.ViewModel.Helpers;
 
 namespace TelroVo.Kleos.Outlook.ViewModel
@@ -114,9 +113,9 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             }
             else
             {
-                // default(DateTime) means no date has been stored yet. Saving only in that case
+                // No stored value means no date has been stored yet. Saving only in that case
                 // keeps the first-use date when the tour is run again.
-                if (_settingsService.GetSettings<System.DateTime>("InstallationDate") == default(System.DateTime))
+                if (_settingsService.GetSettings("InstallationDate") == null)
                 {
                     _settingsService.SaveSettings(System.DateTime.Now, "InstallationDate");
                 }

@@ -11,7 +11,6 @@ using TelroVo.Kleos.Outlook.Infrastractures.Exception;
 using TelroVo.Kleos.Outlook.Infrastractures.ViewModels;
 using TelroVo.Kleos.Outlook.Infrastructures;
 using TelroVo.Kleos.Outlook.Infrastructures.Services;
-using TelroVo.Kleos.Outlook.ViewModel.Cache;
 using TelroVo.Kleos.Outlook.ViewModel.Events;
 using TelroVo.Kleos.Outlook.ViewModel.Helpers;
 

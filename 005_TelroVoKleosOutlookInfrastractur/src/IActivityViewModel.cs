@@ -1,0 +1,9 @@
+namespace TelroVo.Kleos.Outlook.Infrastractures
+{
+    /// <summary>
+    /// The activity page.
+    /// </summary>
+    public interface IActivityViewModel : IViewModel
+    {
+    }
+}

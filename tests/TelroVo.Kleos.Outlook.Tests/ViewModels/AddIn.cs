@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using TelroVo.Core.Outlook.Model;
+using TelroVo.Kleos.Outlook.Infrastractures;
+using TelroVo.Kleos.Outlook.Infrastractures.ViewModels;
+using TelroVo.Kleos.Outlook.Infrastractures.WPF;
+using TelroVo.Kleos.Outlook.Infrastructures.Services;
+using TelroVo.Kleos.Outlook.ViewModel;
+using Unity;
+
+namespace TelroVo.Kleos.Outlook.Tests.ViewModels
+{
+    /// <summary>
+    /// The add-in as the host starts it: OutlookBoostrap.BootStrapApplication, then a shell from
+    /// GetAndTrackShellViewModel. The container is reached once, to give the pages that later issues
+    /// write (start page, booking, task, appointment, next steps) a blank stand-in while 009 has no class for them.
+    /// </summary>
+    internal sealed class AddIn
+    {
+        private static readonly Type[] PagesToCome =
+        {
+            typeof(IChoiceScenarioViewModel), typeof(IBookActivityViewModel), typeof(ITaskViewModel),
+            typeof(IAppointmentViewModel), typeof(IWizardNextStepsViewModel),
+        };
+
+        public AddIn(MailItemInfo mail = null)
+        {
+            Application = OutlookBoostrap.BootStrapApplication();
+            Container = (IUnityContainer)typeof(AddinApplication).GetField("_container", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Application);
+            foreach (var page in PagesToCome)
+                if (!Container.IsRegistered(page))
+                    Container.RegisterType(page, typeof(StandInPage<>).MakeGenericType(page));
+            Settings = new SettingsService();
+            Shell = (ShellViewModel)Application.GetAndTrackShellViewModel(CultureInfo.GetCultureInfo("en-GB"), Settings, false, mail);
+        }
+
+        public IAddinApplication Application { get; }
+        public IUnityContainer Container { get; }
+        public ISettingsService Settings { get; }
+        public ShellViewModel Shell { get; }
+        public INavigationService Navigation => Container.Resolve<INavigationService>();
+
+        /// <summary>
+        /// Password sign-in, then the session kept as LoginViewModel keeps it.
+        /// </summary>
+        public async Task SignIn(string user = "marco", string password = "marco123")
+        {
+            Settings.SaveSettings("it", "CountryCode");
+            var session = await Container.Resolve<ILoginService>().LoginUser(user, password, "demofirm", CancellationToken.None);
+            Application.Enviroment.SetUserInfo(new LoginPersisterState { User = session });
+        }
+
+        /// <summary>
+        /// Waits for what an async command or a load started to show.
+        /// </summary>
+        public static async Task Until(Func<bool> condition, int seconds = 20)
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > end)
+                    throw new TimeoutException("The condition was not met in " + seconds + " s");
+                await Task.Delay(50);
+            }
+        }
+
+        /// <summary>
+        /// A thread running a WPF dispatcher, as a view's UI thread does (a DispatcherTimer ticks only
+        /// there); the action returned runs code on it. Reached by reflection: the tests do not reference WindowsBase.
+        /// </summary>
+        public static Action<Action> UiThread()
+        {
+            var dispatcherType = Type.GetType("System.Windows.Threading.Dispatcher, WindowsBase, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35", true);
+            var priorityType = dispatcherType.Assembly.GetType("System.Windows.Threading.DispatcherPriority", true);
+            var beginInvoke = dispatcherType.GetMethod("BeginInvoke", new[] { priorityType, typeof(Delegate) });
+            object dispatcher = null;
+            var started = new ManualResetEventSlim();
+            new Thread(() =>
+            {
+                dispatcher = dispatcherType.GetProperty("CurrentDispatcher").GetValue(null);
+                started.Set();
+                dispatcherType.GetMethod("Run").Invoke(null, null);
+            }) { IsBackground = true }.Start();
+            started.Wait();
+            return action => beginInvoke.Invoke(dispatcher, new[] { Enum.Parse(priorityType, "Normal"), action });
+        }
+    }
+
+    /// <summary>
+    /// A blank page for the page interfaces that have no class in 009 yet; it keeps what it is given.
+    /// </summary>
+    public class StandInPage : PageViewModelBase, IChoiceScenarioViewModel, IBookActivityViewModel, ITaskViewModel, IAppointmentViewModel, IWizardNextStepsViewModel
+    {
+        public StandInPage(IMessageBroker broker, ILocalizationService localizationService, INavigationService navigationService, IEnviromentViewModel environment)
+            : base(broker, localizationService, navigationService, environment)
+        {
+        }
+
+        public ICaseViewModel CaseVM { get; set; }
+        public int CaseID { get; set; }
+        public double CapOnHours { get; set; }
+        public double CapOnFees { get; set; }
+        public IViewModel CurrentStep => null;
+        public IList<IViewModel> ViewModels { get; set; }
+    }
+
+    /// <summary>
+    /// The stand-in resolved for page TPage.
+    /// </summary>
+    public class StandInPage<TPage> : StandInPage
+    {
+        public StandInPage(IMessageBroker broker, ILocalizationService localizationService, INavigationService navigationService, IEnviromentViewModel environment)
+            : base(broker, localizationService, navigationService, environment)
+        {
+        }
+    }
+
+    /// <summary>
+    /// The Outlook side of a mail, as 006 wraps it.
+    /// </summary>
+    public class TestMail : MailItemWrappedInfo
+    {
+        public List<RecipientInfo> Recipients { get; } = new List<RecipientInfo>();
+        public List<Tuple<string, object>> Properties { get; } = new List<Tuple<string, object>>();
+        public override string Subject => "Test";
+        public override IEnumerable<Tuple<string, object>> UserProperties => Properties;
+        public override void AddRecipient(RecipientInfo recipient) => Recipients.Add(recipient);
+        public override void ClearUserProperties() => Properties.Clear();
+
+        public static MailItemInfo Received(int documentId = 0) =>
+            new MailItemInfo { Subject = "Test", EntryId = Guid.NewGuid().ToString("N"), DocumentId = documentId, MailItemWrappedInfo = new TestMail() };
+    }
+}

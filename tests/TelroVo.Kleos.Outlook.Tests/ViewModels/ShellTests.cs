@@ -1,0 +1,66 @@
+using System.Threading.Tasks;
+using System.Windows.Input;
+using TelroVo.Kleos.Outlook.Infrastractures;
+using TelroVo.Kleos.Outlook.Infrastractures.ViewModels;
+using TelroVo.Kleos.Outlook.ViewModel;
+using TelroVo.Kleos.Outlook.ViewModel.Helpers;
+using Unity;
+using Xunit;
+
+namespace TelroVo.Kleos.Outlook.Tests.ViewModels
+{
+    /// <summary>The shell that OutlookBoostrap's container gives the host: its start page, sign-in and logout.</summary>
+    [Collection(ServerCollection.Name)]
+    public class ShellTests
+    {
+        private readonly ServerFixture _fixture;
+
+        public ShellTests(ServerFixture fixture)
+        {
+            _fixture = fixture;
+            _fixture.SignOut();
+            _fixture.Server.KfoVersion = "1.0.0.0";
+        }
+
+        [Fact]
+        public void The_shell_opens_the_start_page_on_the_mail_it_is_given()
+        {
+            var mail = TestMail.Received();
+            var addIn = new AddIn(mail);
+
+            var start = Assert.IsAssignableFrom<IChoiceScenarioViewModel>(addIn.Shell.Content);
+            Assert.Same(mail, start.MailItem);
+            Assert.False(addIn.Shell.IsLogged);
+        }
+
+        [Fact]
+        public async Task Signing_in_on_the_login_page_and_out_through_the_shell()
+        {
+            _fixture.Server.Auth.DefaultUserName = "marco";
+            var addIn = new AddIn(TestMail.Received());
+            addIn.Navigation.For<ILoginViewModel>().Navigate();
+            var login = Assert.IsType<LoginViewModel>(addIn.Shell.Content);
+            await login.OnLoaded();
+            login.Username = "marco";
+            login.Lawfirm = "demofirm";
+            login.Password = "marco123";
+            login.IsCheck = true;
+
+            ICommand signIn = login.LoginCommand;
+            Assert.True(signIn.CanExecute(null));
+            signIn.Execute(null);
+            await AddIn.Until(() => addIn.Application.Enviroment.Languages != null);
+
+            Assert.True(addIn.Shell.IsLogged);
+            Assert.Equal("Marco Bianchi", addIn.Shell.UserName);
+            Assert.Equal("it", addIn.Settings.GetSettings("CountryCode"));
+            Assert.IsAssignableFrom<IChoiceScenarioViewModel>(addIn.Shell.Content);
+
+            ((ICommand)addIn.Shell.LogoutCommand).Execute(null);
+            await AddIn.Until(() => addIn.Shell.IsNotLogged);
+
+            Assert.False(addIn.Container.Resolve<ITokenDataStore>().ContainKey("marco@demofirm.it"));
+            Assert.IsAssignableFrom<IChoiceScenarioViewModel>(addIn.Shell.Content);
+        }
+    }
+}
