@@ -6,7 +6,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Web;
+using System.Net;
 using IdentityModel.Client;
 using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
@@ -122,14 +122,14 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
                 UserName = username,
             };
 
-            // Take URIs from harmony
-            await _restUriEnvironment.RefreshUri(context, cancellationToken);
-
             var res = new LoginPersisterState { User = context };
 
             // The login state is saved before the version check, so it stays stored even when
             // OldVersionException is thrown below.
             _statePersister.save(res, "ILoginViewModel");
+
+            // Take URIs from harmony
+            await _restUriEnvironment.RefreshUri(context, cancellationToken);
 
             var currentLocalVersion = ConfigurationManager.AppSettings[KLEOS_VERSION];
             // The version check is skipped when the local version setting is empty or missing, or
@@ -191,9 +191,9 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
         {
             var labels = new ClosePageLabel()
             {
-                Title = HttpUtility.HtmlEncode(_localizationService.LocalizedString("Resources/Kleos.Outlook.AddIn/Login.Form.CallbackPageTitle/")),
-                Message = HttpUtility.HtmlEncode(_localizationService.LocalizedString("Resources/Kleos.Outlook.AddIn/Login.Form.CallbackMessage/")),
-                TitlePage = HttpUtility.HtmlEncode(_localizationService.LocalizedString("Resources/Kleos.Outlook.AddIn/Login.Form.CallbackTitle/"))
+                Title = WebUtility.HtmlEncode(_localizationService.LocalizedString("Resources/Kleos.Outlook.AddIn/Login.Form.CallbackPageTitle/")),
+                Message = WebUtility.HtmlEncode(_localizationService.LocalizedString("Resources/Kleos.Outlook.AddIn/Login.Form.CallbackMessage/")),
+                TitlePage = WebUtility.HtmlEncode(_localizationService.LocalizedString("Resources/Kleos.Outlook.AddIn/Login.Form.CallbackTitle/"))
             };
 
             var uri = _restUriEnvironment.ConfigurationBaseUris().FirstOrDefault();

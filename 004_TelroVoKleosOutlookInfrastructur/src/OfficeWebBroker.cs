@@ -1,12 +1,14 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Web;
 using IdentityModel.Client;
 using Serilog;
 
@@ -60,7 +62,7 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
                     listener.Prefixes.Add(redirectUri);
                     listener.Start();
                     Log.Verbose("Open browser on {url}", authorizeUrl);
-                    Process.Start(new ProcessStartInfo(authorizeUrl) { UseShellExecute = true });
+                    OpenBrowser(authorizeUrl);
 
                     var contextTask = listener.GetContextAsync();
                     if (await Task.WhenAny(contextTask, Task.Delay(Timeout.Infinite, _cancellationToken)) != contextTask)
@@ -72,11 +74,11 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
                     await WriteClosePage(context.Response);
                 }
 
-                var parameters = HttpUtility.ParseQueryString(query);
-                if (!string.IsNullOrEmpty(parameters["error"]) || parameters["state"] != state || string.IsNullOrEmpty(parameters["code"]))
+                var parameters = ParseQuery(query);
+                if (parameters.ContainsKey("error") || Value(parameters, "state") != state || string.IsNullOrEmpty(Value(parameters, "code")))
                 {
-                    var error = parameters["error"] ?? "invalid_callback";
-                    var json = Newtonsoft.Json.JsonConvert.SerializeObject(new { error, error_description = parameters["error_description"] });
+                    var error = Value(parameters, "error") ?? "invalid_callback";
+                    var json = Newtonsoft.Json.JsonConvert.SerializeObject(new { error, error_description = Value(parameters, "error_description") });
                     return await ProtocolResponse.FromHttpResponseAsync<TokenResponse>(
                         new HttpResponseMessage(HttpStatusCode.BadRequest) { Content = new StringContent(json, Encoding.UTF8, "application/json") });
                 }
@@ -113,6 +115,31 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
             response.ContentLength64 = bytes.Length;
             await response.OutputStream.WriteAsync(bytes, 0, bytes.Length);
             response.OutputStream.Close();
+        }
+
+        private static void OpenBrowser(string url)
+        {
+            try
+            {
+                Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+            }
+            catch (Win32Exception) when (System.Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                // Mono has no URL handler of its own: the desktop's opener is asked directly.
+                Process.Start(new ProcessStartInfo("xdg-open", "\"" + url + "\"") { UseShellExecute = false });
+            }
+        }
+
+        private static Dictionary<string, string> ParseQuery(string query)
+        {
+            return query.TrimStart('?').Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(p => p.Split(new[] { '=' }, 2))
+                .ToDictionary(p => Uri.UnescapeDataString(p[0]), p => p.Length > 1 ? Uri.UnescapeDataString(p[1].Replace('+', ' ')) : string.Empty);
+        }
+
+        private static string Value(Dictionary<string, string> parameters, string key)
+        {
+            return parameters.TryGetValue(key, out var value) ? value : null;
         }
 
         private static int GetFreePort()

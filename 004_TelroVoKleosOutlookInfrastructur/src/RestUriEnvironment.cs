@@ -6,7 +6,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Web;
+using System.Net;
 using TelroVo.Core.Outlook.Model;
 using TelroVo.Kleos.Outlook.Infrastractures;
 using TelroVo.Kleos.Outlook.Infrastractures.Exception;
@@ -93,7 +93,7 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
             try
             {
                 urlInfos = await BaseProvider.GetAsyncRequest<Dictionary<string, string>>(AuthenticationHelper.GetBaseClient(loggedAuthority + TOKEN_ENDPOINT, _statePersister, cancellationToken),
-                                $"{loggedAuthority}api/EnvConfiguration/GetBySiteName?layerName=oa&siteName={HttpUtility.UrlEncode(context.Site)}", cancellationToken);
+                                $"{loggedAuthority}api/EnvConfiguration/GetBySiteName?layerName=oa&siteName={WebUtility.UrlEncode(context.Site)}", cancellationToken);
             }
             catch(System.Exception e)
             {
