@@ -96,6 +96,35 @@ namespace TelroVo.Kleos.Outlook.Infrastractures.WPF
                 _containerForShell.Remove(viewModeltoUntrack);
             }
         }
+
+        /// <summary>
+        /// Tracked under the root container, which has no parent, so UntrackShellViewModel only
+        /// forgets it.
+        /// </summary>
+        public void TrackShellViewModel(IShellViewModel viewModelToTrack)
+        {
+            if (viewModelToTrack != null && !_containerForShell.ContainsKey(viewModelToTrack))
+            {
+                _containerForShell.Add(viewModelToTrack, _container);
+            }
+        }
+
+        /// <summary>
+        /// Nothing in the application depends on these yet: they are logged.
+        /// </summary>
+        public void HandleButtonPanelStatusChangedFromOutlook(AddinInstanceStatus addinStatus, UserStatus userStatus, CourtesyStatus courtesyStatus)
+        {
+            Serilog.Log.Verbose($"Outlook status: add-in {addinStatus}, user {userStatus}, courtesy {courtesyStatus}");
+        }
+
+        public UserStatus TryGetUserHasLoggedKleos(bool reloadState)
+        {
+            if (reloadState)
+            {
+                _enviroment.GetUserInfo();
+            }
+            return _enviroment.UserOpStatus;
+        }
     }
     public static class OutlookBoostrap
     {

@@ -15,6 +15,19 @@ namespace TelroVo.Kleos.Outlook.Infrastractures
         /// </summary>
         IShellViewModel GetAndTrackShellViewModel(CultureInfo cultureInfo, ISettingsService settingService, IWindowService windowService, bool newInspetor = false, MailItemInfo mailItem = null, bool isAddinEnabled = true);
         void UntrackShellViewModel(IShellViewModel viewModeltoUntrack);
+        /// <summary>
+        /// Tracks a shell view model that is not tracked (again after UntrackShellViewModel); a
+        /// later UntrackShellViewModel only forgets it.
+        /// </summary>
+        void TrackShellViewModel(IShellViewModel viewModelToTrack);
+        /// <summary>
+        /// The add-in reports the state Outlook shows for the panel and its ribbon button.
+        /// </summary>
+        void HandleButtonPanelStatusChangedFromOutlook(AddinInstanceStatus addinStatus, UserStatus userStatus, CourtesyStatus courtesyStatus);
+        /// <summary>
+        /// Sign-in status of the user; with reloadState the persisted sign-in is read again first.
+        /// </summary>
+        UserStatus TryGetUserHasLoggedKleos(bool reloadState);
 
         T GestState<T>(string Key);
         CultureInfo CultureInfo { get; set; }

@@ -26,5 +26,9 @@ namespace TelroVo.Kleos.Outlook.Infrastractures
         /// Checks whether the current token is still valid.
         /// </summary>
         void CheckToken();
+        /// <summary>
+        /// The Outlook window or account changed: the signed-in user shown is read again.
+        /// </summary>
+        void NotifyAccountChanged();
     }
 }

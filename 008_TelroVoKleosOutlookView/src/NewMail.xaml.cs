@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using TelroVo.Core.Outlook.Model;
 using TelroVo.Kleos.Outlook.Commons;
 using TelroVo.Kleos.Outlook.View.UserControls;
-using TelroVo.Kleos.Outlook.ViewModel.Tabs;
 using Task = System.Threading.Tasks.Task;
 
 namespace TelroVo.Kleos.Outlook.View

@@ -1,7 +1,6 @@
 using Serilog;
 using System.Windows;
 using System.Windows.Controls;
-using TelroVo.Kleos.Outlook.ViewModel.Tabs;
 
 
 namespace TelroVo.Kleos.Outlook.View

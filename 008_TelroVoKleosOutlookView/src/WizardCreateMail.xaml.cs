@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using TelroVo.Kleos.Outlook.ViewModel.Dialogs;
-using TelroVo.Kleos.Outlook.ViewModel.Tabs;
 
 namespace TelroVo.Kleos.Outlook.View
 {

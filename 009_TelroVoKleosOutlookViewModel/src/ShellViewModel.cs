@@ -216,6 +216,15 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             }
         }
 
+        /// <summary>
+        /// Reads the persisted sign-in again and shows its user.
+        /// </summary>
+        public void NotifyAccountChanged()
+        {
+            _environmentViewModel.GetUserInfo();
+            SetUserInfo();
+        }
+
         void EnviromentViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName.Equals("UserOpStatus"))

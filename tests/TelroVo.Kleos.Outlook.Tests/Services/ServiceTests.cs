@@ -117,18 +117,10 @@ namespace TelroVo.Kleos.Outlook.Tests.Services
         {
             var file = Path.GetTempFileName();
             File.WriteAllText(file, "From: a@b.it\r\nSubject: " + subject + "\r\n\r\nbody");
-            var mail = new MailItemInfo { EntryId = Guid.NewGuid().ToString("N"), Subject = subject, MailFormat = MailFormat.EML, CaseID = 1001, MailItemWrappedInfo = new FileMail() };
+            var mail = new MailItemInfo { EntryId = Guid.NewGuid().ToString("N"), Subject = subject, MailFormat = MailFormat.EML, CaseID = 1001, MailItemWrappedInfo = new ViewModels.TestMail(subject) };
             mail.MailItemWrappedInfo.SetPath(file);
             mail.AdditionalInfo.FolderDTO = new FolderInfo { ID = 2001 };
             return mail;
-        }
-
-        private class FileMail : MailItemWrappedInfo
-        {
-            public override string Subject => null;
-            public override IEnumerable<Tuple<string, object>> UserProperties => null;
-            public override void AddRecipient(RecipientInfo recipient) { }
-            public override void ClearUserProperties() { }
         }
 
         [Fact]

@@ -17,13 +17,13 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
     /// <summary>
     /// The add-in as the host starts it: OutlookBoostrap.BootStrapApplication, then a shell from
     /// GetAndTrackShellViewModel. The container is reached once, to give the pages that later issues
-    /// write (start page, booking, task, appointment, next steps) a blank stand-in while 009 has no class for them.
+    /// write (booking, task, appointment, next steps) a blank stand-in while 009 has no class for them.
     /// </summary>
     internal sealed class AddIn
     {
         private static readonly Type[] PagesToCome =
         {
-            typeof(IChoiceScenarioViewModel), typeof(IBookActivityViewModel), typeof(ITaskViewModel),
+            typeof(IBookActivityViewModel), typeof(ITaskViewModel),
             typeof(IAppointmentViewModel), typeof(IWizardNextStepsViewModel),
         };
 
@@ -93,7 +93,7 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
     /// <summary>
     /// A blank page for the page interfaces that have no class in 009 yet; it keeps what it is given.
     /// </summary>
-    public class StandInPage : PageViewModelBase, IChoiceScenarioViewModel, IBookActivityViewModel, ITaskViewModel, IAppointmentViewModel, IWizardNextStepsViewModel
+    public class StandInPage : PageViewModelBase, IBookActivityViewModel, ITaskViewModel, IAppointmentViewModel, IWizardNextStepsViewModel
     {
         public StandInPage(IMessageBroker broker, ILocalizationService localizationService, INavigationService navigationService, IEnviromentViewModel environment)
             : base(broker, localizationService, navigationService, environment)
@@ -117,21 +117,5 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             : base(broker, localizationService, navigationService, environment)
         {
         }
-    }
-
-    /// <summary>
-    /// The Outlook side of a mail, as 006 wraps it.
-    /// </summary>
-    public class TestMail : MailItemWrappedInfo
-    {
-        public List<RecipientInfo> Recipients { get; } = new List<RecipientInfo>();
-        public List<Tuple<string, object>> Properties { get; } = new List<Tuple<string, object>>();
-        public override string Subject => "Test";
-        public override IEnumerable<Tuple<string, object>> UserProperties => Properties;
-        public override void AddRecipient(RecipientInfo recipient) => Recipients.Add(recipient);
-        public override void ClearUserProperties() => Properties.Clear();
-
-        public static MailItemInfo Received(int documentId = 0) =>
-            new MailItemInfo { Subject = "Test", EntryId = Guid.NewGuid().ToString("N"), DocumentId = documentId, MailItemWrappedInfo = new TestMail() };
     }
 }

@@ -45,7 +45,7 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             await AddIn.Until(() => !addIn.Shell.IsBusy);
 
             var steps = (addIn.Shell.Content as IWizardNextStepsViewModel)?.ViewModels ?? new List<IViewModel>();
-            return (steps.Select(s => s.GetType().GetGenericArguments().Single()).ToArray(), menu);
+            return (steps.Select(s => s.GetType().GetInterface("I" + s.GetType().Name)).ToArray(), menu);
         }
 
         [Fact]

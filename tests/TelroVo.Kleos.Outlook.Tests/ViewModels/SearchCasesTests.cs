@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using StandInServer;
 using System.Linq;
 using System.Threading.Tasks;
+using TelroVo.Kleos.Outlook.Infrastractures;
 using TelroVo.Kleos.Outlook.Infrastractures.ViewModels;
 using TelroVo.Kleos.Outlook.ViewModel;
 using TelroVo.Kleos.Outlook.ViewModel.Helpers;
@@ -27,7 +28,8 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
         {
             var addIn = new AddIn();
             await addIn.SignIn();
-            addIn.Navigation.For<ISearchCasesViewModel>().WithParam(x => x.MailItem, TestMail.Received()).Navigate();
+            // The first page of the history, as the start page opens it.
+            addIn.Navigation.For<ISearchCasesViewModel>().WithParam(x => x.MailItem, TestMail.Received()).Navigate(NavigationMode.ClearHistory);
             var page = Assert.IsType<SearchCasesViewModel>(addIn.Shell.Content);
 
             await AddIn.Until(() => page.Cases != null);

@@ -28,7 +28,8 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             var mail = TestMail.Received();
             var addIn = new AddIn(mail);
 
-            var start = Assert.IsAssignableFrom<IChoiceScenarioViewModel>(addIn.Shell.Content);
+            // Nobody is signed in: the start page sends the user on to the login page.
+            var start = Assert.IsAssignableFrom<ILoginViewModel>(addIn.Shell.Content);
             Assert.Same(mail, start.MailItem);
             Assert.False(addIn.Shell.IsLogged);
         }
@@ -54,13 +55,13 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             Assert.True(addIn.Shell.IsLogged);
             Assert.Equal("Marco Bianchi", addIn.Shell.UserName);
             Assert.Equal("it", addIn.Settings.GetSettings("CountryCode"));
-            Assert.IsAssignableFrom<IChoiceScenarioViewModel>(addIn.Shell.Content);
+            Assert.IsAssignableFrom<ICourtesyViewModel>(addIn.Shell.Content);
 
             ((ICommand)addIn.Shell.LogoutCommand).Execute(null);
             await AddIn.Until(() => addIn.Shell.IsNotLogged);
 
             Assert.False(addIn.Container.Resolve<ITokenDataStore>().ContainKey("marco@demofirm.it"));
-            Assert.IsAssignableFrom<IChoiceScenarioViewModel>(addIn.Shell.Content);
+            Assert.IsAssignableFrom<ILoginViewModel>(addIn.Shell.Content);
         }
     }
 }

@@ -51,9 +51,8 @@ namespace TelroVo.Core.KleosOutlookAddIn
                     return true;
                 }
 
-                // This is a deferred query, so the EntryIDs are read from the COM items each time
-                // it is enumerated, including when it is compared later as the stored previous
-                // selection.
+                // The EntryIDs are read once, here, so the stored previous selection keeps the ids
+                // of that selection.
                 var allEntryIds = selectedMails.Select(x =>
                 {
                     try
@@ -66,7 +65,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                         // aborting the comparison.
                         return null; // Mail modified and closed/sent?
                     }
-                });
+                }).ToList();
 
                 // Order does not matter. If the previous selection was {A,B} and the new one is
                 // {B,A}, both counts are 2 and the intersection is 2, so this returns false. If
@@ -212,21 +211,21 @@ namespace TelroVo.Core.KleosOutlookAddIn
                         // acquisition, so Outlook is not kept holding stores and folders for the
                         // life of the add-in.
                         if (pa != null)
-                            Marshal.ReleaseComObject(pa);
+                            ComObject.Release(pa);
 
                         if (subFolders != null)
-                            Marshal.ReleaseComObject(subFolders);
+                            ComObject.Release(subFolders);
 
                         if (rootFolder != null)
-                            Marshal.ReleaseComObject(rootFolder);
+                            ComObject.Release(rootFolder);
 
                         if (oStore != null)
-                            Marshal.ReleaseComObject(oStore);
+                            ComObject.Release(oStore);
                     }
                 }
 
-                Marshal.ReleaseComObject(stores);
-                Marshal.ReleaseComObject(olNs);
+                ComObject.Release(stores);
+                ComObject.Release(olNs);
             }
             catch (Exception ex)
             {
@@ -276,7 +275,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                         {
                             // Folders that did not match are released whether or not the search
                             // below them throws.
-                            Marshal.ReleaseComObject(subFolder);
+                            ComObject.Release(subFolder);
                         }
                     }
                 }
@@ -339,13 +338,13 @@ namespace TelroVo.Core.KleosOutlookAddIn
                             {
                                 if (propAcc != null)
                                 {
-                                    Marshal.ReleaseComObject(propAcc);
+                                    ComObject.Release(propAcc);
                                 }
                             }
 
                             if (MailInSending.TryGetValue(uniqueId, out Tuple<Func<MailItemInfo, Task<bool>>, MailItemInfo> onSentInfo))
                             {
-                                var threadId = mailItem.GetThreadId();
+                                var threadId = mailItem.GetThreadId(false);
 
                                 Log.Verbose($"Mail with threadId {threadId} is sent");
 
@@ -416,7 +415,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                             // pending entry with the same thread id and subject is used.
                             if (MailInSending.Count > 0)
                             {
-                                var threadId = mailItem.GetThreadId();
+                                var threadId = mailItem.GetThreadId(false);
 
                                 Log.Verbose($"Mail with threadId {threadId} is sent");
 
@@ -445,7 +444,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                     {
                         // The sent item is released on every path, including when it matched
                         // nothing.
-                        Marshal.ReleaseComObject(item);
+                        ComObject.Release(item);
                     }
                 }
             }
@@ -598,7 +597,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
         /// more than one pane, matches. That exception is swallowed, so nothing changes in those
         /// cases.
         /// </summary>
-        private void showHideItem(bool show)
+        internal void showHideItem(bool show)
         {
             try
             {
@@ -787,6 +786,11 @@ namespace TelroVo.Core.KleosOutlookAddIn
                 oe.Window = Explorer;
                 oe.ExplorerGuid = Guid.NewGuid();
 
+                Explorer.SelectionChange += Exp_SelectionChange;
+                Explorer.InlineResponse += ThisAddIn_InlineResponse;
+                Explorer.InlineResponseClose += ThisAddIn_InlineResponseClose;
+                Explorer.NavigationPane.ModuleSwitch += NavigationPane_ModuleSwitch;
+
                 if (oe.TaskPane == null)
                 {
                     // Factories are passed instead of values, so the control reads the
@@ -808,7 +812,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
 
                 shell?.SetIsBusy(true);
 
-                this.Explorer_SelectionChange(Explorer);
+                this.Exp_SelectionChange();
 
                 UserStatus userStatus = UserStatus.Unknown;
                 AddinInstanceStatus addinStatus = AddinInstanceStatus.Unknown;
@@ -861,7 +865,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                             if (oe.CurrentMail != null)
                             {
                                 oe.InvalidToken();
-                                Marshal.ReleaseComObject(oe.CurrentMail);
+                                ComObject.Release(oe.CurrentMail);
                             }
                             if (oe.TaskPane.Control != null) oe.TaskPane.Control.Enabled = false;
                             if (oe.TaskPane.Control != null) oe.TaskPane.Control.Visible = false;
@@ -878,7 +882,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                     }
 
                     // ai controlli precendenti consegue la visualizzazione della taskpane
-                    this.Explorer_SelectionChange(Explorer);
+                    this.Exp_SelectionChange();
 
                     shell?.NotifyAccountChanged();
 
@@ -1496,7 +1500,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
             {
                 oi.InvalidToken();
 
-                Marshal.ReleaseComObject(oi.CurrentMail);
+                ComObject.Release(oi.CurrentMail);
             }
 
             _activeinspectors.Remove(oi);

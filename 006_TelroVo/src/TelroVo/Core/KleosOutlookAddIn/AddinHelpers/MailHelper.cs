@@ -11,7 +11,7 @@ using System.Net.Mail;
 
 namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
 {
-    public class MailHelper
+    public partial class MailHelper
     {
         readonly MailItem _mail;
         /// <summary>
@@ -101,7 +101,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
         /// ActiveInspector() returns null when no editor window is open, so one must be open before
         /// this is called.
         /// </summary>
-        private static void CloseActiveInspector(InspectorCloseOption closeOption)
+        private static void CloseActiveInspector(OlInspectorClose closeOption)
         {
             //Sembra ci sia un problema di bug della funzionalità di hide, in questo caso facciamo la chiusura dell'inspector
             Globals.ThisAddIn.Application.ActiveInspector().Close(closeOption);

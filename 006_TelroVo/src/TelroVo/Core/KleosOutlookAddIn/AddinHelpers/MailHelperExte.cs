@@ -96,7 +96,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                             {
                                 if (propertyAccessor != null)
                                 {
-                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(propertyAccessor);
+                                    ComObject.Release(propertyAccessor);
                                 }
                             }
                         }
@@ -145,7 +145,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                     {
                         // Each recipient is released even when skipped or when reading it fails,
                         // so COM references do not pile up while iterating.
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(recipient);
+                        ComObject.Release(recipient);
                     }
                 }
             }
@@ -259,7 +259,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                     }
                     finally
                     {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(attachment);
+                        ComObject.Release(attachment);
                     }
                 }
             }
@@ -316,7 +316,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
             {
                 if (accessor != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(accessor);
+                    ComObject.Release(accessor);
                 }
             }
             return ret;
@@ -342,7 +342,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
             {
                 if (acc != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(acc);
+                    ComObject.Release(acc);
                 }
             }
             // Attachments with no content-id are never treated as embedded.
@@ -411,7 +411,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                 {
                     if (propertyAccessor != null)
                     {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(propertyAccessor);
+                        ComObject.Release(propertyAccessor);
                     }
                 }
 
@@ -504,7 +504,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                 }
                 finally
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(attachment);
+                    ComObject.Release(attachment);
                 }
             }
 
@@ -701,7 +701,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                             {
                                 try
                                 {
-                                    var sa = System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoAttachment);
+                                    var sa = ComObject.Release(rdoAttachment);
                                 }
                                 catch { }
                             }
@@ -711,7 +711,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                     {
                         try
                         {
-                            var s = System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoAttachments);
+                            var s = ComObject.Release(rdoAttachments);
                         }
                         catch { }
                         try
@@ -722,7 +722,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                         { Log.Error($"Error in GetBodyHtmlWithBase64: mailItem.Delete() {ex}"); }
                         try
                         {
-                            var ds = System.Runtime.InteropServices.Marshal.ReleaseComObject(rDOMail);
+                            var ds = ComObject.Release(rDOMail);
                         }
                         catch { }
                     }
@@ -785,9 +785,9 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
             {
                 if (accessor != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(accessor);
+                    ComObject.Release(accessor);
                 }
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(attachment);
+                ComObject.Release(attachment);
             }
 
             if (File.Exists(dirTemp))
@@ -915,14 +915,14 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                             {
                                 if (propertyAccessor != null)
                                 {
-                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(propertyAccessor);
+                                    ComObject.Release(propertyAccessor);
                                 }
                             }
                         }
                     }
                     finally
                     {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(attachment);
+                        ComObject.Release(attachment);
                     }
                 }
 

@@ -1,0 +1,265 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using StandInServer;
+using TelroVo.Core.Outlook.Model;
+using TelroVo.Kleos.Outlook.Infrastractures;
+using TelroVo.Kleos.Outlook.Infrastractures.ViewModels;
+using TelroVo.Kleos.Outlook.ViewModel;
+using TelroVo.Kleos.Outlook.ViewModel.Events;
+using TelroVo.Kleos.Outlook.ViewModel.Helpers;
+using Unity;
+using Xunit;
+
+namespace TelroVo.Kleos.Outlook.Tests.ViewModels
+{
+    /// <summary>Filing a selected mail (FiledViewModel) and sending and filing a new one (NewMailViewModel).</summary>
+    [Collection(ServerCollection.Name)]
+    public class FilingTests
+    {
+        private static readonly bool Mono = Type.GetType("Mono.Runtime") != null;
+        private readonly ServerFixture _fixture;
+        private readonly string _stamp = Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        public FilingTests(ServerFixture fixture)
+        {
+            _fixture = fixture;
+            _fixture.SignOut();
+            _fixture.Server.KfoVersion = "1.0.0.0";
+        }
+
+        [Fact]
+        public async Task A_selected_mail_is_filed_with_its_attachment_in_the_folder_picked()
+        {
+            var mail = TestMail.Received(subject: "Site inspection " + _stamp);
+            mail.From = new RecipientInfo { Name = "Paolo Ferrari", Email = "paolo.ferrari@example.com" };
+            mail.Attachments = new List<AttachmentsInfo> { new AttachmentsInfo { Name = "photos " + _stamp + ".txt", Index = 1 } };
+            var addIn = await SignedIn(mail);
+
+            addIn.Shell.NavigateToStart();
+            var filed = Assert.IsType<FiledViewModel>(addIn.Shell.Content);
+            Assert.Equal("Paolo Ferrari", filed.Sender);
+            Assert.Equal(mail.Subject, filed.Subject);
+
+            // Not filed yet: the case search, then the folder search of the case with its default folder marked.
+            await PickCase(addIn, 1001);
+            var folders = await Shown<ISearchFoldersViewModel>(addIn);
+            Assert.Equal(1001, folders.CaseVM.ID);
+            Assert.Equal(Folder(1001, "Correspondence").ID, folders.CaseVM.FolderID);
+            var incoming = Folder(1001, "Incoming");
+            PickFolder(addIn, incoming);
+
+            var menu = await Shown<MenuViewModel>(addIn);
+            Assert.Equal(incoming.ID, menu.CaseVM.FolderID);
+            var stored = Assert.Single(Stored(mail));
+            Assert.Equal(mail.DocumentId, stored.ID);
+            Assert.Equal(incoming.ID, stored.FolderID);
+            Assert.Equal(incoming.ID, mail.AdditionalInfo.FolderDTO.ID);
+            Assert.Contains(Documents(d => d.FolderID == incoming.ID), d => d.Name == "photos " + _stamp + ".txt");
+            Assert.Equal(new[] { "Filed in Kleos" }, ((TestMail)mail.MailItemWrappedInfo).Categories);
+        }
+
+        [Fact]
+        public async Task A_mail_already_filed_is_not_stored_again_unless_filed_again()
+        {
+            var mail = TestMail.Received(subject: "Hearing adjourned " + _stamp);
+            var addIn = await SignedIn(mail);
+            addIn.Shell.NavigateToStart();
+            await PickCase(addIn, 1003);
+            await Shown<ISearchFoldersViewModel>(addIn);
+            PickFolder(addIn, Folder(1003, "Incoming"));
+            await Shown<MenuViewModel>(addIn);
+            await AddIn.Until(() => !addIn.Shell.IsBusy);
+
+            // Selected again: the page shows the mail and stores nothing.
+            addIn.Shell.NavigateToStart();
+            var filed = Assert.IsType<FiledViewModel>(addIn.Shell.Content);
+            await AddIn.Until(() => !addIn.Shell.IsBusy);
+            Assert.Same(filed, addIn.Shell.Content);
+            Assert.Single(Stored(mail));
+
+            // The page shows the activity booked while it is loaded.
+            await filed.OnLoaded();
+            var booked = new DateTime(2025, 3, 5, 14, 7, 9);
+            addIn.Container.Resolve<IMessageBroker>().Publish<ActivityBookedEvent, ActivityBookedEventArgs>(new ActivityBookedEventArgs { CreationTime = booked });
+            Assert.Equal(booked, filed.ActivityDateBooked);
+            Assert.Equal("Activity booked", filed.ActivityDescriptionBooked);
+            await filed.OnUnloaded();
+
+            // Filed again, as the menu's way back does: the case search with FileAgain.
+            addIn.Navigation.For<ISearchCasesViewModel>()
+                 .WithParam(x => x.MailItem, mail)
+                 .WithParam(x => x.FileAgain, true)
+                 .Navigate(NavigationMode.New);
+            await PickCase(addIn, 1004);
+            await Shown<ISearchFoldersViewModel>(addIn);
+            PickFolder(addIn, Folder(1004, "Incoming"));
+            await Shown<MenuViewModel>(addIn);
+
+            Assert.Equal(new[] { 1003, 1004 }, Stored(mail).Select(d => d.CaseID).OrderBy(id => id));
+        }
+
+        [Fact]
+        public async Task Several_mails_are_filed_at_once()
+        {
+            var mails = Enumerable.Range(1, 3).Select(i => TestMail.Received(subject: "Invoice " + i + " " + _stamp)).ToArray();
+            var addIn = await SignedIn(mails[0]);
+
+            // The case search of a multiple selection goes on to the filing page with the case.
+            addIn.Navigation.For<ISearchCasesViewModel>()
+                 .WithParam(x => x.MailItem, mails[0])
+                 .WithParam(x => x.MultipleMailItemSelected, mails)
+                 .Navigate(NavigationMode.ClearHistory);
+            await PickCase(addIn, 1002);
+            await Shown<ISearchFoldersViewModel>(addIn);
+            var invoices = Folder(1002, "Invoices");
+            PickFolder(addIn, invoices);
+
+            var menu = await Shown<MenuViewModel>(addIn);
+            Assert.Same(mails, menu.MultipleMailItemSelected);
+            foreach (var mail in mails)
+                Assert.Equal(invoices.ID, Assert.Single(Stored(mail)).FolderID);
+        }
+
+        [Fact]
+        public async Task A_new_mail_gets_a_party_and_a_case_document_and_is_filed_when_its_sent_copy_arrives()
+        {
+            var mail = TestMail.Composed("Engagement " + _stamp);
+            var outlook = (TestMail)mail.MailItemWrappedInfo;
+            var (_, page) = await NewMail(mail, 1001);
+
+            Assert.Equal(new[] { "Avv. Sara Conti", "Costruzioni Alfa S.r.l.", "Ing. Franco Moretti", "Paolo Ferrari" }, page.Recipients.Select(r => r.Name).OrderBy(n => n));
+            ((ICommand)page.AddRecipientCommand).Execute(page.Recipients.Single(r => r.Name == "Paolo Ferrari").Emails.Single());
+            // A party of another case, through the party search.
+            page.SearchKey = "elena";
+            ((ICommand)page.SearchRecipientsCommand).Execute(null);
+            await AddIn.Until(() => page.Recipients.Any(r => r.Name == "Elena Galli"));
+            ((ICommand)page.AddRecipientCommand).Execute(page.Recipients.Single(r => r.Name == "Elena Galli").Emails.Single());
+            Assert.Equal(new[] { "paolo.ferrari@example.com", "elena.galli@example.com" }, outlook.Recipients.Select(r => r.Email));
+
+            var letter = page.Attachments.Single(a => a.Attachments.ID == 5001);
+            ((ICommand)page.AttachCommand).Execute(letter);
+            await AddIn.Until(() => letter.OkDownload || letter.ShowError);
+            if (Mono)
+                // BaseProvider.GetAsyncStreamRequest never gives a stream under Mono: the download fails.
+                Assert.True(letter.ShowError);
+            else
+                Assert.Equal(new[] { "Engagement letter.txt" }, outlook.Attached);
+
+            page.Description = "Please find our engagement letter.";
+            page.ShowAdditionalSteps = true;
+            ((ICommand)page.SendAndFileCommand).Execute(null);
+            Assert.True(outlook.Sent);
+            Assert.Empty(Stored(mail));
+
+            Assert.True(await outlook.Arrive());
+            var stored = Assert.Single(Stored(mail));
+            Assert.Equal(1001, stored.CaseID);
+            Assert.Equal(mail.DocumentId, stored.ID);
+            // The description above the body (the signature) of the copy stored.
+            Assert.Contains("Please find our engagement letter.\nRegards", Encoding.UTF8.GetString(stored.Content));
+            Assert.True(mail.AdditionalInfo.ShowAdditionalSteps);
+            Assert.Equal(new[] { "Filed in Kleos" }, outlook.Categories);
+        }
+
+        [Fact]
+        public async Task A_new_mail_is_filed_as_a_draft()
+        {
+            var mail = TestMail.Composed("Draft opinion " + _stamp);
+            var outlook = (TestMail)mail.MailItemWrappedInfo;
+            var (addIn, page) = await NewMail(mail, 1002);
+
+            page.Description = "First draft.";
+            ((ICommand)page.FileAsDraftCommand).Execute(null);
+
+            var menu = await Shown<MenuViewModel>(addIn);
+            Assert.Equal(1002, menu.CaseVM.ID);
+            Assert.False(outlook.Sent);
+            var stored = Assert.Single(Stored(mail));
+            Assert.Equal(1002, stored.CaseID);
+            Assert.Equal(mail.DocumentId, stored.ID);
+            Assert.Equal(new[] { "Filed in Kleos" }, outlook.Categories);
+        }
+
+        /// <summary>
+        /// Signed in with the mail given to the shell. Mono cannot load SearchFoldersViewModel (its
+        /// KeyEventArgs command), so a blank folder search keeps the case it is given there.
+        /// </summary>
+        private static async Task<AddIn> SignedIn(MailItemInfo mail)
+        {
+            var addIn = new AddIn(mail);
+            if (!addIn.Container.IsRegistered<ISearchFoldersViewModel>())
+                addIn.Container.RegisterType<ISearchFoldersViewModel, FolderSearch>();
+            await addIn.SignIn();
+            return addIn;
+        }
+
+        /// <summary>The shell's start page sends the new mail to the case search, and the case picked to the new-mail page.</summary>
+        private static async Task<(AddIn, NewMailViewModel)> NewMail(MailItemInfo mail, int caseId)
+        {
+            var addIn = await SignedIn(mail);
+            addIn.Shell.NavigateToStart();
+            await PickCase(addIn, caseId);
+            var page = await Shown<NewMailViewModel>(addIn);
+            await AddIn.Until(() => page.Recipients != null && page.Attachments != null);
+            return (addIn, page);
+        }
+
+        private static async Task PickCase(AddIn addIn, int caseId)
+        {
+            var search = await Shown<SearchCasesViewModel>(addIn);
+            await AddIn.Until(() => search.Cases != null);
+            search.SelectedCase = search.Cases.Single(c => c.ID == caseId);
+        }
+
+        /// <summary>What the folder search does when a folder is picked (NavigateToFiling): back, then the folder.</summary>
+        private static void PickFolder(AddIn addIn, FolderRecord folder)
+        {
+            addIn.Navigation.Back();
+            var localization = addIn.Container.Resolve<ILocalizationService>();
+            addIn.Container.Resolve<IMessageBroker>().Publish<SelectedFolderEvent, FolderViewModel>(
+                new FolderViewModel(new FolderInfo { ID = folder.ID, Name = folder.Name, UnlocalizedName = folder.UnlocalizedName }, null, false, localization));
+        }
+
+        private static async Task<T> Shown<T>(AddIn addIn)
+        {
+            await AddIn.Until(() => addIn.Shell.Content is T);
+            return (T)(object)addIn.Shell.Content;
+        }
+
+        private FolderRecord Folder(int caseId, string name)
+        {
+            lock (_fixture.Server.Data)
+                return _fixture.Server.Data.Folders.Single(f => f.CaseID == caseId && f.Name == name);
+        }
+
+        private List<DocumentRecord> Documents(Func<DocumentRecord, bool> which)
+        {
+            lock (_fixture.Server.Data)
+                return _fixture.Server.Data.Documents.Where(which).ToList();
+        }
+
+        /// <summary>The documents the server keeps for the mail.</summary>
+        private List<DocumentRecord> Stored(MailItemInfo mail) => Documents(d => d.IsMail && d.MailIds.Contains(mail.EntryId));
+    }
+
+    /// <summary>
+    /// The folder search where Mono cannot load SearchFoldersViewModel: a blank page keeping the case it is given.
+    /// </summary>
+    public class FolderSearch : PageViewModelBase, ISearchFoldersViewModel
+    {
+        public FolderSearch(IMessageBroker broker, ILocalizationService localizationService, INavigationService navigationService, IEnviromentViewModel environment)
+            : base(broker, localizationService, navigationService, environment)
+        {
+        }
+
+        public string SearchKey { get; set; }
+        public ICaseViewModel CaseVM { get; set; }
+        public int EditingFolderID { get; set; }
+        public bool IsFilterFolder { get; set; }
+        public event DefaultFolderChangedEventHandler DefaultFolderChanged { add { } remove { } }
+    }
+}
