@@ -105,7 +105,7 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
                 var addIn = new AddIn(TestMail.Received());
                 var login = Assert.IsType<LoginViewModel>(addIn.Shell.Content);
                 ((ICommand)login.LoginCommand).Execute(null);
-                await AddIn.Until(() => addIn.Shell.Content is OldVersionViewModel);
+                await AddIn.Until(() => addIn.Shell.Content is OldVersionViewModel && !addIn.Shell.IsBusy);
 
                 var page = (OldVersionViewModel)addIn.Shell.Content;
                 Assert.Equal("2.0.0.0", page.NewVersion);
