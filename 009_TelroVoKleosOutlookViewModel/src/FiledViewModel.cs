@@ -107,7 +107,11 @@ namespace TelroVo.Kleos.Outlook.ViewModel
                 var toFile = new List<MailItemInfo>();
                 foreach (var mail in mails)
                 {
-                    if (FileAgain || !await this.WaitAsync(() => _mailService.CheckMailAlreadySaved(mail.EntryId, Token)))
+                    // Null when the server could not tell: the error is shown and nothing is filed.
+                    var saved = FileAgain ? false : await this.WaitAsync<bool?>(async () => await _mailService.CheckMailAlreadySaved(mail.EntryId, Token));
+                    if (saved == null)
+                        return;
+                    if (saved == false)
                         toFile.Add(mail);
                 }
                 _toFile = toFile.ToArray();
@@ -271,7 +275,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             IDisposable subscription = null;
             subscription = MessageBroker.Subscribe<TEvent, TValue>(value =>
             {
-                // A page left behind by another mail, or another window's page, ignores the pick.
+                // A page left behind (another mail was selected meanwhile) ignores the pick.
                 if (!IsShown())
                     return;
                 subscription.Dispose();

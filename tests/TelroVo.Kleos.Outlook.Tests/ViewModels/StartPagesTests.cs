@@ -44,6 +44,7 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
 
             var filing = Assert.IsAssignableFrom<IFiledViewModel>(addIn.Shell.Content);
             Assert.Same(mail, filing.MailItem);
+            await AddIn.Until(() => !addIn.Shell.IsBusy);
 
             var newMail = TestMail.Received();
             newMail.IsNewMail = true;
