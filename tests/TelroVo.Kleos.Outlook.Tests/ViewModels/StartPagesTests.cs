@@ -1,4 +1,4 @@
-using System.Linq;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using TelroVo.Kleos.Outlook.Infrastractures;
@@ -23,6 +23,22 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             _fixture.Server.KfoVersion = "1.0.0.0";
         }
 
+        /// <summary>
+        /// The pages the shell shows from now on, in order: a page may already have moved on (the
+        /// filing page opens its case search once the server answers).
+        /// </summary>
+        private static List<IViewModel> Shown(AddIn addIn)
+        {
+            var shown = new List<IViewModel>();
+            addIn.Shell.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(ShellViewModel.Content))
+                    lock (shown)
+                        shown.Add(addIn.Shell.Content);
+            };
+            return shown;
+        }
+
         [Fact]
         public void Not_signed_in_the_start_page_sends_the_user_to_the_login_page()
         {
@@ -40,9 +56,12 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             var mail = TestMail.Received();
             var addIn = new AddIn(mail);
             await ((LoginViewModel)addIn.Shell.Content).OnLoaded();
+            var shown = Shown(addIn);
             await addIn.SignIn();
 
-            var filing = Assert.IsAssignableFrom<IFiledViewModel>(addIn.Shell.Content);
+            // The login page hands over to the start page, which sends the mail to filing.
+            Assert.IsType<ChoiceScenarioViewModel>(shown[0]);
+            var filing = Assert.IsAssignableFrom<IFiledViewModel>(shown[1]);
             Assert.Same(mail, filing.MailItem);
             await AddIn.Until(() => !addIn.Shell.IsBusy);
 
@@ -91,15 +110,17 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
 
             // A mail selected while the page is shown goes on to the page for it.
             await page.OnLoaded();
+            var shown = Shown(addIn);
             var mail = TestMail.Received();
             addIn.Shell.NotifyMailItemChanged(mail);
-            Assert.Same(mail, Assert.IsAssignableFrom<IFiledViewModel>(addIn.Shell.Content).MailItem);
+            Assert.IsType<ChoiceScenarioViewModel>(shown[0]);
+            Assert.Same(mail, Assert.IsAssignableFrom<IFiledViewModel>(shown[1]).MailItem);
+            await AddIn.Until(() => !addIn.Shell.IsBusy);
         }
 
         [Fact]
         public async Task An_old_add_in_version_at_sign_in_opens_the_old_version_page_with_the_new_version()
         {
-            _fixture.Server.Auth.DefaultUserName = "marco";
             _fixture.Server.KfoVersion = "2.0.0.0";
             try
             {
