@@ -108,7 +108,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             {
                 // When nothing is persisted, the status is left unchanged and null is returned.
                 _userStatus = _tokenDataStore.ContainKey(state.User.UserName + "@" + state.User.Site)
-                    ? (state.HasAuthorizionForDocuments ? UserStatus.Logged : UserStatus.Logged)
+                    ? UserStatus.Logged
                     : UserStatus.NotLogged;
             }
 
@@ -135,7 +135,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         {
             _statePersister.save(userInfo, "ILoginViewModel");
 
-            _userStatus = userInfo.HasAuthorizionForDocuments ? UserStatus.Logged : UserStatus.Logged;
+            _userStatus = UserStatus.Logged;
             RaisePropertyChanged("UserOpStatus");
         }
         public CancellationToken GetCancellationToken()
