@@ -55,6 +55,22 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
         }
 
         /// <summary>
+        /// The pages the shell shows from now on, in order: a page may already have moved on (the
+        /// filing page opens its case search once the server answers).
+        /// </summary>
+        public List<IViewModel> ShownPages()
+        {
+            var shown = new List<IViewModel>();
+            Shell.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(ShellViewModel.Content))
+                    lock (shown)
+                        shown.Add(Shell.Content);
+            };
+            return shown;
+        }
+
+        /// <summary>
         /// Waits for what an async command or a load started to show.
         /// </summary>
         public static async Task Until(Func<bool> condition, int seconds = 20)

@@ -39,8 +39,11 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             mail.Attachments = new List<AttachmentsInfo> { new AttachmentsInfo { Name = "photos " + _stamp + ".txt", Index = 1 } };
             var addIn = await SignedIn(mail);
 
+            var shown = addIn.ShownPages();
             addIn.Shell.NavigateToStart();
-            var filed = Assert.IsType<FiledViewModel>(addIn.Shell.Content);
+            FiledViewModel filed;
+            lock (shown)
+                filed = Assert.Single(shown.OfType<FiledViewModel>());
             Assert.Equal("Paolo Ferrari", filed.Sender);
             Assert.Equal(mail.Subject, filed.Subject);
 

@@ -23,21 +23,6 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             _fixture.Server.KfoVersion = "1.0.0.0";
         }
 
-        /// <summary>
-        /// The pages the shell shows from now on, in order: a page may already have moved on (the
-        /// filing page opens its case search once the server answers).
-        /// </summary>
-        private static List<IViewModel> Shown(AddIn addIn)
-        {
-            var shown = new List<IViewModel>();
-            addIn.Shell.PropertyChanged += (sender, e) =>
-            {
-                if (e.PropertyName == nameof(ShellViewModel.Content))
-                    lock (shown)
-                        shown.Add(addIn.Shell.Content);
-            };
-            return shown;
-        }
 
         [Fact]
         public void Not_signed_in_the_start_page_sends_the_user_to_the_login_page()
@@ -56,7 +41,7 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             var mail = TestMail.Received();
             var addIn = new AddIn(mail);
             await ((LoginViewModel)addIn.Shell.Content).OnLoaded();
-            var shown = Shown(addIn);
+            var shown = addIn.ShownPages();
             await addIn.SignIn();
 
             // The login page hands over to the start page, which sends the mail to filing.
@@ -110,7 +95,7 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
 
             // A mail selected while the page is shown goes on to the page for it.
             await page.OnLoaded();
-            var shown = Shown(addIn);
+            var shown = addIn.ShownPages();
             var mail = TestMail.Received();
             addIn.Shell.NotifyMailItemChanged(mail);
             Assert.IsType<ChoiceScenarioViewModel>(shown[0]);
