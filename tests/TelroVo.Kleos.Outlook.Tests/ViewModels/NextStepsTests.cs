@@ -204,7 +204,8 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             ((ICommand)page.SaveCommand).Execute(null);
 
             var back = await BackOnTheMenu(addIn, menu);
-            await AddIn.Until(() => back.MultipleEntity);
+            // The summary is filled entry by entry after MultipleEntity is set: the task's is the last.
+            await AddIn.Until(() => back.MultipleEntity && back.EntityTask != null);
             Assert.True(back.IsEntityCreatedTask);
             Assert.Equal("Task added", back.EntityTask);
             Assert.False(back.IsEntityCreated);
@@ -274,7 +275,7 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             ((ICommand)task.SaveCommand).Execute(null);
 
             var back = await BackOnTheMenu(addIn, menu);
-            await AddIn.Until(() => back.MultipleEntity);
+            await AddIn.Until(() => back.MultipleEntity && back.EntityTask != null);
             Assert.Equal((true, false, true), (back.IsEntityCreatedActivity, back.IsEntityCreatedAppointment, back.IsEntityCreatedTask));
             lock (Data)
             {
