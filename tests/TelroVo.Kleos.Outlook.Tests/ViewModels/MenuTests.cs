@@ -36,15 +36,24 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             var filed = new CaseInfo { ID = 1001, Name = "Ferrari v. Costruzioni Alfa", Reference = "2023/0012", CapOnFees = 25000, CapOnHours = 120 };
             var caseVM = new CaseViewModel(null, filed, null, false, addIn.Container.Resolve<ILocalizationService>(), addIn.Container.Resolve<IMessageBroker>());
 
+            // The menu may open the wizard before Navigate returns: the pages are taken as shown.
+            var shown = addIn.ShownPages();
             addIn.Navigation.For<IMenuViewModel>()
                  .WithParam(x => x.MailItem, TestMail.Received(documentId: 5001))
                  .WithParam(x => x.CaseVM, caseVM)
                  .WithParam(x => x.IsAutomaticallyNextStep, true)
                  .Navigate();
-            var menu = Assert.IsType<MenuViewModel>(addIn.Shell.Content);
+            // The menu clears the busy panel once it has opened the wizard, or decided not to.
             await AddIn.Until(() => !addIn.Shell.IsBusy);
+            MenuViewModel menu;
+            IWizardNextStepsViewModel wizard;
+            lock (shown)
+            {
+                menu = Assert.IsType<MenuViewModel>(shown[0]);
+                wizard = shown.OfType<IWizardNextStepsViewModel>().SingleOrDefault();
+            }
 
-            var steps = (addIn.Shell.Content as IWizardNextStepsViewModel)?.ViewModels ?? new List<IViewModel>();
+            var steps = wizard?.ViewModels ?? new List<IViewModel>();
             return (steps.Select(s => s.GetType().GetInterface("I" + s.GetType().Name)).ToArray(), menu);
         }
 

@@ -64,14 +64,16 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             var addIn = new AddIn();
             await addIn.SignIn();
             HostViews(addIn);
+            // The menu may open the wizard before Navigate returns: it is taken as shown.
+            var shown = addIn.ShownPages();
             addIn.Navigation.For<IMenuViewModel>()
                  .WithParam(x => x.MailItem, mail)
                  .WithParam(x => x.MultipleMailItemSelected, several)
                  .WithParam(x => x.IsAutomaticallyNextStep, nextSteps)
                  .Navigate();
-            var menu = Assert.IsType<MenuViewModel>(addIn.Shell.Content);
             await AddIn.Until(() => !addIn.Shell.IsBusy);
-            return (addIn, menu);
+            lock (shown)
+                return (addIn, Assert.IsType<MenuViewModel>(shown[0]));
         }
 
         /// <summary>
