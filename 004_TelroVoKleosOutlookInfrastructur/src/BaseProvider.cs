@@ -234,12 +234,8 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
                 var result = await client.GetAsync(uri, token);
                 if (result.IsSuccessStatusCode)
                 {
-                    // A success response whose content is not a StreamContent also falls through
-                    // to ManageException. Its 2xx status maps to InfrastracturesException.
-                    if(result.Content is StreamContent)
-                    {
-                        return await result.Content.ReadAsStreamAsync();
-                    }
+                    // Any success response gives its content as a stream, whatever class holds it.
+                    return await result.Content.ReadAsStreamAsync();
                 }
 
                 throw await ManageException(result);

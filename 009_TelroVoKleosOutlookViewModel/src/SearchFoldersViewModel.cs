@@ -101,12 +101,12 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             this.CreateFolderCommand = new DelegateCommand(() => this.CreateFolder(), () => this.CanCreateFolder());
             this.DroppingFolderCommand = new DelegateCommand<IDroppingElement>(p => DroppingFolder(p), p => true);
             this.NavigateToFilingCommand = new DelegateCommand(() => NavigateToFiling(), () => CanNavigateToFiling());
-            this.KeyEnterEventCommand = new DelegateCommand<KeyEventArgs>(OnKeyEnterInput, p => true);
+            this.KeyEnterEventCommand = new DelegateCommand<object>(OnKeyEnterInput, p => true);
         }
 
-        private void OnKeyEnterInput(KeyEventArgs args)
+        private void OnKeyEnterInput(object args)
         {
-            if (args != null && args.Key == Key.Return)
+            if (args is KeyEventArgs keyArgs && keyArgs.Key == Key.Return)
             {
                 var editingItem = this.Folders.FirstOrDefault(x => x.IsInEditing);
                 if (editingItem != null)
@@ -534,7 +534,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
 
         public DelegateCommand NavigateToFilingCommand { get; private set; }
 
-        public DelegateCommand<KeyEventArgs> KeyEnterEventCommand { get; private set; }
+        public DelegateCommand<object> KeyEnterEventCommand { get; private set; }
 
         #endregion Commands
 

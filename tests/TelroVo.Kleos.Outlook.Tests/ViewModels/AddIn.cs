@@ -16,24 +16,14 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
 {
     /// <summary>
     /// The add-in as the host starts it: OutlookBoostrap.BootStrapApplication, then a shell from
-    /// GetAndTrackShellViewModel. The container is reached once, to give the pages that later issues
-    /// write (booking, task, appointment, next steps) a blank stand-in while 009 has no class for them.
+    /// GetAndTrackShellViewModel.
     /// </summary>
     internal sealed class AddIn
     {
-        private static readonly Type[] PagesToCome =
-        {
-            typeof(IBookActivityViewModel), typeof(ITaskViewModel),
-            typeof(IAppointmentViewModel), typeof(IWizardNextStepsViewModel),
-        };
-
         public AddIn(MailItemInfo mail = null)
         {
             Application = OutlookBoostrap.BootStrapApplication();
             Container = (IUnityContainer)typeof(AddinApplication).GetField("_container", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Application);
-            foreach (var page in PagesToCome)
-                if (!Container.IsRegistered(page))
-                    Container.RegisterType(page, typeof(StandInPage<>).MakeGenericType(page));
             Settings = new SettingsService();
             Shell = (ShellViewModel)Application.GetAndTrackShellViewModel(CultureInfo.GetCultureInfo("en-GB"), Settings, false, mail);
         }
@@ -103,35 +93,6 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             }) { IsBackground = true }.Start();
             started.Wait();
             return action => beginInvoke.Invoke(dispatcher, new[] { Enum.Parse(priorityType, "Normal"), action });
-        }
-    }
-
-    /// <summary>
-    /// A blank page for the page interfaces that have no class in 009 yet; it keeps what it is given.
-    /// </summary>
-    public class StandInPage : PageViewModelBase, IBookActivityViewModel, ITaskViewModel, IAppointmentViewModel, IWizardNextStepsViewModel
-    {
-        public StandInPage(IMessageBroker broker, ILocalizationService localizationService, INavigationService navigationService, IEnviromentViewModel environment)
-            : base(broker, localizationService, navigationService, environment)
-        {
-        }
-
-        public ICaseViewModel CaseVM { get; set; }
-        public int CaseID { get; set; }
-        public double CapOnHours { get; set; }
-        public double CapOnFees { get; set; }
-        public IViewModel CurrentStep => null;
-        public IList<IViewModel> ViewModels { get; set; }
-    }
-
-    /// <summary>
-    /// The stand-in resolved for page TPage.
-    /// </summary>
-    public class StandInPage<TPage> : StandInPage
-    {
-        public StandInPage(IMessageBroker broker, ILocalizationService localizationService, INavigationService navigationService, IEnviromentViewModel environment)
-            : base(broker, localizationService, navigationService, environment)
-        {
         }
     }
 }

@@ -20,7 +20,6 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
     [Collection(ServerCollection.Name)]
     public class FilingTests
     {
-        private static readonly bool Mono = Type.GetType("Mono.Runtime") != null;
         private readonly ServerFixture _fixture;
         private readonly string _stamp = Guid.NewGuid().ToString("N").Substring(0, 8);
 
@@ -47,13 +46,13 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             Assert.Equal("Paolo Ferrari", filed.Sender);
             Assert.Equal(mail.Subject, filed.Subject);
 
-            // Not filed yet: the case search, then the folder search of the case with its default folder marked.
+            // Not filed yet: the case search, then the folder tree of the case with its default folder marked.
             await PickCase(addIn, 1001);
-            var folders = await Shown<ISearchFoldersViewModel>(addIn);
+            var folders = await FolderPage(addIn);
             Assert.Equal(1001, folders.CaseVM.ID);
-            Assert.Equal(Folder(1001, "Correspondence").ID, folders.CaseVM.FolderID);
+            Assert.Equal(Folder(1001, "Correspondence").ID, Assert.Single(Tree(folders), f => f.IsDefault).ID);
             var incoming = Folder(1001, "Incoming");
-            PickFolder(addIn, incoming);
+            PickFolder(folders, incoming.ID);
 
             var menu = await Shown<MenuViewModel>(addIn);
             Assert.Equal(incoming.ID, menu.CaseVM.FolderID);
@@ -66,14 +65,44 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
         }
 
         [Fact]
+        public async Task A_folder_is_created_on_the_folder_page_and_moved_into_another()
+        {
+            var addIn = await SignedIn(TestMail.Received(subject: "Expert report " + _stamp));
+            addIn.Shell.NavigateToStart();
+            await PickCase(addIn, 1002);
+            var page = await FolderPage(addIn);
+            ICommand create = page.CreateFolderCommand;
+            // The case option allows new folders.
+            await AddIn.Until(() => create.CanExecute(null));
+
+            create.Execute(null);
+            var created = page.Folders[0];
+            Assert.True(created.IsInEditing);
+            Assert.False(create.CanExecute(null));
+            var name = "Expert reports " + _stamp;
+            created.Name = name;
+            // Another folder selected commits the name typed.
+            var invoices = Folder(1002, "Invoices");
+            page.SelectedFolder = Tree(page).Single(f => f.ID == invoices.ID);
+            await AddIn.Until(() => !created.IsInEditing);
+            var saved = Folder(1002, name);
+            Assert.Equal((created.ID, 0), (saved.ID, saved.ParentID));
+
+            // Dropped on Invoices in the tree: the server shows its new parent.
+            ((ICommand)page.DroppingFolderCommand).Execute(new Drop(created, Tree(page).Single(f => f.ID == invoices.ID)));
+            await AddIn.Until(() => Folder(1002, name).ParentID == invoices.ID);
+            lock (_fixture.Server.Data)
+                _fixture.Server.Data.Folders.Remove(saved);
+        }
+
+        [Fact]
         public async Task A_mail_already_filed_is_not_stored_again_unless_filed_again()
         {
             var mail = TestMail.Received(subject: "Hearing adjourned " + _stamp);
             var addIn = await SignedIn(mail);
             addIn.Shell.NavigateToStart();
             await PickCase(addIn, 1003);
-            await Shown<ISearchFoldersViewModel>(addIn);
-            PickFolder(addIn, Folder(1003, "Incoming"));
+            PickFolder(await FolderPage(addIn), Folder(1003, "Incoming").ID);
             await Shown<MenuViewModel>(addIn);
             await AddIn.Until(() => !addIn.Shell.IsBusy);
 
@@ -98,8 +127,7 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
                  .WithParam(x => x.FileAgain, true)
                  .Navigate(NavigationMode.New);
             await PickCase(addIn, 1004);
-            await Shown<ISearchFoldersViewModel>(addIn);
-            PickFolder(addIn, Folder(1004, "Incoming"));
+            PickFolder(await FolderPage(addIn), Folder(1004, "Incoming").ID);
             await Shown<MenuViewModel>(addIn);
 
             Assert.Equal(new[] { 1003, 1004 }, Stored(mail).Select(d => d.CaseID).OrderBy(id => id));
@@ -117,9 +145,8 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
                  .WithParam(x => x.MultipleMailItemSelected, mails)
                  .Navigate(NavigationMode.ClearHistory);
             await PickCase(addIn, 1002);
-            await Shown<ISearchFoldersViewModel>(addIn);
             var invoices = Folder(1002, "Invoices");
-            PickFolder(addIn, invoices);
+            PickFolder(await FolderPage(addIn), invoices.ID);
 
             var menu = await Shown<MenuViewModel>(addIn);
             Assert.Same(mails, menu.MultipleMailItemSelected);
@@ -146,11 +173,8 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             var letter = page.Attachments.Single(a => a.Attachments.ID == 5001);
             ((ICommand)page.AttachCommand).Execute(letter);
             await AddIn.Until(() => letter.OkDownload || letter.ShowError);
-            if (Mono)
-                // BaseProvider.GetAsyncStreamRequest never gives a stream under Mono: the download fails.
-                Assert.True(letter.ShowError);
-            else
-                Assert.Equal(new[] { "Engagement letter.txt" }, outlook.Attached);
+            Assert.True(letter.OkDownload);
+            Assert.Equal(new[] { "Engagement letter.txt" }, outlook.Attached);
 
             page.Description = "Please find our engagement letter.";
             page.ShowAdditionalSteps = true;
@@ -187,15 +211,10 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             Assert.Equal(new[] { "Filed in Kleos" }, outlook.Categories);
         }
 
-        /// <summary>
-        /// Signed in with the mail given to the shell. Mono cannot load SearchFoldersViewModel (its
-        /// KeyEventArgs command), so a blank folder search keeps the case it is given there.
-        /// </summary>
+        /// <summary>Signed in with the mail given to the shell.</summary>
         private static async Task<AddIn> SignedIn(MailItemInfo mail)
         {
             var addIn = new AddIn(mail);
-            if (!addIn.Container.IsRegistered<ISearchFoldersViewModel>())
-                addIn.Container.RegisterType<ISearchFoldersViewModel, FolderSearch>();
             await addIn.SignIn();
             return addIn;
         }
@@ -218,13 +237,22 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             search.SelectedCase = search.Cases.Single(c => c.ID == caseId);
         }
 
-        /// <summary>What the folder search does when a folder is picked (NavigateToFiling): back, then the folder.</summary>
-        private static void PickFolder(AddIn addIn, FolderRecord folder)
+        /// <summary>The folder page the filing page opens, loaded as its view loads it: the case's folder tree from the server.</summary>
+        private static async Task<SearchFoldersViewModel> FolderPage(AddIn addIn)
         {
-            addIn.Navigation.Back();
-            var localization = addIn.Container.Resolve<ILocalizationService>();
-            addIn.Container.Resolve<IMessageBroker>().Publish<SelectedFolderEvent, FolderViewModel>(
-                new FolderViewModel(new FolderInfo { ID = folder.ID, Name = folder.Name, UnlocalizedName = folder.UnlocalizedName }, null, false, localization));
+            var page = await Shown<SearchFoldersViewModel>(addIn);
+            await page.OnLoaded();
+            return page;
+        }
+
+        private static List<FolderViewModel> Tree(SearchFoldersViewModel page) =>
+            page.Folders.SelectMany(f => f.ToFlattenedStructure(null)).Cast<FolderViewModel>().ToList();
+
+        /// <summary>The folder selected in the tree, then the page's command that files into it.</summary>
+        private static void PickFolder(SearchFoldersViewModel page, int folderId)
+        {
+            page.SelectedFolder = Tree(page).Single(f => f.ID == folderId);
+            ((ICommand)page.NavigateToFilingCommand).Execute(null);
         }
 
         private static async Task<T> Shown<T>(AddIn addIn)
@@ -247,22 +275,18 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
 
         /// <summary>The documents the server keeps for the mail.</summary>
         private List<DocumentRecord> Stored(MailItemInfo mail) => Documents(d => d.IsMail && d.MailIds.Contains(mail.EntryId));
-    }
 
-    /// <summary>
-    /// The folder search where Mono cannot load SearchFoldersViewModel: a blank page keeping the case it is given.
-    /// </summary>
-    public class FolderSearch : PageViewModelBase, ISearchFoldersViewModel
-    {
-        public FolderSearch(IMessageBroker broker, ILocalizationService localizationService, INavigationService navigationService, IEnviromentViewModel environment)
-            : base(broker, localizationService, navigationService, environment)
+        /// <summary>What the view's folder tree hands to DroppingFolderCommand when a folder is dropped on another.</summary>
+        private sealed class Drop : IDroppingElement
         {
-        }
+            public Drop(object source, object target)
+            {
+                SourceItem = source;
+                TargetItem = target;
+            }
 
-        public string SearchKey { get; set; }
-        public ICaseViewModel CaseVM { get; set; }
-        public int EditingFolderID { get; set; }
-        public bool IsFilterFolder { get; set; }
-        public event DefaultFolderChangedEventHandler DefaultFolderChanged { add { } remove { } }
+            public object SourceItem { get; }
+            public object TargetItem { get; }
+        }
     }
 }
