@@ -59,8 +59,9 @@ namespace TelroVo.Kleos.Outlook.ViewModel
 
         /// <summary>
         /// Not signed in: the login page. A disabled user or no mail: the courtesy page with its own
-        /// status. A mail being written: the case search, which leads on to the new mail. Any other
-        /// mail: the filing page.
+        /// status. A mail sent and already filed (the detached window's): the menu of its case, which
+        /// starts its next steps. A mail being written: the case search, which leads on to the new
+        /// mail. Any other mail: the filing page.
         /// </summary>
         private void GoOn()
         {
@@ -75,6 +76,15 @@ namespace TelroVo.Kleos.Outlook.ViewModel
                 NavigationService.For<ICourtesyViewModel>()
                     .WithParam(x => x.MailItem, MailItem)
                     .Navigate(NavigationMode.ClearHistory);
+            }
+            else if (MailItem.IsNewMail && MailItem.DocumentId > 0)
+            {
+                NavigationService.For<IMenuViewModel>()
+                    .WithParam(x => x.MailItem, MailItem)
+                    .WithParam(x => x.CaseVM, new CaseViewModel(null, MailItem.AdditionalInfo.CaseDTO, MailItem.AdditionalInfo.FolderDTO, false, LocalizationService, MessageBroker))
+                    .WithParam(x => x.IsAutomaticallyNextStep, MailItem.AdditionalInfo.ShowAdditionalSteps)
+                    .WithParam(x => x.IsDetachedWindow, true)
+                    .Navigate(NavigationMode.New);
             }
             else if (MailItem.IsNewMail)
             {

@@ -48,7 +48,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             _loginService = loginService;
             _settingsService = settingsService;
             _environmentViewModel = enviromentViewModel;
-            LoginCommand = new DelegateCommand(async () => await DoLogin(), CanDoLogin);
+            LoginCommand = new DelegateCommand(async () => await DoLogin());
 
             LoadUserInfo();
 

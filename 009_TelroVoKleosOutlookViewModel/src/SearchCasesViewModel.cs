@@ -221,7 +221,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             await base.OnDataLoaded();
             // A "RecipientMail" user property is turned into a To recipient and removed so it is
             // not applied twice.
-            if (MailItem.UserProperties != null)
+            if (MailItem?.UserProperties != null)
             {
                 var tupleRecipient = MailItem.UserProperties.FirstOrDefault(x => string.Equals(x.Item1, "RecipientMail"));
                 if (tupleRecipient != null && !string.IsNullOrWhiteSpace(tupleRecipient.Item2?.ToString()))

@@ -292,15 +292,15 @@ namespace StandInServer
             Body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(value)),
         };
 
-        /// <summary>The WKResponse envelope: IsSuccess, ErrorCode, ErrorMessage, Content.</summary>
-        public static Response Envelope(bool isSuccess, int errorCode, string errorMessage, object content, int status = 200) =>
-            Json(new JObject
-            {
-                ["IsSuccess"] = isSuccess,
-                ["ErrorCode"] = errorCode,
-                ["ErrorMessage"] = errorMessage,
-                ["Content"] = content == null ? JValue.CreateNull() : JToken.FromObject(content),
-            }, status);
+        /// <summary>The WKResponse envelope: IsSuccess, ErrorCode, ErrorMessage, and Content when it succeeded (a refusal
+        /// has none, so a number-valued answer is not read from null).</summary>
+        public static Response Envelope(bool isSuccess, int errorCode, string errorMessage, object content, int status = 200)
+        {
+            var envelope = new JObject { ["IsSuccess"] = isSuccess, ["ErrorCode"] = errorCode, ["ErrorMessage"] = errorMessage };
+            if (isSuccess)
+                envelope["Content"] = content == null ? JValue.CreateNull() : JToken.FromObject(content);
+            return Json(envelope, status);
+        }
 
         public static Response Bytes(byte[] bytes, string contentType) => new Response { Body = bytes, ContentType = contentType };
 

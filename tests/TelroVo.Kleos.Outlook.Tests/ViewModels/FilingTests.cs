@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
@@ -159,7 +160,7 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
         {
             var mail = TestMail.Composed("Engagement " + _stamp);
             var outlook = (TestMail)mail.MailItemWrappedInfo;
-            var (_, page) = await NewMail(mail, 1001);
+            var (addIn, page) = await NewMail(mail, 1001);
 
             Assert.Equal(new[] { "Avv. Sara Conti", "Costruzioni Alfa S.r.l.", "Ing. Franco Moretti", "Paolo Ferrari" }, page.Recipients.Select(r => r.Name).OrderBy(n => n));
             ((ICommand)page.AddRecipientCommand).Execute(page.Recipients.Single(r => r.Name == "Paolo Ferrari").Emails.Single());
@@ -190,6 +191,14 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             Assert.Contains("Please find our engagement letter.\nRegards", Encoding.UTF8.GetString(stored.Content));
             Assert.True(mail.AdditionalInfo.ShowAdditionalSteps);
             Assert.Equal(new[] { "Filed in Kleos" }, outlook.Categories);
+
+            // The detached window that the add-in then opens (ShowDetachedWindow) starts on the mail handed on:
+            // the menu of its case, which starts its next steps.
+            var detached = (ShellViewModel)addIn.Application.GetAndTrackShellViewModel(CultureInfo.GetCultureInfo("en-GB"), addIn.Settings, null, true, mail, true);
+            await AddIn.Until(() => detached.Content is WizardNextStepsViewModel);
+            var wizard = (WizardNextStepsViewModel)detached.Content;
+            Assert.Same(mail, wizard.MailItem);
+            Assert.Equal(1001, Assert.IsType<BookActivityViewModel>(wizard.CurrentStep).CaseID);
         }
 
         [Fact]
@@ -209,20 +218,31 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             Assert.Equal(1002, stored.CaseID);
             Assert.Equal(mail.DocumentId, stored.ID);
             Assert.Equal(new[] { "Filed in Kleos" }, outlook.Categories);
+
+            // Giulia, in a new session, has no grant to file: the server's refusal shows, and she stays signed in.
+            _fixture.SignOut();
+            var refused = TestMail.Composed("Draft reply " + _stamp);
+            (addIn, page) = await NewMail(refused, 1002, "giulia");
+            ((ICommand)page.FileAsDraftCommand).Execute(null);
+            await AddIn.Until(() => addIn.Shell.IsOnError);
+            Assert.Equal("The user has no 'document/new' grant", addIn.Shell.ErrorMessage);
+            Assert.True(addIn.Shell.IsLogged);
+            Assert.Same(page, addIn.Shell.Content);
+            Assert.Empty(Stored(refused));
         }
 
         /// <summary>Signed in with the mail given to the shell.</summary>
-        private static async Task<AddIn> SignedIn(MailItemInfo mail)
+        private static async Task<AddIn> SignedIn(MailItemInfo mail, string user = "marco")
         {
             var addIn = new AddIn(mail);
-            await addIn.SignIn();
+            await addIn.SignIn(user, user + "123");
             return addIn;
         }
 
         /// <summary>The shell's start page sends the new mail to the case search, and the case picked to the new-mail page.</summary>
-        private static async Task<(AddIn, NewMailViewModel)> NewMail(MailItemInfo mail, int caseId)
+        private static async Task<(AddIn, NewMailViewModel)> NewMail(MailItemInfo mail, int caseId, string user = "marco")
         {
-            var addIn = await SignedIn(mail);
+            var addIn = await SignedIn(mail, user);
             addIn.Shell.NavigateToStart();
             await PickCase(addIn, caseId);
             var page = await Shown<NewMailViewModel>(addIn);

@@ -42,13 +42,13 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             addIn.Navigation.For<ILoginViewModel>().Navigate();
             var login = Assert.IsType<LoginViewModel>(addIn.Shell.Content);
             await login.OnLoaded();
+            // The browser signs in: the button is enabled on a fresh page.
+            ICommand signIn = login.LoginCommand;
+            Assert.True(signIn.CanExecute(null));
             login.Username = "marco";
             login.Lawfirm = "demofirm";
             login.Password = "marco123";
             login.IsCheck = true;
-
-            ICommand signIn = login.LoginCommand;
-            Assert.True(signIn.CanExecute(null));
             signIn.Execute(null);
             await AddIn.Until(() => addIn.Application.Enviroment.Languages != null);
 

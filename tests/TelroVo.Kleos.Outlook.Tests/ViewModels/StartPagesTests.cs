@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using TelroVo.Kleos.Outlook.Infrastractures;
@@ -101,6 +102,19 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             Assert.IsType<ChoiceScenarioViewModel>(shown[0]);
             Assert.Same(mail, Assert.IsAssignableFrom<IFiledViewModel>(shown[1]).MailItem);
             await AddIn.Until(() => !addIn.Shell.IsBusy);
+            await page.OnUnloaded();
+
+            // Two mails selected on the page: the case search for both, with its recent cases.
+            shown = addIn.ShownPages();
+            addIn.Shell.NavigateToCourtesyView();
+            page = Assert.IsType<CourtesyViewModel>(shown[0]);
+            await page.OnLoaded();
+            var mails = new[] { TestMail.Received(), TestMail.Received() };
+            addIn.Shell.NotifyMultipleMailItemSelected(mails);
+            var search = Assert.IsType<SearchCasesViewModel>(shown[1]);
+            Assert.Same(mails, search.MultipleMailItemSelected);
+            await AddIn.Until(() => search.Cases != null);
+            Assert.Equal(6, search.Cases.Count());
         }
 
         [Fact]
