@@ -4,7 +4,8 @@ using TelroVo.Kleos.Outlook.Infrastractures;
 namespace TelroVo.Kleos.Outlook.View.Helpers
 {
     /// <summary>
-    /// Tells a page's view model (IUserInterfaceObserver) when its view is loaded and unloaded.
+    /// Tells a page's view model (IUserInterfaceObserver) when its view is loaded and unloaded; on load it hands on
+    /// the view's Dispatcher first.
     /// </summary>
     public static class UserInterfaceObserver
     {
@@ -19,7 +20,14 @@ namespace TelroVo.Kleos.Outlook.View.Helpers
         {
             if (d is FrameworkElement element && (bool)e.NewValue)
             {
-                element.Loaded += async (s, a) => { if (element.DataContext is IUserInterfaceObserver observer) await observer.OnLoaded(); };
+                element.Loaded += async (s, a) =>
+                {
+                    if (element.DataContext is IUserInterfaceObserver observer)
+                    {
+                        observer.Dispatcher = element.Dispatcher;
+                        await observer.OnLoaded();
+                    }
+                };
                 element.Unloaded += async (s, a) => { if (element.DataContext is IUserInterfaceObserver observer) await observer.OnUnloaded(); };
             }
         }

@@ -32,6 +32,9 @@ namespace TelroVo.Kleos.Outlook.Tests.Views
         [InlineData("OldVersionViewModel", "OldVersion")]
         [InlineData("CourtesyViewModel", "Courtesy")]
         [InlineData("SelectionCountryViewModel", "SelectionCountry")]
+        [InlineData("SearchFoldersViewModel", "SearchFolders")]
+        [InlineData("TutorialViewModel", "Tutorial")]
+        [InlineData("WizardNextStepsViewModel", "WizardNextSteps")]
         public void The_templates_the_shell_merges_show_each_page_view_model_with_its_view(string viewModel, string view)
         {
             var viewModelType = typeof(ViewModelBase).Assembly.GetType("TelroVo.Kleos.Outlook.ViewModel." + viewModel, throwOnError: true);
