@@ -17,8 +17,9 @@ namespace TelroVo.Kleos.Outlook.ViewModel
 {
     /// <summary>
     /// The mail being written, for SelectedCase: recipients from the case's parties or a party
-    /// search, case documents attached, a description put above the body, then "send and file"
-    /// (the mail is filed in the case when its sent copy arrives) or "file as draft" (filed now).
+    /// search, case documents attached, a mail built from a template written in, a description
+    /// put above the body, then "send and file" (the mail is filed in the case when its sent copy
+    /// arrives) or "file as draft" (filed now).
     /// </summary>
     public class NewMailViewModel : AttachmentPageViewModelBase, INewMailViewModel
     {
@@ -46,6 +47,10 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             AttachCommand = new DelegateCommand<AttachmentViewModel>(a => Attach(a), a => a != null && !a.AlreadyAttached);
             SendAndFileCommand = new DelegateCommand(() => SendAndFile());
             FileAsDraftCommand = new DelegateCommand(() => FileAsDraft());
+            TemplateCommand = new DelegateCommand(() => NavigationService.For<IMailPatternViewModel>()
+                .WithParam(x => x.MailItem, MailItem)
+                .WithParam(x => x.SelectedId, SelectedCase.ID)
+                .Navigate());
         }
 
         #region properties
@@ -103,6 +108,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         public DelegateCommand<AttachmentViewModel> AttachCommand { get; }
         public DelegateCommand SendAndFileCommand { get; }
         public DelegateCommand FileAsDraftCommand { get; }
+        public DelegateCommand TemplateCommand { get; }
 
         #endregion
 
@@ -127,6 +133,21 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         }
 
         /// <summary>
+        /// While the page is shown, a mail built from a template is written into the mail.
+        /// </summary>
+        public override async Task OnLoaded()
+        {
+            await base.OnLoaded();
+            MessageBroker.Subscribe<BuildCompletedEvent, BuildCompletedEventArgs>(OnBuildCompleted);
+        }
+
+        public override async Task OnUnloaded()
+        {
+            await base.OnUnloaded();
+            MessageBroker.UnSubscribe<BuildCompletedEvent, BuildCompletedEventArgs>(OnBuildCompleted);
+        }
+
+        /// <summary>
         /// Another mail selected while the page is shown: the start page picks the way on, as from
         /// the menu.
         /// </summary>
@@ -140,6 +161,15 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         #endregion
 
         #region private methods
+
+        /// <summary>
+        /// The built body goes above the body of the mail, and the built recipients are added.
+        /// </summary>
+        private void OnBuildCompleted(BuildCompletedEventArgs e)
+        {
+            MailItem.Body = MailItem.MailItemWrappedInfo.SetBody(e.MailItemInfo.Body);
+            e.MailItemInfo.TO?.ToList().ForEach(MailItem.MailItemWrappedInfo.AddRecipient);
+        }
 
         /// <summary>
         /// An empty SearchKey lists the parties of the case; any other searches all the parties.
