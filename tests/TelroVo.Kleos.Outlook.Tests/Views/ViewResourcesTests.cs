@@ -22,6 +22,7 @@ namespace TelroVo.Kleos.Outlook.Tests.Views
         [InlineData("MenuViewModel", "Menu")]
         [InlineData("SearchCasesViewModel", "SearchCases")]
         [InlineData("WizardCreateMailViewModel", "WizardCreateMail")]
+        [InlineData("MailPatternViewModel", "MailPattern")]
         [InlineData("ActivityViewModel", "Activity")]
         [InlineData("AppointmentViewModel", "Appointment")]
         [InlineData("BookActivityViewModel", "BookActivity")]
