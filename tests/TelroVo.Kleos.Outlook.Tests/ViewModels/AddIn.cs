@@ -71,6 +71,23 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
         }
 
         /// <summary>
+        /// What the task pane's views do: the page the shell shows is loaded, the one it stops
+        /// showing is unloaded.
+        /// </summary>
+        public void HostViews()
+        {
+            IViewModel shown = null;
+            Shell.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName != nameof(ShellViewModel.Content))
+                    return;
+                shown?.OnUnloaded();
+                shown = Shell.Content;
+                shown?.OnLoaded();
+            };
+        }
+
+        /// <summary>
         /// Waits for what an async command or a load started to show.
         /// </summary>
         public static async Task Until(Func<bool> condition, int seconds = 20)
@@ -87,9 +104,12 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
         /// <summary>
         /// A thread running a WPF dispatcher, as a view's UI thread does (a DispatcherTimer ticks only
         /// there); the action returned runs code on it. Reached by reflection: the tests do not reference WindowsBase.
+        /// Mono runs one dispatcher in a process (another one's Run throws), so the thread is started once and shared.
         /// </summary>
         public static Action<Action> UiThread()
         {
+            if (_uiThread != null)
+                return _uiThread;
             var dispatcherType = Type.GetType("System.Windows.Threading.Dispatcher, WindowsBase, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35", true);
             var priorityType = dispatcherType.Assembly.GetType("System.Windows.Threading.DispatcherPriority", true);
             var beginInvoke = dispatcherType.GetMethod("BeginInvoke", new[] { priorityType, typeof(Delegate) });
@@ -102,8 +122,10 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
                 dispatcherType.GetMethod("Run").Invoke(null, null);
             }) { IsBackground = true }.Start();
             started.Wait();
-            return action => beginInvoke.Invoke(dispatcher, new[] { Enum.Parse(priorityType, "Normal"), action });
+            return _uiThread = action => beginInvoke.Invoke(dispatcher, new[] { Enum.Parse(priorityType, "Normal"), action });
         }
+
+        private static Action<Action> _uiThread;
     }
 
     /// <summary>

@@ -63,7 +63,7 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
         {
             var addIn = new AddIn();
             await addIn.SignIn();
-            HostViews(addIn);
+            addIn.HostViews();
             // The menu may open the wizard before Navigate returns: it is taken as shown.
             var shown = addIn.ShownPages();
             addIn.Navigation.For<IMenuViewModel>()
@@ -74,23 +74,6 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             await AddIn.Until(() => !addIn.Shell.IsBusy);
             lock (shown)
                 return (addIn, Assert.IsType<MenuViewModel>(shown[0]));
-        }
-
-        /// <summary>
-        /// What the task pane's views do: the page the shell shows is loaded, the one it stops
-        /// showing is unloaded.
-        /// </summary>
-        private static void HostViews(AddIn addIn)
-        {
-            IViewModel shown = null;
-            addIn.Shell.PropertyChanged += (sender, e) =>
-            {
-                if (e.PropertyName != nameof(ShellViewModel.Content))
-                    return;
-                shown?.OnUnloaded();
-                shown = addIn.Shell.Content;
-                shown?.OnLoaded();
-            };
         }
 
         private static async Task<MenuViewModel> BackOnTheMenu(AddIn addIn, MenuViewModel left)
