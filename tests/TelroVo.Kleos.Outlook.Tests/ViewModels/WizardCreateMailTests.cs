@@ -1,13 +1,8 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using TelroVo.Core.Outlook.Model;
-using TelroVo.Kleos.Outlook.Infrastractures;
-using TelroVo.Kleos.Outlook.Infrastractures.ViewModels;
 using TelroVo.Kleos.Outlook.ViewModel;
-using TelroVo.Kleos.Outlook.ViewModel.Events;
-using TelroVo.Kleos.Outlook.ViewModel.Helpers;
-using Unity;
 using Xunit;
 
 namespace TelroVo.Kleos.Outlook.Tests.ViewModels
@@ -25,31 +20,54 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
         }
 
         [Fact]
-        public async Task The_wizard_answers_the_questions_of_a_template_and_hands_on_the_mail()
+        public async Task A_new_mail_gets_the_mail_the_wizard_builds_from_a_template_found_on_the_template_page()
         {
-            var addIn = new AddIn();
+            // The templates marco used last, as the server keeps them.
+            var data = _fixture.Server.Data;
+            lock (data)
+                data.RecentTemplates["marco"] = new List<int> { 2, 4 };
+            var mail = TestMail.Composed("Reminder");
+            var outlook = (TestMail)mail.MailItemWrappedInfo;
+            var addIn = new AddIn(mail);
             await addIn.SignIn();
-            BuildCompletedEventArgs built = null;
-            addIn.Container.Resolve<IMessageBroker>().Subscribe<BuildCompletedEvent, BuildCompletedEventArgs>(e => built = e);
+            addIn.HostViews();
 
-            addIn.Navigation.For<IWizardCreateMailViewModel>()
-                 .WithParam(x => x.Template, new TemplateInfo { Id = 1, IsLocal = false })
-                 .WithParam(x => x.SelectedId, 1001)
-                 .Navigate();
+            // The start page sends the new mail to the case search, the case picked to the new-mail page.
+            addIn.Shell.NavigateToStart();
+            await AddIn.Until(() => addIn.Shell.Content is SearchCasesViewModel search && search.Cases != null);
+            var cases = (SearchCasesViewModel)addIn.Shell.Content;
+            cases.SelectedCase = cases.Cases.Single(c => c.ID == 1001);
+            await AddIn.Until(() => addIn.Shell.Content is NewMailViewModel);
+            var newMail = (NewMailViewModel)addIn.Shell.Content;
+
+            ((ICommand)newMail.TemplateCommand).Execute(null);
+            var templates = Assert.IsType<MailPatternViewModel>(addIn.Shell.Content);
+            await AddIn.Until(() => templates.Templates != null);
+            Assert.Equal("Select a template", templates.Header);
+            Assert.Equal(new[] { "Hearing notice", "Acknowledgement" }, templates.Templates.Select(t => t.Name));
+            // The view types on its UI thread; the search runs once typing pauses.
+            AddIn.UiThread()(() => templates.SearchKey = "reminder");
+            await AddIn.Until(() => templates.Templates.Any(t => t.Name == "Payment reminder"));
+            templates.SelectedTemplate = Assert.Single(templates.Templates);
+
             var wizard = Assert.IsType<WizardCreateMailViewModel>(addIn.Shell.Content);
             await AddIn.Until(() => wizard.RequestsInfoViewModel != null);
-
             Assert.Equal(new[] { "Addressee", "Amount due", "Term" }, wizard.RequestsInfoViewModel.Select(q => q.Question));
             wizard.RequestsInfoViewModel[0].Answer = "Mr Ferrari";
-            wizard.RequestsInfoViewModel[1].Answer = "1250.50";
             wizard.RequestsInfoViewModel[2].Answer = "30 days";
             ((ICommand)wizard.OkCommand).Execute(null);
-            await AddIn.Until(() => built != null);
+            // The question left empty is asked again.
+            await AddIn.Until(() => wizard.RequestsInfoViewModel.Count == 1);
+            Assert.Equal("Amount due", wizard.RequestsInfoViewModel[0].Question);
+            wizard.RequestsInfoViewModel[0].Answer = "1250.50";
+            ((ICommand)wizard.OkCommand).Execute(null);
 
-            Assert.True(built.MailItemInfo.Succeded);
-            Assert.Contains("Mr Ferrari", built.MailItemInfo.Body);
-            Assert.Contains("1250.50", built.MailItemInfo.Body);
-            Assert.Contains("30 days", built.MailItemInfo.Body);
+            // Back on the new-mail page, the mail being written holds the mail built.
+            await AddIn.Until(() => outlook.Body.Contains("1250.50"));
+            Assert.Same(newMail, addIn.Shell.Content);
+            Assert.Contains("Dear Mr Ferrari", outlook.Body);
+            Assert.Contains("within 30 days", outlook.Body);
+            Assert.Equal(new[] { "paolo.ferrari@example.com" }, outlook.Recipients.Select(r => r.Email));
         }
     }
 }
