@@ -195,7 +195,8 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             // The detached window that the add-in then opens (ShowDetachedWindow) starts on the mail handed on:
             // the menu of its case, which starts its next steps.
             var detached = (ShellViewModel)addIn.Application.GetAndTrackShellViewModel(CultureInfo.GetCultureInfo("en-GB"), addIn.Settings, null, true, mail, true);
-            await AddIn.Until(() => detached.Content is WizardNextStepsViewModel);
+            // The wizard is shown before it shows its first step.
+            await AddIn.Until(() => detached.Content is WizardNextStepsViewModel shown && shown.CurrentStep != null);
             var wizard = (WizardNextStepsViewModel)detached.Content;
             Assert.Same(mail, wizard.MailItem);
             Assert.Equal(1001, Assert.IsType<BookActivityViewModel>(wizard.CurrentStep).CaseID);
@@ -253,7 +254,8 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
         private static async Task PickCase(AddIn addIn, int caseId)
         {
             var search = await Shown<SearchCasesViewModel>(addIn);
-            await AddIn.Until(() => search.Cases != null);
+            // The filing page that opened the search takes the case once it has cleared its busy panel.
+            await AddIn.Until(() => search.Cases != null && !addIn.Shell.IsBusy);
             search.SelectedCase = search.Cases.Single(c => c.ID == caseId);
         }
 
@@ -261,6 +263,8 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
         private static async Task<SearchFoldersViewModel> FolderPage(AddIn addIn)
         {
             var page = await Shown<SearchFoldersViewModel>(addIn);
+            // A filing page that opened it while loading takes the folder once it has cleared its busy panel.
+            await AddIn.Until(() => !addIn.Shell.IsBusy);
             await page.OnLoaded();
             return page;
         }

@@ -90,7 +90,8 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
 
             ((ICommand)menu.BookActivityCommand).Execute(null);
             var page = Assert.IsType<BookActivityViewModel>(addIn.Shell.Content);
-            await AddIn.Until(() => page.Owners != null);
+            // The default owner is selected after the owners are listed.
+            await AddIn.Until(() => page.SelectedOwner != null);
             Assert.Equal("Test", page.Description);
             Assert.Equal("Marco Bianchi", page.SelectedOwner.Name);
             ICommand save = page.SaveCommand;
@@ -120,7 +121,7 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             var (addIn, menu) = await Menu(mail);
             ((ICommand)menu.BookActivityCommand).Execute(null);
             var page = Assert.IsType<BookActivityViewModel>(addIn.Shell.Content);
-            await AddIn.Until(() => page.Owners != null);
+            await AddIn.Until(() => page.SelectedOwner != null);
 
             page.SelectedActivityType = page.ActivityTypes.Single(t => t.Name == "Meeting");
             page.Hours = 3;
@@ -180,7 +181,7 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
 
             ((ICommand)menu.NewTaskCommand).Execute(null);
             var page = Assert.IsType<TaskViewModel>(addIn.Shell.Content);
-            await AddIn.Until(() => page.Owners != null);
+            await AddIn.Until(() => page.SelectedOwner != null);
             Assert.Equal(("Draft document", "Open", "Marco Bianchi"), (page.SelectedTaskType.Name, page.SelectedTaskState.Name, page.SelectedOwner.Name));
 
             page.SelectedTaskType = page.TaskTypes.Single(t => t.Name == "Review");
@@ -212,7 +213,7 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
 
             ((ICommand)menu.AddFollowUpCommand).Execute(null);
             var page = Assert.IsType<FollowUpViewModel>(addIn.Shell.Content);
-            await AddIn.Until(() => page.Owners != null);
+            await AddIn.Until(() => page.SelectedOwner != null);
             ICommand save = page.SaveCommand;
             Assert.False(save.CanExecute(null));
 
@@ -244,7 +245,7 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             var wizard = Assert.IsType<WizardNextStepsViewModel>(addIn.Shell.Content);
 
             var booking = Assert.IsType<BookActivityViewModel>(wizard.CurrentStep);
-            await AddIn.Until(() => booking.Owners != null);
+            await AddIn.Until(() => booking.SelectedOwner != null);
             booking.SelectedActivityType = booking.ActivityTypes.Single(t => t.Name == "Email");
             booking.Hours = 0.25;
             ((ICommand)booking.SaveCommand).Execute(null);
@@ -256,7 +257,7 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
 
             await AddIn.Until(() => wizard.CurrentStep is TaskViewModel);
             var task = (TaskViewModel)wizard.CurrentStep;
-            await AddIn.Until(() => task.Owners != null);
+            await AddIn.Until(() => task.SelectedOwner != null);
             ((ICommand)task.SaveCommand).Execute(null);
 
             var back = await BackOnTheMenu(addIn, menu);

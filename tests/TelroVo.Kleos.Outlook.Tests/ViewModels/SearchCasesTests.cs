@@ -32,7 +32,8 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             addIn.Navigation.For<ISearchCasesViewModel>().WithParam(x => x.MailItem, TestMail.Received()).Navigate(NavigationMode.ClearHistory);
             var page = Assert.IsType<SearchCasesViewModel>(addIn.Shell.Content);
 
-            await AddIn.Until(() => page.Cases != null);
+            // The header is set after the cases.
+            await AddIn.Until(() => page.Cases != null && page.Header.Length > 0);
             Assert.Equal(6, page.Cases.Count());
             Assert.True(page.ListCases);
             Assert.Equal("Select a case", page.Header);

@@ -57,11 +57,12 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             Assert.Equal("it", addIn.Settings.GetSettings("CountryCode"));
             Assert.IsAssignableFrom<ICourtesyViewModel>(addIn.Shell.Content);
 
+            // The shell goes back to the start page only after IsNotLogged has changed: the login page is waited for.
             ((ICommand)addIn.Shell.LogoutCommand).Execute(null);
-            await AddIn.Until(() => addIn.Shell.IsNotLogged);
+            await AddIn.Until(() => addIn.Shell.Content is ILoginViewModel);
 
+            Assert.True(addIn.Shell.IsNotLogged);
             Assert.False(addIn.Container.Resolve<ITokenDataStore>().ContainKey("marco@demofirm.it"));
-            Assert.IsAssignableFrom<ILoginViewModel>(addIn.Shell.Content);
         }
     }
 }

@@ -63,7 +63,8 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             ((ICommand)wizard.OkCommand).Execute(null);
 
             // Back on the new-mail page, the mail being written holds the mail built.
-            await AddIn.Until(() => outlook.Body.Contains("1250.50"));
+            // The body is written before the recipients.
+            await AddIn.Until(() => outlook.Body.Contains("1250.50") && outlook.Recipients.Count > 0);
             Assert.Same(newMail, addIn.Shell.Content);
             Assert.Contains("Dear Mr Ferrari", outlook.Body);
             Assert.Contains("within 30 days", outlook.Body);
