@@ -128,8 +128,8 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         }
 
         /// <summary>
-        /// A cancelled call is only logged; an expired session (Unauthorized) signs the user out; any other
-        /// failure, a refused grant (Forbidden) among them, goes to the shell's error banner.
+        /// A cancelled call is only logged; a lost session (any AuthException: a token the server refuses, or one
+        /// that can't be refreshed) signs the user out; any other failure goes to the shell's error banner.
         /// </summary>
         protected virtual void HandleException(Exception ex)
         {
@@ -137,7 +137,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             if (ex is OperationCanceledException)
                 return;
 
-            var status = ex is AuthException auth && auth.ErrorCode == ErrorCode.Unauthorized ? Status.IsOnAuthError
+            var status = ex is AuthException ? Status.IsOnAuthError
                        : ex is InternetConnectionException ? Status.IsNotConnected
                        : Status.IsOnGenericError;
             MessageBroker.Publish<MessageEvent, MessageEVentPayload>(new MessageEVentPayload(ex.Message, ex.StackTrace, status));

@@ -27,6 +27,7 @@ namespace StandInServer
         public const int UnknownAppointmentType = 107;
         public const int UnknownTaskTypeOrState = 108;
         public const int UnknownOwner = 109;
+        public const int MissingGrant = 110;
 
         private readonly Server _server;
         /// <summary>The template wizard in progress per user: template, case and the answers accepted so far.</summary>
@@ -159,7 +160,7 @@ namespace StandInServer
         private static void Require(Request req, string operation)
         {
             if (!req.Session.User.Can(operation))
-                throw new HttpError(403, 403, "The user has no '" + operation + "' grant");
+                throw HttpError.Domain(MissingGrant, "The user has no '" + operation + "' grant");
         }
 
         private CaseRecord CaseOf(int id) => D.Case(id) ?? throw HttpError.Domain(UnknownCase, "Unknown case " + id);

@@ -318,7 +318,7 @@ namespace StandInServer
                            Tenant = "demofirm", Country = "it", Culture = "it-IT", OfficeMemberId = 1, ModuleGrants = allModules.ToList(), ObjectTypeOperationGrants = allOperations.ToList() },
                 new User { Id = 12, UserName = "marco", Password = "marco123", FirstName = "Marco", LastName = "Bianchi", Email = "marco.bianchi@demofirm.it",
                            Tenant = "demofirm", Country = "it", Culture = "en-GB", OfficeMemberId = 2, ModuleGrants = allModules.ToList(), ObjectTypeOperationGrants = allOperations.ToList() },
-                // Restricted: may read cases but not file documents nor create activities (403 on those routes).
+                // Restricted: may read cases but not file documents nor create activities (refused on those routes).
                 new User { Id = 13, UserName = "giulia", Password = "giulia123", FirstName = "Giulia", LastName = "Verdi", Email = "giulia.verdi@demofirm.it",
                            Tenant = "demofirm", Country = "it", Culture = "it-IT", OfficeMemberId = 3, ModuleGrants = new List<string> { "Cases" } },
                 new User { Id = 21, UserName = "john", Password = "john123", FirstName = "John", LastName = "Smith", Email = "john.smith@otherfirm.uk",

@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using System.Windows.Input;
+using TelroVo.Core.Outlook.Model;
 using TelroVo.Kleos.Outlook.Infrastractures;
 using TelroVo.Kleos.Outlook.Infrastractures.ViewModels;
 using TelroVo.Kleos.Outlook.ViewModel;
@@ -63,6 +64,26 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
 
             Assert.True(addIn.Shell.IsNotLogged);
             Assert.False(addIn.Container.Resolve<ITokenDataStore>().ContainKey("marco@demofirm.it"));
+        }
+
+        [Fact]
+        public async Task A_session_that_cannot_be_refreshed_signs_the_user_out()
+        {
+            var addIn = new AddIn();
+            await addIn.SignIn();
+            // The next morning: the access token has expired and the server no longer knows the refresh token.
+            var tokens = addIn.Container.Resolve<ITokenDataStore>();
+            var stored = tokens.GetToken<TokenInfoResult>("marco@demofirm.it");
+            stored.expires_in = 0;
+            stored.refresh_token = "forgotten";
+            tokens.StoreToken(stored, "marco@demofirm.it");
+
+            addIn.Navigation.For<ISearchCasesViewModel>().WithParam(x => x.MailItem, TestMail.Received()).Navigate(NavigationMode.ClearHistory);
+            await AddIn.Until(() => addIn.Shell.Content is ILoginViewModel);
+
+            Assert.True(addIn.Shell.IsNotLogged);
+            Assert.True(addIn.Shell.IsOnError);
+            Assert.Equal("The session has expired. Please sign in again.", addIn.Shell.ErrorMessage);
         }
     }
 }
