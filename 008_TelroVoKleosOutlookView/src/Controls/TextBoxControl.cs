@@ -93,7 +93,9 @@ namespace TelroVo.Kleos.Outlook.View.Controls
 			image.MouseEnterColor = borderFocusBrush;
 			border.BorderBrush = borderFocusBrush;
 
-			if (Text != string.Empty)
+			// The button follows ElaborateUI's rule: whitespace counts as empty, and a read-only or
+			// disabled box never shows it.
+			if (!string.IsNullOrWhiteSpace(Text) && !IsReadOnly && IsEnabled)
 				deleteButton.Visibility = Visibility.Visible;
 			else
 				deleteButton.Visibility = Visibility.Hidden;
@@ -106,7 +108,7 @@ namespace TelroVo.Kleos.Outlook.View.Controls
 			image.MouseEnterColor = Brushes.LightGray;
 			border.BorderBrush = Brushes.LightGray;
 
-			if (Text != string.Empty)
+			if (!string.IsNullOrWhiteSpace(Text) && !IsReadOnly && IsEnabled)
 			{
 				deleteButton.Visibility = Visibility.Visible;
 			}

@@ -109,9 +109,9 @@ namespace TelroVo.Kleos.Outlook.View.Controls
             magnifyingGlass.Visibility = Visibility.Hidden;
             searchTextBlock.Visibility = Visibility.Hidden;
 
-            // Exact comparison with the empty string, so whitespace-only text counts as text here
-            // but not in ElaborateUI.
-            if (Text != string.Empty)
+            // The button follows ElaborateUI's rule: whitespace counts as empty, and a read-only or
+            // disabled box never shows it.
+            if (!string.IsNullOrWhiteSpace(Text) && !IsReadOnly && IsEnabled)
                 deleteButton.Visibility = Visibility.Visible;
             else deleteButton.Visibility = Visibility.Hidden;
         }
@@ -121,9 +121,10 @@ namespace TelroVo.Kleos.Outlook.View.Controls
             image.DefaultColor = Brushes.DarkGray;
             image.MouseEnterColor = Brushes.Gray;
 
-            if (Text != string.Empty)
+            if (!string.IsNullOrWhiteSpace(Text))
             {
-                deleteButton.Visibility = Visibility.Visible;
+                // As in ElaborateUI, a read-only or disabled box never shows the button.
+                deleteButton.Visibility = IsReadOnly || IsEnabled == false ? Visibility.Hidden : Visibility.Visible;
                 searchTextBlock.Visibility = Visibility.Hidden;
                 magnifyingGlass.Visibility = Visibility.Hidden;
             }
@@ -164,7 +165,9 @@ namespace TelroVo.Kleos.Outlook.View.Controls
             // Clears the global cursor override set on enter; leaving it set would keep the hand
             // cursor over the whole application.
             Mouse.OverrideCursor = null;
-            image.DefaultColor = (SolidColorBrush)new BrushConverter().ConvertFrom("#4D82B8"); 
+            // Back to the colour the box's focus state gives: blue while focused, dark gray as set on
+            // LostFocus otherwise.
+            image.DefaultColor = IsFocused ? (SolidColorBrush)new BrushConverter().ConvertFrom("#4D82B8") : Brushes.DarkGray;
         }
 
         private void DeleteButton_MouseEnter(object sender, MouseEventArgs e)
