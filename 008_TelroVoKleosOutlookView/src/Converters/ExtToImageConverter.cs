@@ -19,8 +19,9 @@ namespace TelroVo.Kleos.Outlook.View.Converters
             try
             {
                 // Lowercasing first makes the match case-insensitive. Only the text after the last
-                // dot counts, so "notes.txt.pdf" gets the pdf icon.
-                switch (Path.GetExtension(data.ToLower()))
+                // dot counts, so "notes.txt.pdf" gets the pdf icon. A null or non-string value has no
+                // extension and gets the unknown icon.
+                switch (Path.GetExtension(data?.ToLower()))
                 {
                     case ".xml":
                     case ".html":

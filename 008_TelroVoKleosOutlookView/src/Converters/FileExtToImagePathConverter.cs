@@ -13,7 +13,7 @@ namespace TelroVo.Kleos.Outlook.View.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return GetIconFromAttachment((string)value);
+            return GetIconFromAttachment(value as string);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

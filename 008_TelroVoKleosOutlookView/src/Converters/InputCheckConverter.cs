@@ -10,8 +10,8 @@ namespace TelroVo.Kleos.Outlook.View.Converters
             bool result = false;
 
             // Only "Y", in any case and with surrounding spaces ignored, gives true; any other
-            // text gives false.
-            if (value.ToString().Trim().ToUpper() == "Y")
+            // text, or no value, gives false.
+            if (value?.ToString().Trim().ToUpper() == "Y")
                 result = true;
 
             return result;
