@@ -30,13 +30,13 @@ namespace TelroVo.Kleos.Outlook.View
             Log.Verbose("Load {0}", templateRequest.InputType);
             if ((container is ContentPresenter fe))
             {
-                // Text and Amount requests get their default answer on every selection, replacing
-                // any earlier one.
-                if (templateRequest.InputType == Core.Outlook.Model.InputType.Text)
+                // Text and Amount requests with no answer yet get their default answer; an answer
+                // already given is kept when the request is shown again.
+                if (templateRequest.InputType == Core.Outlook.Model.InputType.Text && string.IsNullOrEmpty(templateRequest.Answer))
                 {
                     templateRequest.Answer = "N";
                 }
-                else if (templateRequest.InputType == Core.Outlook.Model.InputType.Amount)
+                else if (templateRequest.InputType == Core.Outlook.Model.InputType.Amount && string.IsNullOrEmpty(templateRequest.Answer))
                 {
                     templateRequest.Answer = "0.0";
                 }
