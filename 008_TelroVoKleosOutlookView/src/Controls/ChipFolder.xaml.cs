@@ -25,7 +25,15 @@ namespace TelroVo.Kleos.Outlook.View.Controls
         /// The empty-string default gives a blank label when no name is set.
         /// </summary>
         public static readonly DependencyProperty NameFolderProperty = DependencyProperty.Register("NameFolder", typeof(string), typeof(ChipFolder),
-                                            new PropertyMetadata(string.Empty));
+                                            new PropertyMetadata(string.Empty, OnNameFolderChanged));
+
+        private static void OnNameFolderChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
+        {
+            var chip = (ChipFolder)obj;
+            // Null until the template is applied; OnApplyTemplate shows the name then.
+            if (chip._folderName != null)
+                chip._folderName.Text = (string)e.NewValue;
+        }
 
         static ChipFolder()
         {
@@ -41,8 +49,8 @@ namespace TelroVo.Kleos.Outlook.View.Controls
             _folderName = (TextBlock)GetTemplateChild("FolderName");
 
             _buttonExit.Click += OnClickExit;
-            // Copied once when the template is applied; later changes to NameFolder do not update
-            // the label.
+            // Shows the name set before the template was applied; later changes reach the label
+            // through OnNameFolderChanged.
             _folderName.Text = NameFolder;
         }
 

@@ -18,7 +18,16 @@ namespace TelroVo.Kleos.Outlook.View.Controls
             DependencyProperty.Register("PasswordText",
                 typeof(string),
                 typeof(PasswordControl),
-                new FrameworkPropertyMetadata("", FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+                new FrameworkPropertyMetadata("", FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnPasswordTextChanged));
+
+        private static void OnPasswordTextChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
+        {
+            var passwordControl = (PasswordControl)sender;
+            // Null until the template is applied; skipped when the box already holds the password,
+            // as it does while the user types.
+            if (passwordControl._passwordBox != null && passwordControl._passwordBox.Password != (string)e.NewValue)
+                passwordControl._passwordBox.Password = (string)e.NewValue;
+        }
 
         static PasswordControl()
         {

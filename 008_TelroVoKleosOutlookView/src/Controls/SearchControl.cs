@@ -30,7 +30,16 @@ namespace TelroVo.Kleos.Outlook.View.Controls
             DependencyProperty.Register("TextSearch", typeof(string),
                  typeof(SearchControl),
                  new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
-                 null, null));
+                 OnTextSearchChanged, null));
+
+        private static void OnTextSearchChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
+        {
+            var searchControl = (SearchControl)sender;
+            // Null until the template is applied; skipped when the box already holds the text,
+            // as it does while the user types.
+            if (searchControl._textBoxEX != null && searchControl._textBoxEX.Text != (string)e.NewValue)
+                searchControl._textBoxEX.Text = (string)e.NewValue;
+        }
 
         public static readonly DependencyProperty WatermarkTextProperty =
             DependencyProperty.Register("WatermarkText", typeof(string),
@@ -120,8 +129,8 @@ namespace TelroVo.Kleos.Outlook.View.Controls
             base.OnApplyTemplate();
 
             _textBoxEX = (TextBoxEX)GetTemplateChild("SearchTextBox");
-            // Copies the initial search text once; later changes to TextSearch are not pushed back
-            // into the box.
+            // Copies the initial search text; later changes to TextSearch reach the box through
+            // OnTextSearchChanged.
             _textBoxEX.Text = TextSearch;
             _filterButton = (Button)GetTemplateChild("FilterButton");
             _folderButton = (Button)GetTemplateChild("FolderButton");
