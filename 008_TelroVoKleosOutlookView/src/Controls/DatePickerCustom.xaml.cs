@@ -16,8 +16,8 @@ namespace TelroVo.Kleos.Outlook.View.Controls
 
 
         /// <summary>
-        /// The default DateTime.Now is taken once when the property is registered, not per
-        /// instance.
+        /// The registered default is taken once when the property is registered; each picker sets
+        /// today's date in its constructor.
         /// </summary>
         public static readonly DependencyProperty SelectedDateProperty = DependencyProperty.Register("SelectedDate",
             typeof(DateTime),
@@ -34,6 +34,11 @@ namespace TelroVo.Kleos.Outlook.View.Controls
         static DatePickerCustom()
         {
             DefaultStyleKeyProperty.OverrideMetadata(typeof(DatePickerCustom), new FrameworkPropertyMetadata(typeof(DatePickerCustom)));
+        }
+
+        public DatePickerCustom()
+        {
+            SelectedDate = DateTime.Now;
         }
 
         public override void OnApplyTemplate()

@@ -122,6 +122,9 @@ namespace TelroVo.Kleos.Outlook.View.Controls
 			// nothing; a part of another type makes the cast throw.
 			tbHeader = (TextBlock)GetTemplateChild(PART_HEADER);
 			tbDescr = (TextBlock)GetTemplateChild(PART_DESCR);
+			// Header and Description set before the parts existed, or left empty, take effect now.
+			ManageHeaderVisibility(Header);
+			ManageDescriptionVisibility(Description);
 		}
 		#endregion ===== OnApplyTemplate =====
 	}

@@ -105,8 +105,8 @@ namespace TelroVo.Kleos.Outlook.View.Controls
         public bool ListBoxHasItems => _listBoxHasItems;
 
         /// <summary>
-        /// The flag is set only by this CLR setter; bindings and styles call SetValue directly and
-        /// leave it false.
+        /// After the template is applied the flag is set only by this CLR setter; bindings and
+        /// styles call SetValue directly and leave it as it was.
         /// </summary>
         public IEnumerable<FilterItem> FilterDataSource
         {
@@ -144,9 +144,8 @@ namespace TelroVo.Kleos.Outlook.View.Controls
             _folderButton.Click += OnClick;
             _popUp.MouseWheel += MouseWheelEvent;
 
-            // Reset on every template application, so a data source set before the template was
-            // applied reads as no items.
-            _listBoxHasItems = false;
+            // A data source set before the template was applied still counts as items.
+            _listBoxHasItems = FilterDataSource != null;
 
             // With no filter button the text box spans its column too, filling the gap.
             if (VisibilityButton == Visibility.Hidden || VisibilityButton == Visibility.Collapsed)
