@@ -40,7 +40,7 @@ namespace TelroVo.Kleos.Outlook.Infrastractures.WPF
                             }
                         }
                     }
-                    else
+                    if (_bag == null)
                     {
                         _bag = new Dictionary<string, string>();
                     }
@@ -58,18 +58,20 @@ namespace TelroVo.Kleos.Outlook.Infrastractures.WPF
             try
             {
                 EncryptData rc = new EncryptData(keyForEncrypt);
-              
-                if (_bag == null)
+                lock (statePersisterLock)
                 {
-                    LoadBag();
-                }
+                    if (_bag == null)
+                    {
+                        LoadBag();
+                    }
 
-                if (_bag.ContainsKey(key))
-                {
-                    return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(rc.DecryptStringFromBytes(_bag[key]));
+                    if (_bag.ContainsKey(key))
+                    {
+                        return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(rc.DecryptStringFromBytes(_bag[key]));
+                    }
+                    else
+                        return default(T);
                 }
-                else
-                    return default(T);
             }
             catch
             {
@@ -117,16 +119,20 @@ namespace TelroVo.Kleos.Outlook.Infrastractures.WPF
                 {
                     File.Delete(filePath);
                 }
+                _bag = new Dictionary<string, string>();
             }
         }
 
         public bool ContainKey(string key)
         {
-            if (_bag == null)
+            lock (statePersisterLock)
             {
-                LoadBag();
+                if (_bag == null)
+                {
+                    LoadBag();
+                }
+                return _bag.ContainsKey(key);
             }
-            return _bag.ContainsKey(key);
         }
 
         public void Delete(string key)

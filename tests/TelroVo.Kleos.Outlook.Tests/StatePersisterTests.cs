@@ -28,6 +28,16 @@ namespace TelroVo.Kleos.Outlook.Tests
         }
 
         [Fact]
+        public void A_token_is_saved_over_an_empty_state_file()
+        {
+            File.WriteAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "StatePersister.json"), "");
+            var store = new TokenDataStore(new StatePersister());
+            Assert.False(store.ContainKey("ann@firm.it"));
+            store.StoreToken("token", "ann@firm.it");
+            Assert.Equal("token", new TokenDataStore(new StatePersister()).GetToken<string>("ann@firm.it"));
+        }
+
+        [Fact]
         public void Support_keys_share_one_entry()
         {
             var store = new TokenDataStore(new StatePersister());
