@@ -59,9 +59,9 @@ namespace TelroVo.Kleos.Outlook.Infrastractures
                                     isGranted = false;
                                     break;
                             }
-                            // Object-type grants are compared exactly as stored, against the
-                            // lowercased path.
-                            isGranted = permission.ObjectTypeOperationGrants.Any(p => p == authorization);
+                            // Object-type grants are lowercased before comparing, so the check
+                            // ignores case.
+                            isGranted = permission.ObjectTypeOperationGrants.Any(p => p.ToLower() == authorization);
                             break;
 
                         case 3:

@@ -11,7 +11,7 @@ namespace TelroVo.Kleos.Outlook.Tests
         private readonly WKPermission _permission = new WKPermission
         {
             ModuleGrants = new[] { "Documents" },
-            ObjectTypeOperationGrants = new[] { "timesheet", "task/create" }
+            ObjectTypeOperationGrants = new[] { "timesheet", "task/create", "Calendar/New" }
         };
 
         [Fact]
@@ -29,6 +29,7 @@ namespace TelroVo.Kleos.Outlook.Tests
             Assert.True(_checker.CheckObjectTypeGrant("TimeSheet", _permission));
             Assert.True(_checker.CheckOperationGrant("Task", "Create", _permission));
             Assert.False(_checker.CheckOperationGrant("Task", "Delete", _permission));
+            Assert.True(_checker.CheckOperationGrant("Calendar", "New", _permission));
         }
 
         [Fact]
