@@ -11,7 +11,7 @@ namespace TelroVo.Kleos.Outlook.Infrastractures.WPF
 
         public static void Watch()
         {
-            Dispatcher.CurrentDispatcher.UnhandledExceptionFilter += CurrentDispatcher_UnhandledExceptionFilter;
+            Dispatcher.CurrentDispatcher.UnhandledException += CurrentDispatcher_UnhandledException;
             TaskScheduler.UnobservedTaskException += TaskScheduler_UnobservedTaskException;
             System.Windows.Forms.Application.ThreadException += Application_ThreadException;
             AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
@@ -19,7 +19,7 @@ namespace TelroVo.Kleos.Outlook.Infrastractures.WPF
 
         public static void UnWatch()
         {
-            Dispatcher.CurrentDispatcher.UnhandledExceptionFilter -= CurrentDispatcher_UnhandledExceptionFilter;
+            Dispatcher.CurrentDispatcher.UnhandledException -= CurrentDispatcher_UnhandledException;
             TaskScheduler.UnobservedTaskException -= TaskScheduler_UnobservedTaskException;
             System.Windows.Forms.Application.ThreadException -= Application_ThreadException;
             AppDomain.CurrentDomain.UnhandledException -= CurrentDomain_UnhandledException;
@@ -46,14 +46,14 @@ namespace TelroVo.Kleos.Outlook.Infrastractures.WPF
             }
         }
 
-        private static void CurrentDispatcher_UnhandledExceptionFilter(object sender, DispatcherUnhandledExceptionFilterEventArgs e)
+        private static void CurrentDispatcher_UnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
             if (GlobalExceptionCaught != null)
             {
                 var ea = new GlobalExceptionWatcherCaughtEventArgs(e.Exception, false);
                 GlobalExceptionCaught(sender, ea);
                 if (ea.TrySuppress)
-                    e.RequestCatch = false;
+                    e.Handled = true;
             }
         }
 
