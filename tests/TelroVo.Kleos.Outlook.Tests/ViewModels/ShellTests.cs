@@ -67,6 +67,21 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
         }
 
         [Fact]
+        public void Clearing_the_history_keeps_only_its_first_page()
+        {
+            var addIn = new AddIn();
+            var first = addIn.Navigation.Current;
+            for (var i = 0; i < 2; i++)
+            {
+                addIn.Navigation.For<ISelectionCountryViewModel>().Navigate();
+                addIn.Navigation.For<ILoginViewModel>().Navigate();
+            }
+            addIn.Navigation.Clear();
+            Assert.False(addIn.Navigation.CanGoBack);
+            Assert.Same(first, addIn.Navigation.Current);
+        }
+
+        [Fact]
         public async Task A_session_that_cannot_be_refreshed_signs_the_user_out()
         {
             var addIn = new AddIn();
