@@ -10,6 +10,7 @@ using System.Linq;
 using System.Net.Mail;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using System.Threading;
 using TelroVo.Core.Outlook.Model;
 
 namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
@@ -949,6 +950,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
             object hasBackgroundSave = true;
             object doNotPrintBlankPages = false;
             FileSystemWatcher watcher = new FileSystemWatcher();
+            int attached = 0;
             Microsoft.Office.Interop.Word.Application wordApp = null;
             Microsoft.Office.Interop.Word.Document doc = null;
             bool hadPrintException = false;
@@ -966,13 +968,17 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                 {
                     if (System.IO.File.Exists(e.FullPath) && e.FullPath.Equals(pathPdf) && new System.IO.FileInfo(e.FullPath).Length != 0)
                     {
+                        // Changed fires on pool threads, possibly together, for each piece the printer
+                        // writes: the first match alone disposes the watcher, waits until the printer
+                        // has closed the PDF and attaches it on Outlook's thread.
+                        if (Interlocked.Exchange(ref attached, 1) != 0)
+                            return;
 
                         Log.Verbose($"Event {e.ChangeType} file {pathAttachment}");
-                        // Raising events is turned off on the first match, so one PDF is attached
-                        // only once even if Changed fires several times while the file is written.
-                        watcher.EnableRaisingEvents = false;
-                        watcher = null;
-                        mail.AddAttachment(pathAttachment);
+                        watcher.Dispose();
+                        while (!IsWritten(pathPdf))
+                            Thread.Sleep(100);
+                        Globals.ThisAddIn.TheWindowsFormsSynchronizationContext.Post(_ => mail.AddAttachment(pathAttachment), null);
                     }
                     else
                     {
@@ -1035,9 +1041,24 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                 //Se il componente di conversione non ha generato l'attachment, evitiamo di effettuare l'unsubscribe perchè sarebbero presenti diversi attachment che avrebbero 
                 //otenuto un id univoco.
                 if (hadPrintException) { 
-                    watcher.EnableRaisingEvents = false;
-                    watcher = null;
+                    watcher.Dispose();
                 }
+            }
+        }
+
+        /// <summary>
+        /// True once no one writes the file any more (or it is gone): it opens for exclusive use.
+        /// </summary>
+        private static bool IsWritten(string path)
+        {
+            try
+            {
+                using (File.Open(path, FileMode.Open, FileAccess.Read, FileShare.None))
+                    return true;
+            }
+            catch (IOException)
+            {
+                return !File.Exists(path);
             }
         }
 
