@@ -1,4 +1,5 @@
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Office.Interop.Outlook;
@@ -38,6 +39,25 @@ namespace TelroVo.Kleos.Outlook.Tests.AddIn
                 Assert.Contains(mail, host.SentItems.Items.OfType<MailItem>());
                 Assert.Equal("Filed in Kleos", mail.Categories);
                 Assert.Contains("Offer 1001", File.ReadAllText(savedCopy));
+                Assert.Empty(host.AddIn.MailInSending);
+            }
+        }
+
+        /// <summary>A send that fails reaches the page, and no filing is left waiting for a copy that never comes.</summary>
+        [Fact]
+        public async Task ASendThatFailsIsReportedAndLeavesNothingPending()
+        {
+            using (var host = new OutlookHost())
+            {
+                await host.Start();
+                var mail = (MailItem)host.Outlook.CreateItem(OlItemType.olMailItem);
+                mail.Subject = "No recipient";
+
+                await Assert.ThrowsAsync<COMException>(() => host.Run(() =>
+                {
+                    var info = new MailHelper(mail).GetMailInfo(new RecipientInfo { Email = "anna@demofirm.it", Type = RecipientTypeInfo.FROM }, null, null, null, null);
+                    info.MailItemWrappedInfo.SendMail(info, sent => Task.FromResult(true), null);
+                }));
                 Assert.Empty(host.AddIn.MailInSending);
             }
         }

@@ -391,13 +391,13 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
         }
         public static void SendMail(this Microsoft.Office.Interop.Outlook.MailItem mail, MailItemInfo info, Func<MailItemInfo, System.Threading.Tasks.Task<bool>> onMailSent, Action sendAction)
         {
+            string id = Guid.NewGuid().ToString();
             try
             {
                 //Qui ci occupiamo dell'assegnazione del Thread id nascosto all'interno dell'email in caso di risposta e forward
                 mail.GetThreadId(isSet: true);
                 info.Body = mail.Body;//necessario in quanto ci potrebbe essere un id generatosi da uno già esistente e questo va considerato nelle operazioni successive
                                       //Impostiamo un id, per associare con maggiore sicurezza l'invio dello smtp e l'evento aggiunto in background all'elemento MailInfo
-                string id = Guid.NewGuid().ToString();
                 Microsoft.Office.Interop.Outlook.PropertyAccessor propertyAccessor = null;
                 try
                 {
@@ -431,10 +431,15 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
             catch (System.Runtime.InteropServices.COMException ex)
             {
                 Log.Error($"Error send mail {ex.Message} {ex.StackTrace}");
+                // Not sent: no copy will come to file, and the caller learns of the failure.
+                Globals.ThisAddIn.MailInSending.Remove(id);
+                throw;
             }
             catch (Exception ex)
             {
                 Log.Error($"Error send mail {ex.Message} {ex.StackTrace}");
+                Globals.ThisAddIn.MailInSending.Remove(id);
+                throw;
             }
         }
 
