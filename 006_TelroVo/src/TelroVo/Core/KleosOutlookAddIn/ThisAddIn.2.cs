@@ -59,14 +59,15 @@ namespace TelroVo.Core.KleosOutlookAddIn
                 {
                     MailHelper mailHelper = new MailHelper((Inspector.CurrentItem as Microsoft.Office.Interop.Outlook.MailItem));
                     MailItemInfo Info = mailHelper.GetMailInfo(await GetCurrentUserInfo(), twi => ActionAfterSendMail(twi), null, show => showHideItem(show), (body, costante) => OpenNewPreparedEmail(body, costante));
-                    // The inspector's pane, hidden, with the mail its shell starts from (found again below by caption).
+                    // The inspector's pane, hidden, with the mail its shell starts from (found again below: the last
+                    // pane added for a window with this caption, as two mail windows can share a caption).
                     CustomTaskPanes.Add(new TaskPaneWpfControlHost(() => outlookAddinApplication, () => settingsService, Info, Settings.Default.IsKleosAddinEnabled), "Kleos", Inspector);
                     while (CustomTaskPanes.Count == 0)
                     {
                         await Task.Delay(10);
                     }
                     var taskPanes = CustomTaskPanes.ToList();
-                    CustomTaskPane customtask = taskPanes.Single(s => !s.Visible && (s.Window as Inspector)?.Caption == Inspector.Caption);
+                    CustomTaskPane customtask = taskPanes.Last(s => !s.Visible && (s.Window as Inspector)?.Caption == Inspector.Caption);
 
                     wrappedWindow.TaskPane = customtask;
                     if (customtask != null && !Settings.Default.IsKleosAddinEnabled)
