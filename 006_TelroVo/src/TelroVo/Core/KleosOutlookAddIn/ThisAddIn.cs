@@ -152,13 +152,13 @@ namespace TelroVo.Core.KleosOutlookAddIn
             {
                 NameSpace olNs = Application.GetNamespace("MAPI");
                 Stores stores = olNs.Stores;
-                Folder rootFolder = null;
-                Folders subFolders = null;
-                PropertyAccessor pa = null;
                 // Outlook COM collections are 1-based, so the loop runs from 1 to Count inclusive.
                 for (var i = 1; i <= stores.Count; i++)
                 {
                     Store oStore = null;
+                    Folder rootFolder = null;
+                    Folders subFolders = null;
+                    PropertyAccessor pa = null;
                     try
                     {
                         oStore = stores[i];
