@@ -204,6 +204,7 @@ namespace TelroVo.Kleos.Outlook.View.UserControls
                 return;
 
             var path = e.NewValue as string;
+            var hadSource = image.Source != null;
 
             if (string.IsNullOrEmpty(path))
             {
@@ -230,9 +231,10 @@ namespace TelroVo.Kleos.Outlook.View.UserControls
                     image.Source = LoadFromPath(path);
                 }
 
-                // A freshly loaded Source carries no disabled style, so the style is applied again
-                // if the control is already disabled.
-                if (!image.IsEnabled)
+                // A freshly loaded Source carries no grey style, so the style is applied again if the
+                // control is already disabled. A ghost is the control's own opacity and stays, unless
+                // there was no Source to ghost yet.
+                if (!image.IsEnabled && (!hadSource || image.DisabledMode != ImageDisabledModeEnum.Ghosted))
                 {
                     ApplyDisabledEffect(image, image.IsEnabled);
                 }
@@ -365,12 +367,15 @@ namespace TelroVo.Kleos.Outlook.View.UserControls
         /// </summary>
         private void OverrideImageBrush(DrawingImage image, Brush brush)
         {
-            if (_originalImage != null)
-                _originalImage = image;
+            // A newly loaded image is kept unpainted; a null brush gives the shown image back its
+            // own colours.
+            if (image != Source)
+                _originalImage = image?.Clone();
 
             if (brush == null)
             {
-                image = _originalImage;
+                if (image != null && image == Source && _originalImage != null)
+                    Source = _originalImage.Clone();
             }
             else if (image != null && brush != null)
             {
