@@ -419,11 +419,13 @@ namespace TelroVo.Core.KleosOutlookAddIn
 
                                 Log.Verbose($"Mail with threadId {threadId} is sent");
 
-                                var sentInfo = MailInSending
-                                        .FirstOrDefault(x => x.Value.Item2.ThreadID == threadId && x.Value.Item2.Subject == mailItem.Subject).Value;
-                                if (sentInfo != null)
+                                var sent = MailInSending
+                                        .FirstOrDefault(x => x.Value.Item2.ThreadID == threadId && x.Value.Item2.Subject == mailItem.Subject);
+                                if (sent.Value != null)
                                 {
-                                    await ManageSentMail((MailItem)item, threadId, sentInfo, Info);
+                                    // Removed as on the first path, so a later mail of the thread does not match it again.
+                                    MailInSending.Remove(sent.Key);
+                                    await ManageSentMail((MailItem)item, threadId, sent.Value, Info);
                                 }
 
                             }
@@ -452,7 +454,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
 
         /// <summary>
         /// Fills the pending entry from the sent mail, saves the mail to disk, and runs its
-        /// callback. A true result categorises the mail. This path does not remove the entry from
+        /// callback. A true result categorises the mail. The caller has removed the entry from
         /// MailInSending.
         /// </summary>
         private async Task ManageSentMail(MailItem mailItem, string threadId, Tuple<Func<MailItemInfo, Task<bool>>, MailItemInfo> sentInfo, MailItemInfo info)
@@ -1532,11 +1534,15 @@ namespace TelroVo.Core.KleosOutlookAddIn
                     if (viewModel != null)
                     {
                         viewModel.CheckToken();
+                        outlookAddinApplication.UntrackShellViewModel(viewModel);
                     }
                 }
+
+                this.CustomTaskPanes.Remove(oe.TaskPane);
             }
 
             oe.Close -= WrappedWindow_Close;
+            oe.InvalidateControl -= WrappedWindow_InvalidateControl;
             _activeWindows.Remove(oe);
         }
 

@@ -519,8 +519,10 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
 
         public static string CatalogueMail(this Microsoft.Office.Interop.Outlook.MailItem mail, string categoryName)
         {
+            string categories = null;
             try
             {
+                categories = mail.Categories;
                 // A missing category is created in blue before use. New categories are put first
                 // in the ';'-separated list.
                 if (mail.Application.Session.Categories[categoryName] == null)
@@ -529,16 +531,16 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                 }
                 if (mail.Categories == null)
                     mail.Categories = categoryName;
-                else if (!mail.Categories.Contains(categoryName))
+                else if (!mail.Categories.Split(';', ',').Select(c => c.Trim()).Contains(categoryName))
                     mail.Categories = categoryName + ";" + mail.Categories;
                 mail.Save();
             }
             catch (Exception ex)
             {
                 Log.Error("Error setting email category " + ex.Message);
-                // On failure all categories are cleared, not only this one.
-                if (mail.Categories != null && mail.Categories.Contains(categoryName))
-                    mail.Categories = string.Empty;
+                // On failure the mail's categories are put back as they were, without this one.
+                if (mail.Categories != categories)
+                    mail.Categories = categories;
             }
 
             return categoryName;
@@ -635,9 +637,10 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
             if (htmlWithCidIdentifiers == null)
                 return null;
 
+            string tmpPath = null;
             try
             {
-                var tmpPath = Path.Combine(TempManager.GetEmailTempFolder(), "tmpAddinAttachments" + Guid.NewGuid().ToString());
+                tmpPath = Path.Combine(TempManager.GetEmailTempFolder(), "tmpAddinAttachments" + Guid.NewGuid().ToString());
                 Directory.CreateDirectory(tmpPath);
 
                 var doc = new HtmlAgilityPack::HtmlAgilityPack.HtmlDocument();
@@ -689,12 +692,11 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                                             }
                                             catch (Exception ex)
                                             {
-                                                if (Directory.Exists(tmpPath))
-                                                    Directory.Delete(tmpPath, true);
+                                                // The image keeps its cid source; the other images
+                                                // and the body are still converted.
+                                                Log.Error($"Error in GetBodyHtmlWithBase64: saving image {cid} {ex}");
+                                                continue;
                                             }
-                                            // If saving the attachment failed, imageBytes is still
-                                            // null, Convert.ToBase64String throws, and the outer
-                                            // catch returns an empty string.
                                             var base64ImageRepresentation = Convert.ToBase64String(imageBytes);
                                             // Every matched image is labelled as PNG, whatever its
                                             // real format.
@@ -743,6 +745,13 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
             {
                 Log.Verbose($"Error in GetBodyHtmlWithBase64: {ex.Message}");
                 Log.Verbose($"Error in GetBodyHtmlWithBase64: {ex.StackTrace}");
+                // The temporary folder, with the saved MSG, is cleared on failure too.
+                try
+                {
+                    if (tmpPath != null && Directory.Exists(tmpPath))
+                        Directory.Delete(tmpPath, true);
+                }
+                catch { }
                 // On any failure the caller gets an empty string, not null. Null is returned only
                 // when the input HTML is null.
                 return String.Empty;
@@ -774,7 +783,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                 .Attachments
                 .Add(
                     dirTemp,
-                    Microsoft.Office.Interop.Outlook.OlAttachmentType.olEmbeddeditem,
+                    Microsoft.Office.Interop.Outlook.OlAttachmentType.olByValue,
                     Missing.Value,
                     Missing.Value
                 );
@@ -836,9 +845,8 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                 switch (field)
                 {
                     case OutlookField.From:
-                        // The sender is reported with type BCC. SendUsingAccount must be set, or
-                        // this throws.
-                        return new RecipientInfo { Email = mail.SendUsingAccount.SmtpAddress, Name = mail.SenderName, Type = RecipientTypeInfo.BCC };
+                        // SendUsingAccount must be set, or this throws.
+                        return new RecipientInfo { Email = mail.SendUsingAccount.SmtpAddress, Name = mail.SenderName, Type = RecipientTypeInfo.FROM };
                     case OutlookField.To:
                         return mail.Recipients.GetInfo((int)Microsoft.Office.Interop.Outlook.OlMailRecipientType.olTo, mail);
                     case OutlookField.BCC:
