@@ -10,6 +10,7 @@ using System.Linq;
 using System.Net.Mail;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using System.Threading;
 using TelroVo.Core.Outlook.Model;
 
 namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
@@ -390,13 +391,13 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
         }
         public static void SendMail(this Microsoft.Office.Interop.Outlook.MailItem mail, MailItemInfo info, Func<MailItemInfo, System.Threading.Tasks.Task<bool>> onMailSent, Action sendAction)
         {
+            string id = Guid.NewGuid().ToString();
             try
             {
                 //Qui ci occupiamo dell'assegnazione del Thread id nascosto all'interno dell'email in caso di risposta e forward
                 mail.GetThreadId(isSet: true);
                 info.Body = mail.Body;//necessario in quanto ci potrebbe essere un id generatosi da uno già esistente e questo va considerato nelle operazioni successive
                                       //Impostiamo un id, per associare con maggiore sicurezza l'invio dello smtp e l'evento aggiunto in background all'elemento MailInfo
-                string id = Guid.NewGuid().ToString();
                 Microsoft.Office.Interop.Outlook.PropertyAccessor propertyAccessor = null;
                 try
                 {
@@ -430,10 +431,15 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
             catch (System.Runtime.InteropServices.COMException ex)
             {
                 Log.Error($"Error send mail {ex.Message} {ex.StackTrace}");
+                // Not sent: no copy will come to file, and the caller learns of the failure.
+                Globals.ThisAddIn.MailInSending.Remove(id);
+                throw;
             }
             catch (Exception ex)
             {
                 Log.Error($"Error send mail {ex.Message} {ex.StackTrace}");
+                Globals.ThisAddIn.MailInSending.Remove(id);
+                throw;
             }
         }
 
@@ -513,8 +519,10 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
 
         public static string CatalogueMail(this Microsoft.Office.Interop.Outlook.MailItem mail, string categoryName)
         {
+            string categories = null;
             try
             {
+                categories = mail.Categories;
                 // A missing category is created in blue before use. New categories are put first
                 // in the ';'-separated list.
                 if (mail.Application.Session.Categories[categoryName] == null)
@@ -523,16 +531,16 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                 }
                 if (mail.Categories == null)
                     mail.Categories = categoryName;
-                else if (!mail.Categories.Contains(categoryName))
+                else if (!mail.Categories.Split(';', ',').Select(c => c.Trim()).Contains(categoryName))
                     mail.Categories = categoryName + ";" + mail.Categories;
                 mail.Save();
             }
             catch (Exception ex)
             {
                 Log.Error("Error setting email category " + ex.Message);
-                // On failure all categories are cleared, not only this one.
-                if (mail.Categories != null && mail.Categories.Contains(categoryName))
-                    mail.Categories = string.Empty;
+                // On failure the mail's categories are put back as they were, without this one.
+                if (mail.Categories != categories)
+                    mail.Categories = categories;
             }
 
             return categoryName;
@@ -629,9 +637,10 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
             if (htmlWithCidIdentifiers == null)
                 return null;
 
+            string tmpPath = null;
             try
             {
-                var tmpPath = Path.Combine(TempManager.GetEmailTempFolder(), "tmpAddinAttachments" + Guid.NewGuid().ToString());
+                tmpPath = Path.Combine(TempManager.GetEmailTempFolder(), "tmpAddinAttachments" + Guid.NewGuid().ToString());
                 Directory.CreateDirectory(tmpPath);
 
                 var doc = new HtmlAgilityPack::HtmlAgilityPack.HtmlDocument();
@@ -683,12 +692,11 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                                             }
                                             catch (Exception ex)
                                             {
-                                                if (Directory.Exists(tmpPath))
-                                                    Directory.Delete(tmpPath, true);
+                                                // The image keeps its cid source; the other images
+                                                // and the body are still converted.
+                                                Log.Error($"Error in GetBodyHtmlWithBase64: saving image {cid} {ex}");
+                                                continue;
                                             }
-                                            // If saving the attachment failed, imageBytes is still
-                                            // null, Convert.ToBase64String throws, and the outer
-                                            // catch returns an empty string.
                                             var base64ImageRepresentation = Convert.ToBase64String(imageBytes);
                                             // Every matched image is labelled as PNG, whatever its
                                             // real format.
@@ -737,6 +745,13 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
             {
                 Log.Verbose($"Error in GetBodyHtmlWithBase64: {ex.Message}");
                 Log.Verbose($"Error in GetBodyHtmlWithBase64: {ex.StackTrace}");
+                // The temporary folder, with the saved MSG, is cleared on failure too.
+                try
+                {
+                    if (tmpPath != null && Directory.Exists(tmpPath))
+                        Directory.Delete(tmpPath, true);
+                }
+                catch { }
                 // On any failure the caller gets an empty string, not null. Null is returned only
                 // when the input HTML is null.
                 return String.Empty;
@@ -768,7 +783,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                 .Attachments
                 .Add(
                     dirTemp,
-                    Microsoft.Office.Interop.Outlook.OlAttachmentType.olEmbeddeditem,
+                    Microsoft.Office.Interop.Outlook.OlAttachmentType.olByValue,
                     Missing.Value,
                     Missing.Value
                 );
@@ -830,9 +845,8 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                 switch (field)
                 {
                     case OutlookField.From:
-                        // The sender is reported with type BCC. SendUsingAccount must be set, or
-                        // this throws.
-                        return new RecipientInfo { Email = mail.SendUsingAccount.SmtpAddress, Name = mail.SenderName, Type = RecipientTypeInfo.BCC };
+                        // SendUsingAccount must be set, or this throws.
+                        return new RecipientInfo { Email = mail.SendUsingAccount.SmtpAddress, Name = mail.SenderName, Type = RecipientTypeInfo.FROM };
                     case OutlookField.To:
                         return mail.Recipients.GetInfo((int)Microsoft.Office.Interop.Outlook.OlMailRecipientType.olTo, mail);
                     case OutlookField.BCC:
@@ -949,6 +963,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
             object hasBackgroundSave = true;
             object doNotPrintBlankPages = false;
             FileSystemWatcher watcher = new FileSystemWatcher();
+            int attached = 0;
             Microsoft.Office.Interop.Word.Application wordApp = null;
             Microsoft.Office.Interop.Word.Document doc = null;
             bool hadPrintException = false;
@@ -966,13 +981,17 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                 {
                     if (System.IO.File.Exists(e.FullPath) && e.FullPath.Equals(pathPdf) && new System.IO.FileInfo(e.FullPath).Length != 0)
                     {
+                        // Changed fires on pool threads, possibly together, for each piece the printer
+                        // writes: the first match alone disposes the watcher, waits until the printer
+                        // has closed the PDF and attaches it on Outlook's thread.
+                        if (Interlocked.Exchange(ref attached, 1) != 0)
+                            return;
 
                         Log.Verbose($"Event {e.ChangeType} file {pathAttachment}");
-                        // Raising events is turned off on the first match, so one PDF is attached
-                        // only once even if Changed fires several times while the file is written.
-                        watcher.EnableRaisingEvents = false;
-                        watcher = null;
-                        mail.AddAttachment(pathAttachment);
+                        watcher.Dispose();
+                        while (!IsWritten(pathPdf))
+                            Thread.Sleep(100);
+                        Globals.ThisAddIn.TheWindowsFormsSynchronizationContext.Post(_ => mail.AddAttachment(pathAttachment), null);
                     }
                     else
                     {
@@ -1035,9 +1054,24 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                 //Se il componente di conversione non ha generato l'attachment, evitiamo di effettuare l'unsubscribe perchè sarebbero presenti diversi attachment che avrebbero 
                 //otenuto un id univoco.
                 if (hadPrintException) { 
-                    watcher.EnableRaisingEvents = false;
-                    watcher = null;
+                    watcher.Dispose();
                 }
+            }
+        }
+
+        /// <summary>
+        /// True once no one writes the file any more (or it is gone): it opens for exclusive use.
+        /// </summary>
+        private static bool IsWritten(string path)
+        {
+            try
+            {
+                using (File.Open(path, FileMode.Open, FileAccess.Read, FileShare.None))
+                    return true;
+            }
+            catch (IOException)
+            {
+                return !File.Exists(path);
             }
         }
 
