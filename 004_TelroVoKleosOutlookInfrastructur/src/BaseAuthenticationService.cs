@@ -42,11 +42,12 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
             // Cache policy is for the user group
             // Retry is for  retrying only service
             MemoryCacheProvider memoryCacheProvider = new MemoryCacheProvider(System.Runtime.Caching.MemoryCache.Default);
-            // The handle predicate throws instead of returning true, so no exception is ever
-            // retried: the converted exception from ManageApiException escapes on the first
-            // failure and the 1, 2 and 3 second waits are never used.
+            // A lost connection or a timeout is tried again after 1, 2 and 3 seconds; any other
+            // failure is converted by ManageApiException and thrown at once.
             var retryPolicy = Policy.Handle<Exception>(ex =>
                 {
+                    if (ex is InternetConnectionException)
+                        return true;
                     throw ManageApiException(ex);
                 })
                 .WaitAndRetryAsync(new[] {
@@ -72,11 +73,11 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
         /// <summary>
         /// Unwraps the envelope. A failed envelope becomes a WKResponseException carrying the
         /// server code, and this happens after the cache policy, so a cached failed envelope keeps
-        /// throwing until its entry is removed.
+        /// throwing until its entry is removed. A policy given in place of the wrap runs the call.
         /// </summary>
-        protected async Task<T> ExecuteResponseAsync<T>(Func<Context, Task<WKResponse<T>>> func, Context context)
+        protected async Task<T> ExecuteResponseAsync<T>(Func<Context, Task<WKResponse<T>>> func, Context context, IAsyncPolicy policy = null)
         {
-            WKResponse<T> response = await _policy.ExecuteAsync(func, context);
+            WKResponse<T> response = await (policy ?? _policy).ExecuteAsync(func, context);
             if (response.IsSuccess)
             {
                 return response.Content;
@@ -161,11 +162,13 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
             {
                 throw new Exception("Not authenticated user");
             }
+            // An upload deletes its file whatever the outcome, so it can't be tried again: only the
+            // outer cache policy runs it, not the retry.
             return await ExecuteResponseAsync<T>(async _ => 
                                         await BaseProvider.PostFileAsync<WKResponse<T>, TMetaData>(
                                             AuthenticationHelper.GetBaseClient(await _restUriEnvironment.AuthenticationBaseUri(wkContext, token), _statePersister, token),
                                             $"{await _restUriEnvironment.RestBaseUri(wkContext, token)}/{relativeUri}", filename, metaData, token, MaxStreamLength, AuthenticationHelper.GetHeadersContext(headers, wkContext)),
-                                            new Context(relativeUri, new Dictionary<string, object>() { { "user", wkContext.UserName } }));
+                                            new Context(relativeUri, new Dictionary<string, object>() { { "user", wkContext.UserName } }), (IAsyncPolicy)_policy.Outer);
         }
         /// <summary>
         /// memberName defaults to the calling method name and becomes the group under which this

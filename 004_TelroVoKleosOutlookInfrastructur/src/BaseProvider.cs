@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using System.Threading;
@@ -180,12 +181,13 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
 
         /// <summary>
         /// Never returns normally, because it always throws. A cancelled token and a timeout both
-        /// raise TaskCanceledException, so both become InternetConnectionException.
+        /// raise TaskCanceledException, so both become InternetConnectionException, as does a failed
+        /// connection (a WebException inside, or under Mono a SocketException).
         /// </summary>
         public static Exception ManageException(this Exception ex)
         {
             Log.Error(ex, "Error WebAPI " + ex.Message + " - " + ex.StackTrace);
-            if (ex is HttpRequestException && ex.InnerException != null && ex.InnerException is WebException ||
+            if (ex is HttpRequestException && ex.InnerException != null && (ex.InnerException is WebException || ex.InnerException is SocketException) ||
                    ex is TaskCanceledException)
             {
                 throw new InternetConnectionException();

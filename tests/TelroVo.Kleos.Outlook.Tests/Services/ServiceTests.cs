@@ -78,6 +78,19 @@ namespace TelroVo.Kleos.Outlook.Tests.Services
         }
 
         [Fact]
+        public async Task A_short_network_failure_is_tried_again_but_an_upload_reports_it()
+        {
+            await SignIn();
+            _fixture.Server.Stop();
+            var search = Service<ICasesService>().GetCases("galli", _token);
+            var upload = await Record.ExceptionAsync(() => Service<IMailService>().StoreMailMessage(NewMail("Offline"), _token));
+            _fixture.Server.Start();
+
+            Assert.IsType<InternetConnectionException>(upload);
+            Assert.Contains(await search, c => c.ID == 1003);
+        }
+
+        [Fact]
         public async Task A_folder_is_created_then_moved_in_the_case_tree()
         {
             await SignIn();
