@@ -65,8 +65,15 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
                         }
                     }
                     // 600 seconds is 10 minutes. It is set on the client itself, so later requests
-                    // through the same client keep it.
-                    client.Timeout = TimeSpan.FromSeconds(600);
+                    // through the same client keep it; a client that has already sent a request
+                    // can't change it and keeps its own.
+                    try
+                    {
+                        client.Timeout = TimeSpan.FromSeconds(600);
+                    }
+                    catch (InvalidOperationException)
+                    {
+                    }
                     var result = await client.PostAsync(uri, content, token);
                     if (result.IsSuccessStatusCode)
                     {
@@ -83,10 +90,18 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
                     }
                     else
                     {
-                        var resultError = JsonConvert.DeserializeObject<WKResponse<object>>(await result.Content.ReadAsStringAsync());
+                        WKResponse<object> resultError = null;
+                        try
+                        {
+                            resultError = JsonConvert.DeserializeObject<WKResponse<object>>(await result.Content.ReadAsStringAsync());
+                        }
+                        catch (JsonException)
+                        {
+                            // A body that is not JSON carries no error code: the status alone decides.
+                        }
                         // Checked before the general mapping so that 401 with code 92 and 409 keep
                         // their own exception types. Both still pass through the outer catch.
-                        if (result.StatusCode == HttpStatusCode.Unauthorized && resultError.ErrorCode == 92)
+                        if (result.StatusCode == HttpStatusCode.Unauthorized && resultError?.ErrorCode == 92)
                             // Html file not supported
                             throw new UnsupportedHTMLException();
                         if (result.StatusCode == HttpStatusCode.Conflict)

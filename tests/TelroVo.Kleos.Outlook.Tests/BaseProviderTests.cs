@@ -65,6 +65,26 @@ namespace TelroVo.Kleos.Outlook.Tests
             File.WriteAllText(file, "<html/>");
             var html = await CallAgainst(401, "{\"ErrorCode\":92}", (c, u) => c.PostFileAsync<WKResponse<int>>(u, file, CancellationToken.None));
             Assert.IsType<UnsupportedHTMLException>(html);
+
+            File.WriteAllText(file, "mail");
+            var emptyUnauthorized = await CallAgainst(401, "", (c, u) => c.PostFileAsync<WKResponse<int>>(u, file, CancellationToken.None));
+            Assert.Equal(ErrorCode.Unauthorized, Assert.IsType<AuthException>(emptyUnauthorized).ErrorCode);
+            File.WriteAllText(file, "mail");
+            var htmlConflict = await CallAgainst(409, "<html>Conflict</html>", (c, u) => c.PostFileAsync<WKResponse<int>>(u, file, CancellationToken.None));
+            Assert.IsType<ConflictException>(htmlConflict);
+        }
+
+        [Fact]
+        public async Task An_upload_through_a_client_that_has_sent_a_request_is_sent()
+        {
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file, "mail");
+            var error = await CallAgainst(200, "{\"IsSuccess\":true}", async (c, u) =>
+            {
+                await c.GetAsyncRequest<WKResponse<int>>(u, CancellationToken.None);
+                await c.PostFileAsync<WKResponse<int>>("http://127.0.0.1:9/", file, CancellationToken.None);
+            });
+            Assert.IsType<InternetConnectionException>(error);
         }
 
         [Fact]
