@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using TelroVo.Core.Outlook.Model;
@@ -40,8 +41,8 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
         public async Task<IEnumerable<CaseInfo>> GetCases(string filter, CancellationToken cancellationToken)
         {
             // Asks for 101 items on page 0. One more than a hundred lets a caller tell whether
-            // there were more than 100 matches.
-            return await GetAsync<IEnumerable<CaseInfo>>("/CaseManager/SearchCases?textToSearch=" + filter + "&pageNumber=0&itemsPerPage=101", cancellationToken);
+            // there were more than 100 matches. The search text is URL-encoded.
+            return await GetAsync<IEnumerable<CaseInfo>>("/CaseManager/SearchCases?textToSearch=" + WebUtility.UrlEncode(filter) + "&pageNumber=0&itemsPerPage=101", cancellationToken);
         }
 
         public async Task<IEnumerable<CaseInfo>> GetCasesOfficeAddin(string filter, CancellationToken cancellationToken)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using TelroVo.Core.Outlook.Model;
@@ -57,8 +58,8 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
         /// </summary>
         public async Task<IEnumerable<TemplateInfo>> GetTemplates(string searchKey, CancellationToken cancellationToken)
         {
-            // A null searchKey is sent as an empty key, and the value is appended as given.
-            return await GetAsync<IEnumerable<TemplateInfo>>($"/TemplateManager/GetTemplates?searchKey=" + (searchKey ?? string.Empty), cancellationToken);
+            // A null searchKey is sent as an empty key, and the value is URL-encoded.
+            return await GetAsync<IEnumerable<TemplateInfo>>($"/TemplateManager/GetTemplates?searchKey=" + WebUtility.UrlEncode(searchKey ?? string.Empty), cancellationToken);
 
         }
     }

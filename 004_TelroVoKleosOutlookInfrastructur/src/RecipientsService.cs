@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using TelroVo.Core.Outlook.Model;
@@ -54,8 +55,8 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
             try
             {                
                 // Only the first page of up to 25 parties is requested. The search text is
-                // appended as given.
-                return await GetAsync<IEnumerable<RecipientInfo>>("/CasePartiesManager/SearchParties?textToSearch=" + filterRecipients + "&pageNumber=0&itemsPerPage=25", cancellationToken);
+                // URL-encoded.
+                return await GetAsync<IEnumerable<RecipientInfo>>("/CasePartiesManager/SearchParties?textToSearch=" + WebUtility.UrlEncode(filterRecipients) + "&pageNumber=0&itemsPerPage=25", cancellationToken);
             }
             catch (Exception exc)
             {

@@ -75,6 +75,8 @@ namespace TelroVo.Kleos.Outlook.Tests.Services
             var found = await cases.GetCases("beta logistics", _token);
             Assert.Equal(new[] { 1002, 1004 }, found.Select(c => c.ID).OrderBy(i => i));
             Assert.Contains(await cases.GetCasesOfficeAddin("galli", _token), c => c.ID == 1003);
+            Assert.Empty(await cases.GetCases("galli & sons", _token));
+            Assert.Empty(await Service<IRecipientsService>().GetRecipients("galli & co", _token));
         }
 
         [Fact]
