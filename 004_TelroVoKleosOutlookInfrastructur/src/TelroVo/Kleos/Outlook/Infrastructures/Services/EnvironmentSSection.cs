@@ -7,7 +7,8 @@ using XmlNode = System.Xml.XmlNode;
 namespace TelroVo.Kleos.Outlook.Infrastructures.Services
 {
     /// <summary>
-    /// Builds the environment list from each child node of the section. "name" and "uri" are
+    /// Builds the environment list from each child element of the section; comments and other
+    /// nodes are skipped. "name" and "uri" are
     /// required, because a missing attribute throws. "isDefault" is optional and defaults to false;
     /// when present, bool.Parse accepts only "true" or "false" in any case.
     /// </summary>
@@ -18,6 +19,8 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services
             List<IKleosEnvironment> environments = new List<IKleosEnvironment>();
             foreach (XmlNode node in section.ChildNodes)
             {
+                if (node.NodeType != System.Xml.XmlNodeType.Element)
+                    continue;
                 environments.Add(new Environment()
                 {
                     Name = node.Attributes["name"].Value,
