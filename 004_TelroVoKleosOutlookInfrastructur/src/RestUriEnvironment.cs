@@ -75,10 +75,6 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
         }
         public async Task RefreshUri(WkContext context, CancellationToken cancellationToken)
         {
-            // Stored before the request, so a failed refresh still marks this context as current
-            // and the stale URIs of the previous context remain in place.
-            RestUriEnvironment.context = context;
-
             var loggedAuthority = _statePersister.Load<string>("LoggedAuthorityEndpoint");
             // A persisted logged authority wins over the configured default.
             if (string.IsNullOrEmpty(loggedAuthority))
@@ -113,6 +109,9 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
                 this._kleosServerDownload = urlInfos.ContainsKey("kfo_download_server") ? urlInfos["kfo_download_server"] : string.Empty;
                 //URL to Office Addin BFF
                 this._officeAddinBffUrl = urlInfos.ContainsKey("office_addin_bff_url") ? urlInfos["office_addin_bff_url"] : string.Empty;
+                // Marked current only once its URIs are in place, so a failed refresh is tried
+                // again on the next call.
+                RestUriEnvironment.context = context;
             }
             else
             {

@@ -93,6 +93,17 @@ namespace TelroVo.Kleos.Outlook.Tests.Services
         }
 
         [Fact]
+        public async Task A_failed_address_lookup_for_another_site_is_not_taken_as_done()
+        {
+            await SignIn();
+            var environment = Service<IRestUriEnvironment>();
+            var elsewhere = new WkContext { UserName = "anna", Site = "nowhere.it", SessionID = 1 };
+
+            await Assert.ThrowsAsync<InvalidConfigurationExcepiton>(() => environment.RestBaseUri(elsewhere, _token));
+            await Assert.ThrowsAsync<InvalidConfigurationExcepiton>(() => environment.RestBaseUri(elsewhere, _token));
+        }
+
+        [Fact]
         public async Task A_folder_is_created_then_moved_in_the_case_tree()
         {
             await SignIn();
