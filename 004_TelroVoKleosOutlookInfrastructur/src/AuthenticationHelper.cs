@@ -66,11 +66,13 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
                     var wkContext = GetContext(statePersister);
                     headers = GetHeadersContext(headers, wkContext);
 
-                    var result = await new HttpClient()
-                        .PostAsync<TokenInfoResult>(
-                        authenticationUri,
-                        TokenInfoRequest ?? GetTokenInfoRequest(token_info.refresh_token),
-                        token, headers);
+                    TokenInfoResult result;
+                    using (var client = new HttpClient())
+                        result = await client
+                            .PostAsync<TokenInfoResult>(
+                            authenticationUri,
+                            TokenInfoRequest ?? GetTokenInfoRequest(token_info.refresh_token),
+                            token, headers);
 
                     if (result != null)
                     {

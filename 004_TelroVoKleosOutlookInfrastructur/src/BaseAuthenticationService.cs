@@ -184,7 +184,8 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
             Context context = new Context(relativeUri, new Dictionary<string, object>() { { "user", wkContext.UserName } });
             // Adds one entry on every call, including repeated calls for the same URI, so
             // duplicates build up until their group is removed.
-            _keys.Add(new CacheAccessoKeyStorage(memberName, context.OperationKey));
+            lock (_lockObject)
+                _keys.Add(new CacheAccessoKeyStorage(memberName, context.OperationKey));
             // The Polly context is passed on to the request as well as used as the cache key.
             return ExecuteResponseAsync<T>(async _ => await BaseProvider.GetWKAsyncRequest<T>(AuthenticationHelper.GetBaseClient(await _restUriEnvironment.AuthenticationBaseUri(wkContext, token), _statePersister, token),
                                                      $"{await _restUriEnvironment.RestBaseUri(wkContext, token)}/{relativeUri}", token, _, AuthenticationHelper.GetHeadersContext(headers, wkContext), noChache), context);
@@ -197,7 +198,8 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
                 throw new Exception("Not authenticated user");
             }
             Context context = new Context(relativeUri, new Dictionary<string, object>() { { "user", wkContext.UserName } });
-            _keys.Add(new CacheAccessoKeyStorage(memberName, context.OperationKey));
+            lock (_lockObject)
+                _keys.Add(new CacheAccessoKeyStorage(memberName, context.OperationKey));
             return ExecuteAsync<System.IO.Stream>(async _ => await BaseProvider.GetAsyncStreamRequest(AuthenticationHelper.GetBaseClient(await _restUriEnvironment.AuthenticationBaseUri(wkContext, token), _statePersister, token),
                                                      $"{await _restUriEnvironment.RestBaseUri(wkContext, token)}/{relativeUri}", token, AuthenticationHelper.GetHeadersContext(headers, wkContext)), context);
         }
