@@ -75,6 +75,32 @@ namespace TelroVo.Kleos.Outlook.Tests.Services
             var found = await cases.GetCases("beta logistics", _token);
             Assert.Equal(new[] { 1002, 1004 }, found.Select(c => c.ID).OrderBy(i => i));
             Assert.Contains(await cases.GetCasesOfficeAddin("galli", _token), c => c.ID == 1003);
+            Assert.Empty(await cases.GetCases("galli & sons", _token));
+            Assert.Empty(await Service<IRecipientsService>().GetRecipients("galli & co", _token));
+        }
+
+        [Fact]
+        public async Task A_short_network_failure_is_tried_again_but_an_upload_reports_it()
+        {
+            await SignIn();
+            _fixture.Server.Stop();
+            var search = Service<ICasesService>().GetCases("galli", _token);
+            var upload = await Record.ExceptionAsync(() => Service<IMailService>().StoreMailMessage(NewMail("Offline"), _token));
+            _fixture.Server.Start();
+
+            Assert.IsType<InternetConnectionException>(upload);
+            Assert.Contains(await search, c => c.ID == 1003);
+        }
+
+        [Fact]
+        public async Task A_failed_address_lookup_for_another_site_is_not_taken_as_done()
+        {
+            await SignIn();
+            var environment = Service<IRestUriEnvironment>();
+            var elsewhere = new WkContext { UserName = "anna", Site = "nowhere.it", SessionID = 1 };
+
+            await Assert.ThrowsAsync<InvalidConfigurationExcepiton>(() => environment.RestBaseUri(elsewhere, _token));
+            await Assert.ThrowsAsync<InvalidConfigurationExcepiton>(() => environment.RestBaseUri(elsewhere, _token));
         }
 
         [Fact]
