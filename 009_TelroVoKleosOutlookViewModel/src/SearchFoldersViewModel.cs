@@ -154,8 +154,11 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             newFolder.IsSelected = true;
 
             // The new folder goes to the top of the list in editing mode, which disables the
-            // create command until it is saved.
+            // create command until it is saved. The original list gets it too, so it is still
+            // there when a search is cleared.
             this.Folders.Insert(0, newFolder);
+            _originalFolders.Insert(0, newFolder);
+            this.CreateFolderCommand.RaiseCanExecuteChanged();
 
             this.OnDefaultFolderChanged(new DefaultFolderChangedEventArgs(newFolder));
         }
@@ -213,6 +216,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             if (sourceItem.Parent == null)
             {
                 this.Folders.Remove(sourceItem);
+                _originalFolders.Remove(sourceItem);
             }
             else
             {
@@ -322,6 +326,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
                 if (value != null)
                 {
                     this.SetProperty(ref _selectedFolder, value, "SelectedFolder");
+                    this.NavigateToFilingCommand.RaiseCanExecuteChanged();
                 }
             }
         }
@@ -344,6 +349,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             this.Folders.Insert(0, vm);
 
             vm.IsInEditing = false;
+            this.CreateFolderCommand.RaiseCanExecuteChanged();
             this.CanUpdateFolder = true;
             // The backing field is set directly, so no change notification is raised for the
             // selection and the setter's editing logic is not run again.
@@ -381,8 +387,8 @@ namespace TelroVo.Kleos.Outlook.ViewModel
                 this.SetProperty(ref _searchKey, value, "SearchKey");
 
                 // Searching builds detached copies of every matching folder at any depth as a flat
-                // list; the copies have no DTO and no parent. An empty key restores the original
-                // tree.
+                // list; the copies have no DTO and no parent. An empty key shows the original tree
+                // again in a list of its own, so a folder added to both lists is not added twice.
                 if (!String.IsNullOrEmpty(_searchKey))
                 {
                     var tmpFolders = new List<FolderViewModel>();
@@ -413,7 +419,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
                     return;
                 }
 
-                this.Folders = _originalFolders;
+                this.Folders = new ObservableCollection<FolderViewModel>(_originalFolders);
             }
         }
 
@@ -522,6 +528,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             await base.OnUnloaded();
 
             this.Folders.Clear();
+            _originalFolders.Clear();
         }
 
         #endregion Methods

@@ -76,22 +76,37 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             // The case option allows new folders.
             await AddIn.Until(() => create.CanExecute(null));
 
+            // The create button asks the command again only when told to.
+            var button = true;
+            create.CanExecuteChanged += (sender, e) => button = create.CanExecute(null);
             create.Execute(null);
             var created = page.Folders[0];
             Assert.True(created.IsInEditing);
-            Assert.False(create.CanExecute(null));
+            Assert.False(button);
             var name = "Expert reports " + _stamp;
             created.Name = name;
             // Another folder selected commits the name typed.
             var invoices = Folder(1002, "Invoices");
             page.SelectedFolder = Tree(page).Single(f => f.ID == invoices.ID);
-            await AddIn.Until(() => !created.IsInEditing);
+            await AddIn.Until(() => !created.IsInEditing && button);
             var saved = Folder(1002, name);
             Assert.Equal((created.ID, 0), (saved.ID, saved.ParentID));
+            // A search cleared shows the new folder again.
+            Search(page, "expert");
+            Assert.Contains(created, page.Folders);
 
-            // Dropped on Invoices in the tree: the server shows its new parent.
+            // Dropped on Invoices in the tree: the server shows its new parent, and the tree shows it there alone.
             ((ICommand)page.DroppingFolderCommand).Execute(new Drop(created, Tree(page).Single(f => f.ID == invoices.ID)));
             await AddIn.Until(() => Folder(1002, name).ParentID == invoices.ID);
+            Search(page, "expert");
+            Assert.Equal(new int?[] { invoices.ID }, Tree(page).Where(f => f.Name == name).Select(f => (f.Parent as FolderViewModel)?.ID));
+
+            // The page loaded again, as its view loads it, shows each folder once.
+            await page.OnUnloaded();
+            await page.OnLoaded();
+            Search(page, "expert");
+            var ids = Tree(page).Select(f => f.ID).ToList();
+            Assert.Equal(ids.Distinct(), ids);
             lock (_fixture.Server.Data)
                 _fixture.Server.Data.Folders.Remove(saved);
         }
@@ -269,14 +284,26 @@ namespace TelroVo.Kleos.Outlook.Tests.ViewModels
             return page;
         }
 
+        /// <summary>The key typed in the folder search, then cleared.</summary>
+        private static void Search(SearchFoldersViewModel page, string key)
+        {
+            page.SearchKey = key;
+            page.SearchKey = "";
+        }
+
         private static List<FolderViewModel> Tree(SearchFoldersViewModel page) =>
             page.Folders.SelectMany(f => f.ToFlattenedStructure(null)).Cast<FolderViewModel>().ToList();
 
         /// <summary>The folder selected in the tree, then the page's command that files into it.</summary>
         private static void PickFolder(SearchFoldersViewModel page, int folderId)
         {
+            ICommand navigate = page.NavigateToFilingCommand;
+            var button = false;
+            navigate.CanExecuteChanged += (sender, e) => button = navigate.CanExecute(null);
             page.SelectedFolder = Tree(page).Single(f => f.ID == folderId);
-            ((ICommand)page.NavigateToFilingCommand).Execute(null);
+            // The button bound to the command is enabled by the selection.
+            Assert.True(button);
+            navigate.Execute(null);
         }
 
         private static async Task<T> Shown<T>(AddIn addIn)
