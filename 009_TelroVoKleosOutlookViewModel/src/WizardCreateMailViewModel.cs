@@ -60,9 +60,9 @@ namespace TelroVo.Kleos.Outlook.ViewModel
 
         private async Task RegisterAnswer()
         {
-            // Answers are sent only when the first request's CheckedNumber is true. Otherwise
-            // pressing Ok does nothing.
-            if (_requestInfoViewModel.FirstOrDefault().CheckedNumber)
+            // Answers are sent only when the first request's CheckedNumber is true. Otherwise,
+            // or while there is no request yet, pressing Ok does nothing.
+            if (_requestInfoViewModel?.FirstOrDefault()?.CheckedNumber == true)
             {
                 // The answers replace the requests held on the wizard info, so the next compile
                 // works on what the user entered.
