@@ -275,7 +275,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             }
             catch (Exception ex)
             {
-                Log.Error("Error on logout", ex);
+                Log.Error(ex, "Error on logout");
             }
             finally
             {
@@ -571,8 +571,8 @@ namespace TelroVo.Kleos.Outlook.ViewModel
 
         public void NotifyMailItemChanged(MailItemInfo mailInfo)
         {
-            // A single selection replaces any multiple selection held from an offline period, so
-            // reconnecting re-sends this item.
+            // A single selection replaces any multiple selection held, so reconnecting re-sends
+            // this item.
             _mailItemInfo = mailInfo;
             this._mailItemsInfo = null;
 
@@ -584,15 +584,13 @@ namespace TelroVo.Kleos.Outlook.ViewModel
 
         public void NotifyMultipleMailItemSelected(MailItemInfo[] mailItemsInfo)
         {
+            // Kept as the current selection, as a single item is; NetworkStatusChange publishes
+            // it again once the network returns.
+            this._mailItemsInfo = mailItemsInfo;
+
             if (IsAvailableNetwork)
             {
                 _messageBroker.Publish<MultipleMailItemSelectedEvent, MailItemInfo[]>(mailItemsInfo);
-            }
-            else
-            {
-                // Kept only while offline; NetworkStatusChange publishes it once the network
-                // returns.
-                this._mailItemsInfo = mailItemsInfo;
             }
         }
 
@@ -790,13 +788,16 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             RaisePropertyChanged("CountrySelected");
             RaisePropertyChanged("NoConnectionKey");
             RaisePropertyChanged("Logout");
+            RaisePropertyChanged("SeeTutorial");
         }
 
         /// <summary>
-        /// Detaches the environment handler added in SubscribeEvents.
+        /// Detaches the environment handler added in SubscribeEvents and the network handler
+        /// added in the constructor.
         /// </summary>
         public void Dispose()
         {
+            NetworkStatusInformation.AvailabilityChanged -= NetworkStatusChange;
             if (_environmentViewModel is INotifyPropertyChanged)
             { ((INotifyPropertyChanged)_environmentViewModel).PropertyChanged -= EnviromentViewModel_PropertyChanged; }
         }
