@@ -171,13 +171,15 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             {
                 // An expired session overrides the payload message with a localized text, hides
                 // details and clears user info, so IsLogged and IsNotLogged read from a reset
-                // state afterwards. StackTrace is left as it was.
+                // state afterwards and are raised again. StackTrace is left as it was.
                 if (e.Status == Status.IsOnAuthError)
                 {
                     this.IsOnError = true;
                     this.ShowDetails = false;
                     this.ErrorMessage = this._localizationService.LocalizedString("Resources/Kleos.Outlook.AddIn/SessionExpiredMessage/");
                     _environmentViewModel.ResetUserInfo();
+                    this.RaisePropertyChanged(nameof(IsLogged));
+                    this.RaisePropertyChanged(nameof(IsNotLogged));
                 }
                 else
                 {
@@ -302,8 +304,8 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         public string StackTrace { get { return _stackTrace; } set { this.SetProperty(ref _stackTrace, value); } }
 
         /// <summary>
-        /// Computed from the environment on every read; no change notification is raised for it
-        /// here.
+        /// Computed from the environment on every read; raised again when an expired session
+        /// resets the user info.
         /// </summary>
         public bool IsLogged => _environmentViewModel.UserOpStatus != UserStatus.NotLogged;
 
@@ -405,6 +407,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
 
         public void Dispose()
         {
+            NetworkStatusInformation.AvailabilityChanged -= NetworkStatusChange;
         }
 
         /// <summary>
