@@ -107,9 +107,10 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             if (state != null)
             {
                 // When nothing is persisted, the status is left unchanged and null is returned.
-                _userStatus = _tokenDataStore.ContainKey(state.User.UserName + "@" + state.User.Site)
+                // A changed status is announced, as SetUserInfo and ResetUserInfo announce it.
+                SetProperty(ref _userStatus, _tokenDataStore.ContainKey(state.User.UserName + "@" + state.User.Site)
                     ? UserStatus.Logged
-                    : UserStatus.NotLogged;
+                    : UserStatus.NotLogged, nameof(UserOpStatus));
             }
 
             return state;
