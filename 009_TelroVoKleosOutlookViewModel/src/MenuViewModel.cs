@@ -288,15 +288,14 @@ namespace TelroVo.Kleos.Outlook.ViewModel
                         DateTime.TryParseExact(options["KeyDefaultClosingDateActivity"], "ddMMyyyy", System.Globalization.CultureInfo.InvariantCulture,
                             System.Globalization.DateTimeStyles.None, out remoteDate);
 
-                        // Booking is blocked while the closing date is today or later.
-                        // _toolTipText is written directly, so this path raises no ToolTipText
-                        // change notification. Only the command's CanExecute is re-raised.
+                        // Booking is blocked while the closing date is today or later; the
+                        // tooltip tells why and the command's CanExecute is re-raised.
                         if (remoteDate.Date >= DateTime.Today)
                         {
                             // Nothing in this class sets _canCreateBookActivity back to true. Once
                             // it is blocked, it stays blocked for the life of this instance.
                             _canCreateBookActivity = false;
-                            _toolTipText = _localizationService.LocalizedString("Resources/Kleos.Outlook.AddIn/TooltipBookActivity/") + " " + remoteDate.Date.ToString("dd/MM/yyyy");
+                            ToolTipText = _localizationService.LocalizedString("Resources/Kleos.Outlook.AddIn/TooltipBookActivity/") + " " + remoteDate.Date.ToString("dd/MM/yyyy");
                             BookActivityCommand.RaiseCanExecuteChanged();
                         }
                     }
@@ -471,8 +470,8 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         public bool EnableFollowUpButton { get; set; }
 
         /// <summary>
-        /// Raises a change only for EnableFollowUpButtonFinal, which the combined enabled state is
-        /// bound to.
+        /// Raises a change for EnableFollowUpButtonFinal, which the combined enabled state is
+        /// bound to, and for the disabled-reason tooltip.
         /// </summary>
         public bool EnableFollowUpHasFollowUps
         {
@@ -481,6 +480,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             {
                 _enableFollowUpHasFollowUps = value;
                 RaisePropertyChanged(nameof(EnableFollowUpButtonFinal));
+                RaisePropertyChanged(nameof(ToolTipDisableFollowUp));
             }
         }
         public bool EnableFollowUpButtonFinal
