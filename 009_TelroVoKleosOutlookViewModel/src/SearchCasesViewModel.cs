@@ -324,17 +324,22 @@ namespace TelroVo.Kleos.Outlook.ViewModel
 
         /// <summary>
         /// Keys of 3 or more characters search; an empty key reloads recent cases; 1 or 2
-        /// characters keep the current list but still refresh the flags.
+        /// characters keep the current list but still refresh the flags. An answer that comes
+        /// back after the key has changed again is dropped.
         /// </summary>
         private async Task GetCaseWithFilter(string searchKey)
         {
+            var typedKey = searchKey;
             if (searchKey.Length >= 3)
             {
                 Serilog.Log.Verbose($"Entered in GetCaseWithFilter. searchKey = {searchKey}");
                 // Length is checked before trimming, so "ab " counts as 3 characters and searches
                 // for "ab".
                 searchKey = searchKey.Trim(' ');
-                Cases = await this.WaitAsync(() => _caseService.GetCasesOfficeAddin(searchKey, Token));
+                var found = await this.WaitAsync(() => _caseService.GetCasesOfficeAddin(searchKey, Token));
+                if (typedKey != _searchKey)
+                    return;
+                Cases = found;
                 isFirstTime = false;
                 GetRecentCase = false;
                 IsSearching = true;
@@ -342,7 +347,10 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             }
             else if (!isFirstTime && searchKey.Length < 1)
             {
-                Cases = await this.WaitAsync(() => _caseService.GetCases(Token));
+                var recent = await this.WaitAsync(() => _caseService.GetCases(Token));
+                if (typedKey != _searchKey)
+                    return;
+                Cases = recent;
                 GetRecentCase = true;
                 IsSearching = false;
             }
