@@ -2,8 +2,8 @@
 // Microsoft.Office.Interop.Outlook (see OfficeCore.cs and Outlook/*.cs for the rest).
 //
 // Why this file exists. The two first-commit files linked into this assembly
-// (006_TelroVo/src/Microsoft/Office/Core/Microsoft.Office.Core.cs and
-// 006_TelroVo/src/Microsoft/Office/Interop/Outlook/Microsoft.Office.Interop.Outlook.cs) mark every type with
+// (TelroVo.Core.KleosOutlookAddIn/src/Microsoft/Office/Core/Microsoft.Office.Core.cs and
+// TelroVo.Core.KleosOutlookAddIn/src/Microsoft/Office/Interop/Outlook/Microsoft.Office.Interop.Outlook.cs) mark every type with
 // [TypeIdentifier]. With System.Runtime.InteropServices.TypeIdentifierAttribute, the C# compiler treats such
 // types as NoPIA "local types" of the assembly that declares them and hides them from every assembly that
 // references it (the add-in then gets CS0246 "type not found" for AddressEntry, IRibbonExtensibility, IRibbonUI,
