@@ -221,9 +221,9 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             // an unloaded page are not called. Keep both lists in step when adding events.
             MessageBroker.Subscribe<MultipleMailItemSelectedEvent, MailItemInfo[]>(OnMultipleMailItemSelected);
 
-            MessageBroker.Subscribe<AppointmentCreatedEvent, AppointmentCreatedEventArgs>(OnAppointmentCreted);
+            MessageBroker.Subscribe<AppointmentCreatedEvent, AppointmentCreatedEventArgs>(OnAppointmentCreated);
 
-            MessageBroker.Subscribe<TaskCreatedEvent, TaskCreatedEventArgs>(OnTaskCreted);
+            MessageBroker.Subscribe<TaskCreatedEvent, TaskCreatedEventArgs>(OnTaskCreated);
             
             MessageBroker.Subscribe<ActivityBookedEvent, ActivityBookedEventArgs>(OnActivityBooked);
 
@@ -362,9 +362,9 @@ namespace TelroVo.Kleos.Outlook.ViewModel
 
             MessageBroker.UnSubscribe<MultipleMailItemSelectedEvent, MailItemInfo[]>(OnMultipleMailItemSelected);
 
-            MessageBroker.UnSubscribe<AppointmentCreatedEvent, AppointmentCreatedEventArgs>(OnAppointmentCreted);
+            MessageBroker.UnSubscribe<AppointmentCreatedEvent, AppointmentCreatedEventArgs>(OnAppointmentCreated);
 
-            MessageBroker.UnSubscribe<TaskCreatedEvent, TaskCreatedEventArgs>(OnTaskCreted);
+            MessageBroker.UnSubscribe<TaskCreatedEvent, TaskCreatedEventArgs>(OnTaskCreated);
 
             MessageBroker.UnSubscribe<ActivityBookedEvent, ActivityBookedEventArgs>(OnActivityBooked);
 
@@ -544,10 +544,10 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         }
 
 
-        void OnAppointmentCreted(AppointmentCreatedEventArgs appointmentCreatedEventArgs)
+        void OnAppointmentCreated(AppointmentCreatedEventArgs appointmentCreatedEventArgs)
            => OnEntityCreated(appointmentCreatedEventArgs, "Resources/Kleos.Outlook.AddIn/AppointmentAdded/");
 
-        void OnTaskCreted(TaskCreatedEventArgs taskCreatedEventArgs)
+        void OnTaskCreated(TaskCreatedEventArgs taskCreatedEventArgs)
             => OnEntityCreated(taskCreatedEventArgs, "Resources/Kleos.Outlook.AddIn/TaskAdded/");
 
         void OnActivityBooked(ActivityBookedEventArgs activityBookedEventArgs)
