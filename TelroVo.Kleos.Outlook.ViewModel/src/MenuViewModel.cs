@@ -494,10 +494,10 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         #region private methods
         private async Task<bool> checkAlreadyFollowUps(int docId)
         {
-            var fllUps = await _followUpService.GetDocumentFollowUps(docId, Token);
+            var followUps = await _followUpService.GetDocumentFollowUps(docId, Token);
 
             // A null result counts as no follow-ups.
-            var hasFollowUps = (fllUps != null ? fllUps.Count() : 0) > 0;
+            var hasFollowUps = (followUps != null ? followUps.Count() : 0) > 0;
 
             ICacheAbleService cacheAccessor = _followUpService as ICacheAbleService;
             if (cacheAccessor != null)
