@@ -606,7 +606,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             EntityTitleMessage = _localizationService.LocalizedString(titleMessageLocalization);
             if (createdEntityEventArgs.CreationTime != null)
             {
-                EntityCreationDate = (DateTime)createdEntityEventArgs.CreationTime;
+                EntityCreationDate = createdEntityEventArgs.CreationTime;
             }
             else
             {
