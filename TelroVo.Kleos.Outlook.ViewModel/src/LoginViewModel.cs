@@ -124,8 +124,8 @@ namespace TelroVo.Kleos.Outlook.ViewModel
                         // For choice country control
                         MessageBroker.Publish<ChoiceCountryEvent, ChoiceCountryEventArgs>(new ChoiceCountryEventArgs() { Visibility = false, CountryCode = countryCode });
                     }
-                    SaveMaxStreamedLenght(result);
-                    // The profile properties are dropped only after SaveMaxStreamedLenght has read
+                    SaveMaxStreamedLength(result);
+                    // The profile properties are dropped only after SaveMaxStreamedLength has read
                     // them. Moving this line above that call would keep the upload limit from ever
                     // being stored.
                     result.ProfileProperties = null;
@@ -140,7 +140,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
                     IsLoginError = false;
                     // The languages are loaded only after the user info is set, since the request
                     // uses the signed-in token.
-                    await GetLanguageConfiguaration();
+                    await GetLanguageConfiguration();
                     Log.Verbose("Login completed with success for user " + Username + " lawfirm " + Lawfirm);
                 }
                 else
@@ -265,13 +265,13 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             }
         }
 
-        private async Task GetLanguageConfiguaration()
+        private async Task GetLanguageConfiguration()
         {
             _environmentViewModel.Languages = await WaitAsync<IEnumerable<LanguageInfo>>(() => _loginService.GetLanguages(Token));
         }
 
 
-        private void SaveMaxStreamedLenght(WkContext wkContext)
+        private void SaveMaxStreamedLength(WkContext wkContext)
         {
             if (wkContext.ProfileProperties != null)
             {
