@@ -215,13 +215,13 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             }
             else if (ex is OldVersionException)
             {
-                var message = ex as OldVersionException;
+                var oldVersionException = ex as OldVersionException;
 
                 // For an outdated version, the exception message carries the new version text,
                 // which the old-version page receives.
                 this.NavigationService.For<IOldVersionViewModel>()
                              .WithParam(x => x.MailItem, this.MailItem)
-                             .WithParam(x => x.NewVersion, message.Message)
+                             .WithParam(x => x.NewVersion, oldVersionException.Message)
                              .Navigate();
             }
             else
