@@ -703,16 +703,16 @@ namespace TelroVo.Kleos.Outlook.ViewModel
                 LoginPersisterState state = _statePersister.Load<LoginPersisterState>("ILoginViewModel");
                 if (state != null)
                 {
-                    TokenInfoResult tir = _tokenDataStore.GetToken<TokenInfoResult>(state.User.UserName + "@" + state.User.Site);
-                    if (tir != null)
+                    TokenInfoResult tokenInfo = _tokenDataStore.GetToken<TokenInfoResult>(state.User.UserName + "@" + state.User.Site);
+                    if (tokenInfo != null)
                     {
-                        string jsonToken = tir.access_token;
+                        string jsonToken = tokenInfo.access_token;
                         JwtSecurityTokenHandler handler = new JwtSecurityTokenHandler();
                         // ReadToken only parses the token without validating it. The claims are
                         // used for display and for the persisted state.
                         JwtSecurityToken securityToken = handler.ReadToken(jsonToken) as JwtSecurityToken;
 
-                        StringBuilder res = new StringBuilder();
+                        StringBuilder fullName = new StringBuilder();
 
                         // The user name follows the order of the claims in the token. With first
                         // name "Ada" then last name "Lovelace" it becomes "Ada Lovelace". An empty
@@ -722,16 +722,16 @@ namespace TelroVo.Kleos.Outlook.ViewModel
                             switch (claim.Type)
                             {
                                 case "ide_np_first_name":
-                                    res.Append(string.IsNullOrEmpty(claim.Value) ? string.Empty : claim.Value + " ");
+                                    fullName.Append(string.IsNullOrEmpty(claim.Value) ? string.Empty : claim.Value + " ");
                                     break;
                                 case "ide_np_last_name":
-                                    res.Append(claim.Value);
+                                    fullName.Append(claim.Value);
                                     break;
                                 case ClaimTypes.Name:
                                     // Keeps the text after the last '@', so "jdoe@firm" gives
                                     // "firm". A value without '@' is kept whole.
-                                    String[] st = claim.Value.Split('@');
-                                    Lawfirm = st[st.Length - 1];
+                                    String[] nameParts = claim.Value.Split('@');
+                                    Lawfirm = nameParts[nameParts.Length - 1];
                                     break;
                                 case "lng_Culture":
                                 case "uiCulture":
@@ -752,11 +752,11 @@ namespace TelroVo.Kleos.Outlook.ViewModel
                                     }
                                     break;
                                 case ClaimTypes.Email:
-                                    String[] stSiteCode = claim.Value.Split('@');
-                                    state.SiteCode = stSiteCode[stSiteCode.Length - 1];
+                                    String[] emailParts = claim.Value.Split('@');
+                                    state.SiteCode = emailParts[emailParts.Length - 1];
                                     break;
                             }
-                            UserName = res.ToString();
+                            UserName = fullName.ToString();
                         }
                         // Writes back the state with the UserId and SiteCode taken from the token,
                         // under the same key it was loaded from.
