@@ -25,7 +25,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         private IStatePersister _statePersister;
         private INavigationService _navigationService;
         private ILocalizationService _localizationService;
-        private IEnviromentViewModel _IEnviromentApplication;
+        private IEnviromentViewModel _enviromentApplication;
         private ICasesService _caseService;
         private IAttachmentsService _attachmentsService;
         private bool isFirstTime = false;
@@ -205,7 +205,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             _caseService = caseService;
             _localizationService = localizationService;
             _attachmentsService = attachmentsService;
-            _IEnviromentApplication = enviromentApplication;
+            _enviromentApplication = enviromentApplication;
             _messageBroker = broker;
 
             ListCases = true;
