@@ -95,8 +95,8 @@ namespace TelroVo.Kleos.Outlook.ViewModel
                 else if (MailItemTemplateInfo.TemplateInfoRequests != null)
                 {
                     // Every re-asked request gets the invalid-format text as its error message.
-                    string Error = _localizationService.LocalizedString("Resources/Kleos.Outlook.AddIn/Format_NotValid/", null);
-                    RequestsInfoViewModel = MailItemTemplateInfo.TemplateInfoRequests.Select(x => new RequestInfoViewModel(x, Error)).ToList();
+                    string error = _localizationService.LocalizedString("Resources/Kleos.Outlook.AddIn/Format_NotValid/", null);
+                    RequestsInfoViewModel = MailItemTemplateInfo.TemplateInfoRequests.Select(x => new RequestInfoViewModel(x, error)).ToList();
                     var fileInfos = MailItemTemplateInfo.TemplateInfoRequests.Where(x => x.InputType == InputType.FILE);
                     // If any request is a FILE input, the error text on every request, not only
                     // the file ones, is replaced with the content tooltip text.
