@@ -400,16 +400,16 @@ namespace TelroVo.Kleos.Outlook.ViewModel
 
                         tmpFolders.AddRange(matches);
 
-                        foreach (var vw in matches)
+                        foreach (var match in matches)
                             searchingFolders.Add(new FolderViewModel(null, null, false, LocalizationService)
                             {
-                                ID = vw.ID,
-                                Name = vw.Name,
-                                FolderName = vw.FolderName,
-                                Description = vw.Description,
-                                IsDefault = vw.IsDefault,
-                                IsCaseRelated = vw.IsCaseRelated,
-                                Path = vw.Path,
+                                ID = match.ID,
+                                Name = match.Name,
+                                FolderName = match.FolderName,
+                                Description = match.Description,
+                                IsDefault = match.IsDefault,
+                                IsCaseRelated = match.IsCaseRelated,
+                                Path = match.Path,
                                 SatisfiesSearchPattern = true
                             });
                     }
