@@ -391,14 +391,11 @@ namespace TelroVo.Kleos.Outlook.ViewModel
                 // again in a list of its own, so a folder added to both lists is not added twice.
                 if (!String.IsNullOrEmpty(_searchKey))
                 {
-                    var tmpFolders = new List<FolderViewModel>();
                     var searchingFolders = new ObservableCollection<FolderViewModel>();
                     foreach (var folder in _originalFolders)
                     {
                         // The match is case-insensitive via ToLower on both sides.
                         var matches = folder.ToFlattenedStructure((p) => (p as FolderViewModel).Name.ToLower().Contains(_searchKey.ToLower())).Cast<FolderViewModel>();
-
-                        tmpFolders.AddRange(matches);
 
                         foreach (var match in matches)
                             searchingFolders.Add(new FolderViewModel(null, null, false, LocalizationService)
