@@ -296,12 +296,12 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         /// multiple selection takes precedence. Otherwise the single item is re-sent, which may be
         /// null if none was ever selected.
         /// </summary>
-        private void NetworkStatusChange(Boolean IsAvailable)
+        private void NetworkStatusChange(Boolean isAvailable)
         {
             RaisePropertyChanged("VisibilityNetworkPanel");
             RaisePropertyChanged("IsAvailableNetwork");
 
-            if (IsAvailable)
+            if (isAvailable)
             {
                 if (_mailItemsInfo != null)
                 {

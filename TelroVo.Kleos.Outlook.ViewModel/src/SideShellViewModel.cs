@@ -197,7 +197,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         /// <summary>
         /// Notify that the network availability changed
         /// </summary>
-        private void NetworkStatusChange(bool IsAvailable)
+        private void NetworkStatusChange(bool isAvailable)
         {
             // Both network properties are computed from the shared status, so they have to be
             // raised by hand when availability changes.
