@@ -46,7 +46,7 @@ namespace TelroVo.Kleos.Outlook.View.Controls
                 typeof(SearchControl),
                 new PropertyMetadata(null));
 
-        public static readonly DependencyProperty imageSearchProperty =
+        public static readonly DependencyProperty ImageSearchProperty =
             DependencyProperty.Register("ImageSearch", typeof(ImageSource),
                 typeof(SearchControl),
                 new PropertyMetadata(null));
@@ -87,8 +87,8 @@ namespace TelroVo.Kleos.Outlook.View.Controls
 
         public ImageSource ImageSearch
         {
-            get { return (ImageSource)GetValue(imageSearchProperty); }
-            set { SetValue(imageSearchProperty, value); }
+            get { return (ImageSource)GetValue(ImageSearchProperty); }
+            set { SetValue(ImageSearchProperty, value); }
         }
 
         public Visibility VisibilityButton
@@ -142,7 +142,7 @@ namespace TelroVo.Kleos.Outlook.View.Controls
             _textBoxEX.TextChanged += _textBoxEX_TextChanged;
             _filterButton.Click += FilterButton_Click;
             _folderButton.Click += OnClick;
-            _popUp.MouseWheel += MouseWheelEvent;
+            _popUp.MouseWheel += PopUp_MouseWheel;
 
             // A data source set before the template was applied still counts as items.
             _listBoxHasItems = FilterDataSource != null;
@@ -180,7 +180,7 @@ namespace TelroVo.Kleos.Outlook.View.Controls
         /// <summary>
         /// Any wheel movement over the popup closes it.
         /// </summary>
-        private void MouseWheelEvent(Object sender, MouseEventArgs e)
+        private void PopUp_MouseWheel(Object sender, MouseEventArgs e)
         {
             Log.Verbose("mouse wheel");
             _popUp.IsOpen = false;
