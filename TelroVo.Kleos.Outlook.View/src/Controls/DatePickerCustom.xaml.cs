@@ -22,9 +22,9 @@ namespace TelroVo.Kleos.Outlook.View.Controls
         public static readonly DependencyProperty SelectedDateProperty = DependencyProperty.Register("SelectedDate",
             typeof(DateTime),
             typeof(DatePickerCustom),
-            new FrameworkPropertyMetadata(DateTime.Now, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnFirstPropertyChanged));
+            new FrameworkPropertyMetadata(DateTime.Now, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnSelectedDateChanged));
 
-        public static readonly RoutedEvent DateChanged =
+        public static readonly RoutedEvent SelectedDateChangedEvent =
              EventManager.RegisterRoutedEvent(
              "SelectedDateChanged",
              RoutingStrategy.Bubble,
@@ -58,7 +58,7 @@ namespace TelroVo.Kleos.Outlook.View.Controls
 
             _buttonCalendar.Click += Click_ButtonCalendar;
             _buttonActualDay.Click += Click_ButtonActualDay;
-            _textBlockDateTime.PreviewMouseDown += LostFocusButton;
+            _textBlockDateTime.PreviewMouseDown += TextBlockDateTime_PreviewMouseDown;
             _calendar.SelectedDatesChanged += Changed_SelectedDate;
         }
 
@@ -83,7 +83,7 @@ namespace TelroVo.Kleos.Outlook.View.Controls
             _popupCalendar.IsOpen = true;
         }
 
-        private void LostFocusButton(object sender, RoutedEventArgs e)
+        private void TextBlockDateTime_PreviewMouseDown(object sender, RoutedEventArgs e)
         {
             if (_popupCalendar.IsOpen)
                 _popupCalendar.IsOpen = false;
@@ -116,28 +116,28 @@ namespace TelroVo.Kleos.Outlook.View.Controls
             }
         }
 
-        private static void OnFirstPropertyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
+        private static void OnSelectedDateChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            DatePickerCustom userControl1 = sender as DatePickerCustom;
+            DatePickerCustom datePicker = sender as DatePickerCustom;
             DateTime value = (DateTime)e.NewValue;
             // Setting the same value again does not fire this callback again, so there is no loop.
-            userControl1.SelectedDate = value;
+            datePicker.SelectedDate = value;
             // Null until the template is applied; OnApplyTemplate shows the date then.
-            if (userControl1._calendar != null)
-                userControl1._calendar.SelectedDate = value;
+            if (datePicker._calendar != null)
+                datePicker._calendar.SelectedDate = value;
         }
 
         // Provide CLR accessors for the event
         public event RoutedEventHandler SelectedDateChanged
         {
-            add { AddHandler(DateChanged, value); }
-            remove { RemoveHandler(DateChanged, value); }
+            add { AddHandler(SelectedDateChangedEvent, value); }
+            remove { RemoveHandler(SelectedDateChangedEvent, value); }
         }
 
         // This method raises the SelectedDateChanged event
         void RaiseDateChanged()
         {
-            RoutedEventArgs newEventArgs = new RoutedEventArgs(DatePickerCustom.DateChanged);
+            RoutedEventArgs newEventArgs = new RoutedEventArgs(DatePickerCustom.SelectedDateChangedEvent);
             RaiseEvent(newEventArgs);
         }
 
