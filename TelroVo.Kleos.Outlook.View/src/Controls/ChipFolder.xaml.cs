@@ -15,7 +15,7 @@ namespace TelroVo.Kleos.Outlook.View.Controls
         /// <summary>
         /// Bubbles, so a parent container can handle removal of any chip it holds.
         /// </summary>
-        public static readonly RoutedEvent ClickEvent = EventManager.RegisterRoutedEvent(
+        public static readonly RoutedEvent ClickExitEvent = EventManager.RegisterRoutedEvent(
         "ClickExit",
          RoutingStrategy.Bubble,
          typeof(RoutedEventHandler),
@@ -59,13 +59,13 @@ namespace TelroVo.Kleos.Outlook.View.Controls
         /// </summary>
         public event RoutedEventHandler ClickExit
         {
-            add { AddHandler(ClickEvent, value); }
-            remove { RemoveHandler(ClickEvent, value); }
+            add { AddHandler(ClickExitEvent, value); }
+            remove { RemoveHandler(ClickExitEvent, value); }
         }
 
         private void RaiseClickEvent()
         {
-            RoutedEventArgs args = new RoutedEventArgs(ChipFolder.ClickEvent);
+            RoutedEventArgs args = new RoutedEventArgs(ChipFolder.ClickExitEvent);
             RaiseEvent(args);
         }
 
