@@ -101,10 +101,10 @@ namespace TelroVo.Kleos.Outlook.View.Controls
         /// </summary>
         private void TextBoxEX_GotFocus(object sender, RoutedEventArgs e)
         {
-            Brush x = (Brush)FindResource("BorderFocusBrush");
+            Brush borderFocusBrush = (Brush)FindResource("BorderFocusBrush");
 
-            image.DefaultColor = x;
-            image.MouseEnterColor = x;
+            image.DefaultColor = borderFocusBrush;
+            image.MouseEnterColor = borderFocusBrush;
 
             magnifyingGlass.Visibility = Visibility.Hidden;
             searchTextBlock.Visibility = Visibility.Hidden;
