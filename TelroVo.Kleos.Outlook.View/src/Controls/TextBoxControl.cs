@@ -32,8 +32,8 @@ namespace TelroVo.Kleos.Outlook.View.Controls
 		{
 			base.OnApplyTemplate();
 
-			Loaded += TextBoxEX_Loaded;
-			TextChanged += TextBoxEX_TextChanged;
+			Loaded += TextBoxControl_Loaded;
+			TextChanged += TextBoxControl_TextChanged;
 
 			// The template must contain "deleteButton" and "imageDeleteButton", and also
 			// "searchTextBlock" and "Bd", or the casts and event hookups below throw.
@@ -47,8 +47,8 @@ namespace TelroVo.Kleos.Outlook.View.Controls
 			imageDeleteButton.MouseEnter += DeleteButton_MouseEnter;
 			imageDeleteButton.MouseLeave += DeleteButton_MouseLeave;
 
-			LostFocus += TextBoxEX_LostFocus;
-			GotFocus += TextBoxEX_GotFocus;
+			LostFocus += TextBoxControl_LostFocus;
+			GotFocus += TextBoxControl_GotFocus;
 			searchTextBlock = (TextBlock)GetTemplateChild("searchTextBlock");
 			MouseEnter += SearchBoxMouseEnter;
 			MouseLeave += SearchBoxMouseLeave;
@@ -84,7 +84,7 @@ namespace TelroVo.Kleos.Outlook.View.Controls
 			}
 		}
 
-		private void TextBoxEX_GotFocus(object sender, RoutedEventArgs e)
+		private void TextBoxControl_GotFocus(object sender, RoutedEventArgs e)
 		{
 			// FindResource throws if no "BorderFocusBrush" resource is reachable from this
 			// control.
@@ -102,7 +102,7 @@ namespace TelroVo.Kleos.Outlook.View.Controls
 
 		}
 
-		private void TextBoxEX_LostFocus(object sender, RoutedEventArgs e)
+		private void TextBoxControl_LostFocus(object sender, RoutedEventArgs e)
 		{
 			image.DefaultColor = Brushes.LightGray;
 			image.MouseEnterColor = Brushes.LightGray;
@@ -118,7 +118,7 @@ namespace TelroVo.Kleos.Outlook.View.Controls
 			}
 		}
 
-		private void TextBoxEX_Loaded(object sender, RoutedEventArgs e)
+		private void TextBoxControl_Loaded(object sender, RoutedEventArgs e)
 		{
 			if (!DesignerProperties.GetIsInDesignMode(this))
 			{
@@ -126,7 +126,7 @@ namespace TelroVo.Kleos.Outlook.View.Controls
 			}
 		}
 
-		private void TextBoxEX_TextChanged(object sender, TextChangedEventArgs e)
+		private void TextBoxControl_TextChanged(object sender, TextChangedEventArgs e)
 		{
 			ElaborateUI();
 		}
