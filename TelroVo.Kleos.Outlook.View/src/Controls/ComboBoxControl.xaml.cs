@@ -20,7 +20,7 @@ namespace TelroVo.Kleos.Outlook.View.Controls
         private Button deleteButton;
         private Image imageDeleteButton;
         private VectorImage image;
-        private TextBox PART_EditableTextBox;
+        private TextBox editableTextBox;
         private int caretPosition = 0;
 
         static ComboBoxControl()
@@ -34,7 +34,7 @@ namespace TelroVo.Kleos.Outlook.View.Controls
 
             // OnApplyTemplate can run more than once, and each run adds these handlers again
             // without removing the old ones.
-            Loaded += ComboBoxEX_Loaded;
+            Loaded += ComboBoxControl_Loaded;
             KeyUp += ComboBoxControl_KeyUp;
             SelectionChanged += ComboBoxControl_SelectionChanged;
 
@@ -48,8 +48,8 @@ namespace TelroVo.Kleos.Outlook.View.Controls
             imageDeleteButton.MouseEnter += DeleteButton_MouseEnter;
             imageDeleteButton.MouseLeave += DeleteButton_MouseLeave;
 
-            LostFocus += ComboBoxEX_LostFocus;
-            GotFocus += ComboBoxEX_GotFocus;
+            LostFocus += ComboBoxControl_LostFocus;
+            GotFocus += ComboBoxControl_GotFocus;
             MouseEnter += SearchBoxMouseEnter;
             MouseLeave += SearchBoxMouseLeave;
 
@@ -57,8 +57,8 @@ namespace TelroVo.Kleos.Outlook.View.Controls
             // element must be usable both as Image and as VectorImage.
             image = (VectorImage)GetTemplateChild(IMAGE_DELETE_BUTTON);
             border = (Border)GetTemplateChild("Bd");
-            PART_EditableTextBox = ((TextBox)GetTemplateChild("PART_EditableTextBox"));
-            PART_EditableTextBox.SelectionChanged += OnDropSelectionChanged;
+            editableTextBox = (TextBox)GetTemplateChild("PART_EditableTextBox");
+            editableTextBox.SelectionChanged += OnDropSelectionChanged;
 
             image.DefaultColor = Brushes.LightGray;
             image.MouseEnterColor = Brushes.LightGray;
@@ -121,7 +121,7 @@ namespace TelroVo.Kleos.Outlook.View.Controls
             }
         }
 
-        private void ComboBoxEX_GotFocus(object sender, RoutedEventArgs e)
+        private void ComboBoxControl_GotFocus(object sender, RoutedEventArgs e)
         {
             // Throws if "BorderFocusBrush" is not found in the resource lookup.
             Brush borderFocusBrush = (Brush)FindResource("BorderFocusBrush");
@@ -132,7 +132,7 @@ namespace TelroVo.Kleos.Outlook.View.Controls
             ElaborateUI();
         }
 
-        private void ComboBoxEX_LostFocus(object sender, RoutedEventArgs e)
+        private void ComboBoxControl_LostFocus(object sender, RoutedEventArgs e)
         {
             image.DefaultColor = Brushes.LightGray;
             image.MouseEnterColor = Brushes.LightGray;
@@ -141,7 +141,7 @@ namespace TelroVo.Kleos.Outlook.View.Controls
             ElaborateUI();
         }
 
-        private void ComboBoxEX_Loaded(object sender, RoutedEventArgs e)
+        private void ComboBoxControl_Loaded(object sender, RoutedEventArgs e)
         {
             if (!System.ComponentModel.DesignerProperties.GetIsInDesignMode(this))
                 ElaborateUI();
