@@ -73,7 +73,7 @@ namespace TelroVo.Kleos.Outlook.View.ACL
         /// </summary>
         private static void AttachToControl(FrameworkElement control)
         {
-            DeattachToControl(control); // Cleanup old event registration
+            DetachFromControl(control); // Cleanup old event registration
 
             control.IsEnabledChanged += Control_IsEnabledChanged;
             control.IsVisibleChanged += Control_IsVisibleChanged;
@@ -84,7 +84,7 @@ namespace TelroVo.Kleos.Outlook.View.ACL
                 VerifyAuthorizations(control);
         }
 
-        private static void DeattachToControl(FrameworkElement control)
+        private static void DetachFromControl(FrameworkElement control)
         {
             control.IsEnabledChanged -= Control_IsEnabledChanged;
             control.IsVisibleChanged -= Control_IsVisibleChanged;
@@ -121,7 +121,7 @@ namespace TelroVo.Kleos.Outlook.View.ACL
 
         private static void Control_Unloaded(object sender, RoutedEventArgs e)
         {
-            DeattachToControl((FrameworkElement)sender);
+            DetachFromControl((FrameworkElement)sender);
         }
 
         /// <summary>
