@@ -26,9 +26,9 @@ namespace TelroVo.Kleos.Outlook.View
             IRequestInfoViewModel templateRequest = item as IRequestInfoViewModel;
 
             // se c'è la multiselezione come stringa di unisce
-            var multiGrid = templateRequest.MultiSelection ? nameof(UserControlTypes.MultiSelection) : string.Empty;
+            var multiSelectionKey = templateRequest.MultiSelection ? nameof(UserControlTypes.MultiSelection) : string.Empty;
             Log.Verbose("Load {0}", templateRequest.InputType);
-            if ((container is ContentPresenter fe))
+            if (container is ContentPresenter presenter)
             {
                 // Text and Amount requests with no answer yet get their default answer; an answer
                 // already given is kept when the request is shown again.
@@ -40,10 +40,10 @@ namespace TelroVo.Kleos.Outlook.View
                 {
                     templateRequest.Answer = "0.0";
                 }
-                replaceNewLine(templateRequest);
+                ReplaceNewLine(templateRequest);
                 // Key is input type, optional "MultiSelection", then "Request", e.g.
                 // "TextMultiSelectionRequest" or "TextRequest".
-                result = fe.TryFindResource($"{templateRequest.InputType}{multiGrid}Request") as DataTemplate;
+                result = presenter.TryFindResource($"{templateRequest.InputType}{multiSelectionKey}Request") as DataTemplate;
 
                 if (result != null)
                 {
@@ -54,7 +54,7 @@ namespace TelroVo.Kleos.Outlook.View
             return base.SelectTemplate(item, container);
         }
 
-        private static void replaceNewLine(IRequestInfoViewModel templateRequest)
+        private static void ReplaceNewLine(IRequestInfoViewModel templateRequest)
         {
             // A null Question or Help stays null; "<br>" becomes a newline, "<tab>" one space.
             templateRequest.Question = templateRequest.Question?.Replace("<br>", "\n").Replace("<tab>", " ");
