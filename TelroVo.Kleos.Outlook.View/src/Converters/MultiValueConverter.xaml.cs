@@ -20,23 +20,23 @@ namespace TelroVo.Kleos.Outlook.View.Converters
             if (!(values[0] is bool && values[1] is bool) || !(values[2] is bool))
                 return null;
 
-            bool controlId1 = (values[0] is bool) && (bool)values[0];
-            bool controlId2 = (values[1] is bool) && (bool)values[1];
-            bool controlId3 = (values[2] is bool) && (bool)values[2];
+            bool firstFlag = (values[0] is bool) && (bool)values[0];
+            bool secondFlag = (values[1] is bool) && (bool)values[1];
+            bool thirdFlag = (values[2] is bool) && (bool)values[2];
 
             // The third flag is read but never affects the result; only the first two decide the
             // brush.
-            if (controlId1 && !controlId2)
+            if (firstFlag && !secondFlag)
             {
                 return (SolidColorBrush)bc.ConvertFromString("#FF0079C2");
             }
-            else if (!controlId1 && !controlId2)
+            else if (!firstFlag && !secondFlag)
             {
                 // Both flags false gives the amber brush; first true gives blue whatever the
                 // second is.
                 return (SolidColorBrush)bc.ConvertFromString("#FFEDC87E");
             }
-            else if (controlId1 & controlId2)
+            else if (firstFlag & secondFlag)
             {
                 return (SolidColorBrush)bc.ConvertFromString("#FF0079C2");
             }
