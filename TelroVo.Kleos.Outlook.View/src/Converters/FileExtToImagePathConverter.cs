@@ -27,10 +27,10 @@ namespace TelroVo.Kleos.Outlook.View.Converters
             filename = filename?.ToLower() ?? string.Empty;
 
             //check the file extension
-            var lastIndexOf = filename.LastIndexOf('.');
+            var lastDotIndex = filename.LastIndexOf('.');
             // Takes the text from the last dot onward; with no dot, or a trailing one, the key is
             // empty and gives unknown. For example, "Scan.v2.PDF" gives "pdf", so "file_pdf.xaml".
-            var extension = (lastIndexOf != -1) ? filename.Substring(lastIndexOf, filename.Length - lastIndexOf) : "";
+            var extension = (lastDotIndex != -1) ? filename.Substring(lastDotIndex, filename.Length - lastDotIndex) : "";
 
             string data = extension.Replace(".", string.Empty);
             switch (data)
