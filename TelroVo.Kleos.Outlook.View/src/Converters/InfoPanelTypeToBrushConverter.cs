@@ -18,7 +18,7 @@ namespace TelroVo.Kleos.Outlook.View.Converters
 
             BrushConverter bc = new BrushConverter();
             // Light grey is kept for any state other than Success or Failed.
-            Brush color = new SolidColorBrush(Colors.LightGray);;
+            Brush color = new SolidColorBrush(Colors.LightGray);
             
             switch (type)
             {
