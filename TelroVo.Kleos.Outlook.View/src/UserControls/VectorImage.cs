@@ -388,8 +388,8 @@ namespace TelroVo.Kleos.Outlook.View.UserControls
                     // Every child of a DrawingGroup must be a GeometryDrawing, or the cast throws.
                     // Drawings built by LoadFromAssembly meet this. A null brush changes no
                     // drawing.
-                    foreach (GeometryDrawing xamlElement in (image.Drawing as DrawingGroup).Children)
-                        xamlElement.Brush = brush;
+                    foreach (GeometryDrawing geometryDrawing in (image.Drawing as DrawingGroup).Children)
+                        geometryDrawing.Brush = brush;
                 }
             }
         }
