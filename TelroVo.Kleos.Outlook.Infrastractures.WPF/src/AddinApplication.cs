@@ -37,7 +37,7 @@ namespace TelroVo.Kleos.Outlook.Infrastractures.WPF
             get { return _enviroment; }
         }
 
-        public T GestState<T>(string key)
+        public T GetState<T>(string key)
         {
             return _statePersister.Load<T>(key);
         }

@@ -29,7 +29,7 @@ namespace TelroVo.Kleos.Outlook.Infrastractures
         /// </summary>
         UserStatus TryGetUserHasLoggedKleos(bool reloadState);
 
-        T GestState<T>(string Key);
+        T GetState<T>(string key);
         CultureInfo CultureInfo { get; set; }
         IEnviromentViewModel Enviroment { get; }
     }
