@@ -9,11 +9,11 @@ namespace TelroVo.Kleos.Outlook.Infrastractures
         /// <summary>
         /// Creates a shell view model and tracks it. Release it with UntrackShellViewModel.
         /// </summary>
-        IShellViewModel GetAndTrackShellViewModel(CultureInfo cultureInfo, ISettingsService settingService, bool newInspetor = false, MailItemInfo mailItem = null);
+        IShellViewModel GetAndTrackShellViewModel(CultureInfo cultureInfo, ISettingsService settingService, bool newInspector = false, MailItemInfo mailItem = null);
         /// <summary>
         /// This overload also takes a window service, and isAddinEnabled, which defaults to true.
         /// </summary>
-        IShellViewModel GetAndTrackShellViewModel(CultureInfo cultureInfo, ISettingsService settingService, IWindowService windowService, bool newInspetor = false, MailItemInfo mailItem = null, bool isAddinEnabled = true);
+        IShellViewModel GetAndTrackShellViewModel(CultureInfo cultureInfo, ISettingsService settingService, IWindowService windowService, bool newInspector = false, MailItemInfo mailItem = null, bool isAddinEnabled = true);
         void UntrackShellViewModel(IShellViewModel viewModeltoUntrack);
         /// <summary>
         /// Tracks a shell view model that is not tracked (again after UntrackShellViewModel); a
