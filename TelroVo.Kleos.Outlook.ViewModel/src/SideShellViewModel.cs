@@ -49,7 +49,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         #endregion
 
         #region Initializing
-        public INavigationService _navigationService { get; set; }
+        public INavigationService NavigationService { get; set; }
         /// <summary>
         /// Initializes a new instance of the <see cref="SideShellViewModel"/> class.
         ///</summary>
@@ -75,7 +75,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             this._environmentViewModel = enviromentViewModel;
             this._localizationService.Languages = this._environmentViewModel.Languages;
             _statePersister = statePersister;
-            _navigationService = navigationService;
+            NavigationService = navigationService;
             // Discarding publishes an empty payload instead of clearing the fields directly, so
             // the same MessageEvent handler that sets the banner is the one that resets it.
             this.DiscardErrorCommand = new DelegateCommand(() => this._messageBroker.Publish<MessageEvent, MessageEVentPayload>(MessageEVentPayload.Empty));
@@ -98,7 +98,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             IsSelectionCountry = false;
             // New navigation mode; start navigation defaults to Refresh, while NavigateToViewModel
             // always uses Back.
-            this._navigationService.For<ISelectionCountryViewModel>()
+            this.NavigationService.For<ISelectionCountryViewModel>()
                         .WithParam(x => x.MailItem, this._mailItemInfo)
                         .Navigate(NavigationMode.New);
         }
@@ -109,7 +109,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         {
             // Passes the last mail item stored by NotifyMailItemChanged, which is null until that
             // has been called.
-            this._navigationService.For<IChoiceScenarioViewModel>()
+            this.NavigationService.For<IChoiceScenarioViewModel>()
                 .WithParam(x => x.MailItem, this._mailItemInfo)
                 .Navigate(mode);
         }
@@ -118,7 +118,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
         /// </summary>
         public void NavigateToCourtesyView()
         {
-            this._navigationService.For<ICourtesyViewModel>()
+            this.NavigationService.For<ICourtesyViewModel>()
                 .WithParam(x => x.MailItem, this._mailItemInfo)
                 .Navigate(NavigationMode.New);
         }
@@ -385,7 +385,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
 
         public void NavigateToViewModel<T>(MailItemInfo mailItemInfo) where T : IViewModel
         {
-            this._navigationService.For<T>()
+            this.NavigationService.For<T>()
                         .WithParam(x => x.MailItem, mailItemInfo)
                         .Navigate(NavigationMode.Back);
         }

@@ -7,7 +7,7 @@ namespace TelroVo.Kleos.Outlook.Infrastractures.ViewModels
     /// </summary>
     public interface ISideShellViewModel: IFrame, IViewModel
     {
-        INavigationService _navigationService { get; set; }
+        INavigationService NavigationService { get; set; }
 
         void NavigateToViewModel<T>(MailItemInfo mailItemInfo)
             where T : IViewModel;
