@@ -16,7 +16,7 @@ namespace TelroVo.Kleos.Outlook.Infrastractures.WPF
     public static class ResourcesMerger
     {
 
-        public static void Inizialize(this UserControl shell, IAddinApplication application, ISettingsService settingsService
+        public static void Initialize(this UserControl shell, IAddinApplication application, ISettingsService settingsService
             ,IWindowService windowService=null,bool newInspector = false, MailItemInfo mailItem = null, bool isAddInEnabled = true)
         {
             shell.Loaded += (object o, RoutedEventArgs e) =>

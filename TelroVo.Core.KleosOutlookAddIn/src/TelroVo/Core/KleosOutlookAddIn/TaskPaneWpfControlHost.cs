@@ -11,7 +11,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
 {
     /// <summary>
     /// The control of a Kleos task pane: a WinForms control that hosts the WPF shell (ShellContainer) in an
-    /// ElementHost. The shell gets its shell view model when it is first shown (ResourcesMerger.Inizialize).
+    /// ElementHost. The shell gets its shell view model when it is first shown (ResourcesMerger.Initialize).
     /// This constructor is for an inspector's pane: its shell has a container of its own and starts from the
     /// inspector's mail. Its close button hides the pane.
     /// Under Mono, which has no WPF, the constructor cannot run: no pane is created.
@@ -29,7 +29,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
         protected TaskPaneWpfControlHost(Func<IAddinApplication> application, Func<ISettingsService> settingsService, bool newInspector, MailItemInfo mailItem, bool isAddInEnabled)
         {
             var shell = new ShellContainer(ClosePane, Handle);
-            shell.Inizialize(application(), settingsService(), null, newInspector, mailItem, isAddInEnabled);
+            shell.Initialize(application(), settingsService(), null, newInspector, mailItem, isAddInEnabled);
             shell.InitializeComponent();
             Controls.Add(new ElementHost { Dock = DockStyle.Fill, Child = shell });
             _shell = shell;

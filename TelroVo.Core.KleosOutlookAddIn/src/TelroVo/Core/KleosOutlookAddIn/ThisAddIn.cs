@@ -711,7 +711,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                   // container gets a valid owner handle before the form is shown.
                   var container = new ShellContainer(() => form.Close(), form.Handle);
 
-                  ResourcesMerger.Inizialize(container, outlookAddinApplication, settingsService, new WindowService(() => form.Close()), true, mailInfo, true);
+                  ResourcesMerger.Initialize(container, outlookAddinApplication, settingsService, new WindowService(() => form.Close()), true, mailInfo, true);
 
                   var elementHost = new System.Windows.Forms.Integration.ElementHost();
                   elementHost.Dock = DockStyle.Fill;

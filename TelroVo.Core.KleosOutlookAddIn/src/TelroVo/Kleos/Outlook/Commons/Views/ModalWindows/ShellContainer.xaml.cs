@@ -5,7 +5,7 @@ using System.Windows.Controls;
 namespace TelroVo.Kleos.Outlook.Commons.Views.ModalWindows
 {
     /// <summary>
-    /// The WPF shell the add-in shows in a task pane or a detached window. ResourcesMerger.Inizialize gives it
+    /// The WPF shell the add-in shows in a task pane or a detached window. ResourcesMerger.Initialize gives it
     /// its shell view model (DataContext) once loaded; the creator calls InitializeComponent.
     /// </summary>
     public partial class ShellContainer : UserControl, IShellContainer
