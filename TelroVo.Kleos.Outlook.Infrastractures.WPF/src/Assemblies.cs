@@ -38,10 +38,9 @@ namespace TelroVo.Kleos.Outlook.Infrastractures.WPF
                         typeInfos = e.Types.Where(t => t != null).Select(t => t.GetTypeInfo());
                     }
 
-                    var result = typeInfos
+                    return typeInfos
                             .Where(ti => ti.IsClass && !ti.IsAbstract && !ti.IsValueType && ti.IsVisible)
                             .Select(ti => ti.AsType());
-                    return result;
                 });
         }
 
@@ -65,11 +64,10 @@ namespace TelroVo.Kleos.Outlook.Infrastractures.WPF
                         typeInfos = e.Types.Where(t => t != null).Select(t => t.GetTypeInfo());
                     }
 
-                    var result = typeInfos
+                    return typeInfos
                             .Where(ti => ti.IsClass && !ti.IsAbstract && !ti.IsValueType && ti.IsVisible)
                             .Where(ti => !skipOnError || Loads(ti))
                             .Select(ti => ti.AsType());
-                    return result;
                 });
         }
 
