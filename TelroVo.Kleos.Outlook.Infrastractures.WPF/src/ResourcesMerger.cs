@@ -75,8 +75,8 @@ namespace TelroVo.Kleos.Outlook.Infrastractures.WPF
             var viewAssemblies = Directory.GetFiles(
                       System.AppDomain.CurrentDomain.BaseDirectory, "*View.dll")
                      .Select(f => Assembly.LoadFile(f));
-            foreach (var settingsAssembly in viewAssemblies.ToArray())
-                foreach (var bamlStream in GetBamlStreams(settingsAssembly.GetName()))
+            foreach (var viewAssembly in viewAssemblies.ToArray())
+                foreach (var bamlStream in GetBamlStreams(viewAssembly.GetName()))
                     targetDictionary.MergedDictionaries.Add(LoadBaml<ResourceDictionary>(bamlStream));
         }
     }
