@@ -31,9 +31,9 @@ namespace TelroVo.Kleos.Outlook.Infrastractures.WPF
                 {
                     if (File.Exists(filePath))
                     {
-                        using (StreamReader sw = new StreamReader(filePath))
+                        using (StreamReader sr = new StreamReader(filePath))
                         {
-                            var json = sw.ReadToEnd();
+                            var json = sr.ReadToEnd();
                             if (!string.IsNullOrEmpty(json))
                             {
                                 _bag = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(json);
