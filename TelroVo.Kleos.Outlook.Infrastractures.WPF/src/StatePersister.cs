@@ -57,7 +57,7 @@ namespace TelroVo.Kleos.Outlook.Infrastractures.WPF
         {
             try
             {
-                EncryptData rc = new EncryptData(keyForEncrypt);
+                EncryptData encryptData = new EncryptData(keyForEncrypt);
                 lock (statePersisterLock)
                 {
                     if (_bag == null)
@@ -67,7 +67,7 @@ namespace TelroVo.Kleos.Outlook.Infrastractures.WPF
 
                     if (_bag.ContainsKey(key))
                     {
-                        return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(rc.DecryptStringFromBytes(_bag[key]));
+                        return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(encryptData.DecryptStringFromBytes(_bag[key]));
                     }
                     else
                         return default(T);
@@ -90,12 +90,12 @@ namespace TelroVo.Kleos.Outlook.Infrastractures.WPF
                     {
                         LoadBag();
                     }
-                    EncryptData rc = new EncryptData(keyForEncrypt);
+                    EncryptData encryptData = new EncryptData(keyForEncrypt);
                     string filePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "StatePersister.json");
                     if (_bag.ContainsKey(key))
-                        _bag[key] = rc.EncryptStringToBytes(Newtonsoft.Json.JsonConvert.SerializeObject(objectTopersist));
+                        _bag[key] = encryptData.EncryptStringToBytes(Newtonsoft.Json.JsonConvert.SerializeObject(objectTopersist));
                     else
-                        _bag.Add(key, rc.EncryptStringToBytes(Newtonsoft.Json.JsonConvert.SerializeObject(objectTopersist)));
+                        _bag.Add(key, encryptData.EncryptStringToBytes(Newtonsoft.Json.JsonConvert.SerializeObject(objectTopersist)));
                     using (StreamWriter sw = new StreamWriter(filePath))
                     {
                         sw.Write(Newtonsoft.Json.JsonConvert.SerializeObject(_bag));
