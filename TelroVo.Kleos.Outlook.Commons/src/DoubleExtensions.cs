@@ -8,9 +8,7 @@ namespace TelroVo.Kleos.Outlook.Commons
         {
             // Double.Epsilon is the smallest positive double, so this is effectively exact
             // equality; NaN never compares equal.
-            var result = Math.Abs(a - b) <= Double.Epsilon;
-
-            return result;
+            return Math.Abs(a - b) <= Double.Epsilon;
         }
         public static Boolean IsNotEqualTo(this Double a, Double b) => !IsEqualTo(a, b);
     }
