@@ -6,15 +6,15 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services
     /// </summary>
     public class CacheAccessoKeyStorage
     {
-        private readonly string _groudpName;
+        private readonly string _groupName;
         private readonly string _parameters;
 
         public CacheAccessoKeyStorage(string groupName, string parameters)
         {
-            _groudpName = groupName;
+            _groupName = groupName;
             _parameters = parameters;
         }
-        public string GroupName { get { return this._groudpName; } }
+        public string GroupName { get { return this._groupName; } }
         public string Patameters { get { return this._parameters; } }
     }
 }
