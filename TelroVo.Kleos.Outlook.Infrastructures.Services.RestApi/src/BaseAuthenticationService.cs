@@ -221,7 +221,7 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
             {
                 // Deferred query over _keys; it must be enumerated before RemoveAll below changes
                 // the list.
-                var keystoDelete = _keys.Where(k => k.GroupName == key).Select(k => k.Patameters);
+                var keystoDelete = _keys.Where(k => k.GroupName == key).Select(k => k.Parameters);
                 if (keystoDelete.Any())
                 {
                     foreach (var k in keystoDelete)

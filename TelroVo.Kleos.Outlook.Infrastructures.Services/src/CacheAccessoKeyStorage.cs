@@ -15,6 +15,6 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services
             _parameters = parameters;
         }
         public string GroupName { get { return this._groupName; } }
-        public string Patameters { get { return this._parameters; } }
+        public string Parameters { get { return this._parameters; } }
     }
 }
