@@ -172,7 +172,7 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
         }
         /// <summary>
         /// memberName defaults to the calling method name and becomes the group under which this
-        /// key can later be removed through RemoveEntryFromChache.
+        /// key can later be removed through RemoveEntryFromCache.
         /// </summary>
         protected Task<T> GetAsync<T>(string relativeUri, CancellationToken token, IDictionary<string, string> headers = null, bool noChache = false, [CallerMemberName] string memberName = "")
         {
@@ -215,7 +215,7 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
                 return ex;
             return new InfrastracturesException(ex.Message);
         }
-        void ICacheAbleService.RemoveEntryFromChache(string key)
+        void ICacheAbleService.RemoveEntryFromCache(string key)
         {
             lock(_lockObject)
             {

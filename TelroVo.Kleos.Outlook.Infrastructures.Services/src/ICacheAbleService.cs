@@ -8,7 +8,7 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services
     /// </summary>
     public interface ICacheAbleService
     {
-        void RemoveEntryFromChache(string key);
+        void RemoveEntryFromCache(string key);
         void Invalidate();
         IReadOnlyCollection<CacheAccessoKeyStorage> Keys { get; }
     }

@@ -504,7 +504,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             {
                 // Drops the cached follow-up list so the next check reads fresh data rather than a
                 // result stored before a follow-up was created.
-                cacheAccessor.RemoveEntryFromChache("GetDocumentFollowUps");
+                cacheAccessor.RemoveEntryFromCache("GetDocumentFollowUps");
             }
             return hasFollowUps;
         }

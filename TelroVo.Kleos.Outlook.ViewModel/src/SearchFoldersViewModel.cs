@@ -439,7 +439,7 @@ namespace TelroVo.Kleos.Outlook.ViewModel
             ICacheAbleService cacheAccessor = this._folderService as ICacheAbleService;
             if (cacheAccessor != null)
             {
-                cacheAccessor.RemoveEntryFromChache("GetFoldersByCaseID");
+                cacheAccessor.RemoveEntryFromCache("GetFoldersByCaseID");
             }
 
             foreach (FolderInfo folderInfo in items)
