@@ -169,7 +169,7 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
             return await GetAsync<IEnumerable<LanguageInfo>>("/LanguageManager/GetLanguageID", cancellationToken);
         }
 
-        public async Task<bool> IsAutorizedToCreateDocuments(CancellationToken cancellationToken)
+        public async Task<bool> IsAuthorizedToCreateDocuments(CancellationToken cancellationToken)
         {
             // Any failure, including cancellation, is reported as not authorized instead of being
             // thrown.

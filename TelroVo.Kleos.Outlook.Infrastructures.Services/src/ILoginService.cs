@@ -28,7 +28,7 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services
         /// <summary>
         /// Check if user is authorized for document creation operations
         /// </summary>
-        System.Threading.Tasks.Task<bool> IsAutorizedToCreateDocuments(System.Threading.CancellationToken cancellationToken);
+        System.Threading.Tasks.Task<bool> IsAuthorizedToCreateDocuments(System.Threading.CancellationToken cancellationToken);
     
         /// <summary>
         /// Login user using windows authentication
