@@ -64,8 +64,7 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
         /// </summary>
         public async Task<bool> IsCapExceeded(TimesheetInfo activity, CancellationToken cancellationToken)
         {
-            var response = await PostWKAsync<bool>("/TimesheetManager/IsCapExceeded", activity, cancellationToken);
-            return response;
+            return await PostWKAsync<bool>("/TimesheetManager/IsCapExceeded", activity, cancellationToken);
         }
     }
 }
