@@ -161,8 +161,7 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
                 }
                 else
                 {
-                    var ex = await ManageException(result);
-                    throw ex;
+                    throw await ManageException(result);
 
                 }
             }
