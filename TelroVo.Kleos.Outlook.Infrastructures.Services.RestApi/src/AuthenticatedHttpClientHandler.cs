@@ -25,16 +25,12 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
             var authtorization = request.Headers.Authorization;
             if (authtorization != null)
             {
-                var token = string.Empty;
-
-                token = await GetTokenFunc.Invoke().ConfigureAwait(false);
+                var token = await GetTokenFunc.Invoke().ConfigureAwait(false);
 
                 request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(authtorization.Scheme, token);
             }
             Log.Verbose($"Request to url {request.RequestUri}.");
-            var resultResponse = await base.SendAsync(request, cancellationToken).ConfigureAwait(false);
-
-            return resultResponse;
+            return await base.SendAsync(request, cancellationToken).ConfigureAwait(false);
         }
     }
 }
