@@ -22,12 +22,12 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
         /// </summary>
         protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {
-            var authtorization = request.Headers.Authorization;
-            if (authtorization != null)
+            var authorization = request.Headers.Authorization;
+            if (authorization != null)
             {
                 var token = await GetTokenFunc.Invoke().ConfigureAwait(false);
 
-                request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(authtorization.Scheme, token);
+                request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(authorization.Scheme, token);
             }
             Log.Verbose($"Request to url {request.RequestUri}.");
             return await base.SendAsync(request, cancellationToken).ConfigureAwait(false);
