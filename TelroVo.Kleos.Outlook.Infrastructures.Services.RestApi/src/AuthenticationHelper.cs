@@ -102,11 +102,10 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
         /// </summary>
         public static IDictionary<string, string> GetHeadersContext(IDictionary<string, string> headers, WkContext context)
         {
-            var headers1 = headers;
             var contextJson = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(context));
-            if (headers1 != null) headers1.Add("WKContext", Convert.ToBase64String(contextJson));
-            else headers1 = new Dictionary<string, string> { { "WKContext", Convert.ToBase64String(contextJson) } };
-            return headers1;
+            if (headers != null) headers.Add("WKContext", Convert.ToBase64String(contextJson));
+            else headers = new Dictionary<string, string> { { "WKContext", Convert.ToBase64String(contextJson) } };
+            return headers;
         }
 
         private static string GetUserName(IStatePersister statePersister)
