@@ -38,16 +38,16 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
             return client;
         }
 
-        public static async Task<string> GetToken(TokenInfoRequest TokenInfoRequest, IStatePersister statePersister, string authenticationUri, CancellationToken token)
+        public static async Task<string> GetToken(TokenInfoRequest tokenInfoRequest, IStatePersister statePersister, string authenticationUri, CancellationToken token)
         {
             // With no request, the user key is the stored login "UserName@Site", for example
             // "u@s". Tokens are stored and looked up under this key.
-            var user = TokenInfoRequest != null ? TokenInfoRequest.username : GetUserName(statePersister);
+            var user = tokenInfoRequest != null ? tokenInfoRequest.username : GetUserName(statePersister);
             Log.Verbose("Retrieve Token from datastore for user {username}", user);
             var tokenDataStore = new TokenDataStore(statePersister);
             TokenInfoResult token_info = tokenDataStore.GetToken<TokenInfoResult>(user);
             // Without a request there is nothing to refresh from when no token is stored.
-            if (TokenInfoRequest == null && token_info == null)
+            if (tokenInfoRequest == null && token_info == null)
             {
                 throw new OperationCanceledException(token);
             }
@@ -71,7 +71,7 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
                         result = await client
                             .PostAsync<TokenInfoResult>(
                             authenticationUri,
-                            TokenInfoRequest ?? GetTokenInfoRequest(token_info.refresh_token),
+                            tokenInfoRequest ?? GetTokenInfoRequest(token_info.refresh_token),
                             token, headers);
 
                     if (result != null)
