@@ -131,7 +131,7 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
             var logged=statePersister.Load<LoginPersisterState>("ILoginViewModel");
             if(logged?.User != null)
             {
-                var context = new  WkContext()
+                return new  WkContext()
                 {
                     ClientType = logged.User.ClientType,
                     ContextId = logged.User.ContextId,
@@ -140,7 +140,6 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
                     UserName = logged.User.UserName,
 
                 };
-                return context;
             }      
             return null;
         }
