@@ -91,8 +91,7 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
                 {
                     Log.Verbose("Request to url " + uri + "/connect/token.");
                     jwtToken = await AuthenticationHelper.GetToken(request, _statePersister, uri + TOKEN_ENDPOINT, cancellationToken);
-                    var authorityEndpont = uri;
-                    _statePersister.save(authorityEndpont ?? string.Empty, "LoggedAuthorityEndpoint");
+                    _statePersister.save(uri ?? string.Empty, "LoggedAuthorityEndpoint");
                     break;
                 }
                 catch (Exception e)
