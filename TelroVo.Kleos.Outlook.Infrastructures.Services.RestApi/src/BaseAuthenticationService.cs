@@ -174,7 +174,7 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
         /// memberName defaults to the calling method name and becomes the group under which this
         /// key can later be removed through RemoveEntryFromCache.
         /// </summary>
-        protected Task<T> GetAsync<T>(string relativeUri, CancellationToken token, IDictionary<string, string> headers = null, bool noChache = false, [CallerMemberName] string memberName = "")
+        protected Task<T> GetAsync<T>(string relativeUri, CancellationToken token, IDictionary<string, string> headers = null, bool noCache = false, [CallerMemberName] string memberName = "")
         {
             var wkContext = GetContext();
             if (wkContext == null)
@@ -188,7 +188,7 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
                 _keys.Add(new CacheAccessoKeyStorage(memberName, context.OperationKey));
             // The Polly context is passed on to the request as well as used as the cache key.
             return ExecuteResponseAsync<T>(async _ => await BaseProvider.GetWKAsyncRequest<T>(AuthenticationHelper.GetBaseClient(await _restUriEnvironment.AuthenticationBaseUri(wkContext, token), _statePersister, token),
-                                                     $"{await _restUriEnvironment.RestBaseUri(wkContext, token)}/{relativeUri}", token, _, AuthenticationHelper.GetHeadersContext(headers, wkContext), noChache), context);
+                                                     $"{await _restUriEnvironment.RestBaseUri(wkContext, token)}/{relativeUri}", token, _, AuthenticationHelper.GetHeadersContext(headers, wkContext), noCache), context);
         }
         protected Task<System.IO.Stream> GetStreamAsync(string relativeUri, CancellationToken token, IDictionary<string, string> headers = null, [CallerMemberName] string memberName = "")
         {
