@@ -221,10 +221,10 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
             {
                 // Deferred query over _keys; it must be enumerated before RemoveAll below changes
                 // the list.
-                var keystoDelete = _keys.Where(k => k.GroupName == key).Select(k => k.Parameters);
-                if (keystoDelete.Any())
+                var keysToDelete = _keys.Where(k => k.GroupName == key).Select(k => k.Parameters);
+                if (keysToDelete.Any())
                 {
-                    foreach (var k in keystoDelete)
+                    foreach (var k in keysToDelete)
                     {
                         // Entries are removed straight from MemoryCache.Default by operation key,
                         // the same store the cache provider was built on.
