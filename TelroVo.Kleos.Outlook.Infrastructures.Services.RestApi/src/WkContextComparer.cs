@@ -8,13 +8,13 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
     /// </summary>
     internal class WkContextComparer : IEqualityComparer<WkContext>
     {
-        public bool Equals(WkContext b1, WkContext b2)
+        public bool Equals(WkContext x, WkContext y)
         {
-            if (b2 == null && b1 == null)
+            if (y == null && x == null)
                 return true;
-            else if (b1 == null || b2 == null)
+            else if (x == null || y == null)
                 return false;
-            else if (b1.SessionID == b2.SessionID && b1.Site == b2.Site && b1.UserName == b2.UserName && b1.ContextId == b2.ContextId)
+            else if (x.SessionID == y.SessionID && x.Site == y.Site && x.UserName == y.UserName && x.ContextId == y.ContextId)
                 return true;
             else
                 return false;
@@ -24,9 +24,9 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
         /// Throws on a null context or a null field; XOR of the four field hashes, so swapped equal
         /// values hash alike.
         /// </summary>
-        public int GetHashCode(WkContext bx)
+        public int GetHashCode(WkContext context)
         {
-            var hCode = bx.SessionID.GetHashCode() ^ bx.Site.GetHashCode() ^ bx.UserName.GetHashCode() ^ bx.ContextId.GetHashCode();
+            var hCode = context.SessionID.GetHashCode() ^ context.Site.GetHashCode() ^ context.UserName.GetHashCode() ^ context.ContextId.GetHashCode();
             return hCode.GetHashCode();
         }
     }
