@@ -26,8 +26,7 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
         /// </summary>
         public int GetHashCode(WkContext context)
         {
-            var hCode = context.SessionID.GetHashCode() ^ context.Site.GetHashCode() ^ context.UserName.GetHashCode() ^ context.ContextId.GetHashCode();
-            return hCode.GetHashCode();
+            return context.SessionID.GetHashCode() ^ context.Site.GetHashCode() ^ context.UserName.GetHashCode() ^ context.ContextId.GetHashCode();
         }
     }
 }
