@@ -17,11 +17,7 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
         public ActivityService(IStatePersister statePersister, IRestUriEnvironment restUriEnvironment)
                                   : base(statePersister, restUriEnvironment) { }
 
-        /// <summary>
-        /// The new modifier hides a base member with the same name. A caller typed as the base
-        /// class gets the base version, not this endpoint.
-        /// </summary>
-        public async new Task<AppointmentTypeInfos> GetAppointmentTypes(CancellationToken cancellationToken)
+        public async Task<AppointmentTypeInfos> GetAppointmentTypes(CancellationToken cancellationToken)
         {
             return await GetAsync<AppointmentTypeInfos>("/ActivitiesManager/GetAppointmentTypes", cancellationToken);
         }
@@ -35,12 +31,12 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
             return await PostWKAsync<bool>("/ActivitiesManager/CreateAppointment", appointment, cancellationToken);
         }
 
-        public async new Task<IEnumerable<OfficeMemberInfo>> GetOfficeMembers(CancellationToken cancellationToken)
+        public async Task<IEnumerable<OfficeMemberInfo>> GetOfficeMembers(CancellationToken cancellationToken)
         {
             return await GetAsync<IEnumerable<OfficeMemberInfo>>("/ActivitiesManager/GetOfficeMembers", cancellationToken);
         }
 
-        public async new Task<TaskTypeInfos> GetTaskTypes(CancellationToken cancellationToken)
+        public async Task<TaskTypeInfos> GetTaskTypes(CancellationToken cancellationToken)
         {
             return await GetAsync<TaskTypeInfos>("/ActivitiesManager/GetTaskTypes", cancellationToken);
         }
