@@ -38,16 +38,16 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
             return client;
         }
 
-        public static async Task<string> GetToken(TokenInfoRequest TokenInfoRequest, IStatePersister statePersister, string authenticationUri, CancellationToken token)
+        public static async Task<string> GetToken(TokenInfoRequest tokenInfoRequest, IStatePersister statePersister, string authenticationUri, CancellationToken token)
         {
             // With no request, the user key is the stored login "UserName@Site", for example
             // "u@s". Tokens are stored and looked up under this key.
-            var user = TokenInfoRequest != null ? TokenInfoRequest.username : GetUserName(statePersister);
+            var user = tokenInfoRequest != null ? tokenInfoRequest.username : GetUserName(statePersister);
             Log.Verbose("Retrieve Token from datastore for user {username}", user);
             var tokenDataStore = new TokenDataStore(statePersister);
             TokenInfoResult token_info = tokenDataStore.GetToken<TokenInfoResult>(user);
             // Without a request there is nothing to refresh from when no token is stored.
-            if (TokenInfoRequest == null && token_info == null)
+            if (tokenInfoRequest == null && token_info == null)
             {
                 throw new OperationCanceledException(token);
             }
@@ -71,7 +71,7 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
                         result = await client
                             .PostAsync<TokenInfoResult>(
                             authenticationUri,
-                            TokenInfoRequest ?? GetTokenInfoRequest(token_info.refresh_token),
+                            tokenInfoRequest ?? GetTokenInfoRequest(token_info.refresh_token),
                             token, headers);
 
                     if (result != null)
@@ -102,11 +102,10 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
         /// </summary>
         public static IDictionary<string, string> GetHeadersContext(IDictionary<string, string> headers, WkContext context)
         {
-            var headers1 = headers;
             var contextJson = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(context));
-            if (headers1 != null) headers1.Add("WKContext", Convert.ToBase64String(contextJson));
-            else headers1 = new Dictionary<string, string> { { "WKContext", Convert.ToBase64String(contextJson) } };
-            return headers1;
+            if (headers != null) headers.Add("WKContext", Convert.ToBase64String(contextJson));
+            else headers = new Dictionary<string, string> { { "WKContext", Convert.ToBase64String(contextJson) } };
+            return headers;
         }
 
         private static string GetUserName(IStatePersister statePersister)
@@ -132,7 +131,7 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
             var logged=statePersister.Load<LoginPersisterState>("ILoginViewModel");
             if(logged?.User != null)
             {
-                var context = new  WkContext()
+                return new  WkContext()
                 {
                     ClientType = logged.User.ClientType,
                     ContextId = logged.User.ContextId,
@@ -141,7 +140,6 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
                     UserName = logged.User.UserName,
 
                 };
-                return context;
             }      
             return null;
         }

@@ -172,9 +172,9 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
         }
         /// <summary>
         /// memberName defaults to the calling method name and becomes the group under which this
-        /// key can later be removed through RemoveEntryFromChache.
+        /// key can later be removed through RemoveEntryFromCache.
         /// </summary>
-        protected Task<T> GetAsync<T>(string relativeUri, CancellationToken token, IDictionary<string, string> headers = null, bool noChache = false, [CallerMemberName] string memberName = "")
+        protected Task<T> GetAsync<T>(string relativeUri, CancellationToken token, IDictionary<string, string> headers = null, bool noCache = false, [CallerMemberName] string memberName = "")
         {
             var wkContext = GetContext();
             if (wkContext == null)
@@ -188,7 +188,7 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
                 _keys.Add(new CacheAccessoKeyStorage(memberName, context.OperationKey));
             // The Polly context is passed on to the request as well as used as the cache key.
             return ExecuteResponseAsync<T>(async _ => await BaseProvider.GetWKAsyncRequest<T>(AuthenticationHelper.GetBaseClient(await _restUriEnvironment.AuthenticationBaseUri(wkContext, token), _statePersister, token),
-                                                     $"{await _restUriEnvironment.RestBaseUri(wkContext, token)}/{relativeUri}", token, _, AuthenticationHelper.GetHeadersContext(headers, wkContext), noChache), context);
+                                                     $"{await _restUriEnvironment.RestBaseUri(wkContext, token)}/{relativeUri}", token, _, AuthenticationHelper.GetHeadersContext(headers, wkContext), noCache), context);
         }
         protected Task<System.IO.Stream> GetStreamAsync(string relativeUri, CancellationToken token, IDictionary<string, string> headers = null, [CallerMemberName] string memberName = "")
         {
@@ -215,16 +215,16 @@ namespace TelroVo.Kleos.Outlook.Infrastructures.Services.RestApi
                 return ex;
             return new InfrastracturesException(ex.Message);
         }
-        void ICacheAbleService.RemoveEntryFromChache(string key)
+        void ICacheAbleService.RemoveEntryFromCache(string key)
         {
             lock(_lockObject)
             {
                 // Deferred query over _keys; it must be enumerated before RemoveAll below changes
                 // the list.
-                var keystoDelete = _keys.Where(k => k.GroupName == key).Select(k => k.Patameters);
-                if (keystoDelete.Any())
+                var keysToDelete = _keys.Where(k => k.GroupName == key).Select(k => k.Parameters);
+                if (keysToDelete.Any())
                 {
-                    foreach (var k in keystoDelete)
+                    foreach (var k in keysToDelete)
                     {
                         // Entries are removed straight from MemoryCache.Default by operation key,
                         // the same store the cache provider was built on.
