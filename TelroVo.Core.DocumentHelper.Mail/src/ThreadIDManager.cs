@@ -152,11 +152,11 @@ namespace TelroVo.Core.DocumentHelper.Mail
             if (!string.IsNullOrEmpty(message))
             {
                 // get last index to be replace the found thread id
-                int lastInedx = message.LastIndexOf(sourceThreadID);
+                int lastIndex = message.LastIndexOf(sourceThreadID);
 
-                string newMessage = message.Remove(lastInedx, sourceThreadID.Length);
+                string newMessage = message.Remove(lastIndex, sourceThreadID.Length);
 
-                newMessage = newMessage.Insert(lastInedx, destinationThreadID);
+                newMessage = newMessage.Insert(lastIndex, destinationThreadID);
 
                 message = newMessage;
             }
