@@ -194,15 +194,15 @@ namespace TelroVo.Core.DocumentHelper.Mail
                     pattern = @"\[\#[^\[\]]+\#\]";
                 }
 
-                Regex xPathRegex = new Regex(pattern);
+                Regex threadIdRegex = new Regex(pattern);
 
-                MatchCollection xPathMatchVals = xPathRegex.Matches(message);
+                MatchCollection threadIdMatches = threadIdRegex.Matches(message);
 
-                if (xPathMatchVals.Count > 0)
+                if (threadIdMatches.Count > 0)
                 {
                     result = new List<string>();
 
-                    foreach (Match match in xPathMatchVals)
+                    foreach (Match match in threadIdMatches)
                     {
                         string val = match.Value;
 
