@@ -17,7 +17,7 @@ namespace TelroVo.Core.DocumentHelper.Mail
         /// <param name="val">	The value. </param>
         /// 
         /// <returns>	A string. </returns>
-        private static string CalculateEmailUniqueGuiD(string val)
+        private static string CalculateEmailUniqueID(string val)
         {
             // Case and whitespace are removed before hashing, so two messages that differ only in
             // letter case, spacing or line breaks get the same identifier.
@@ -50,7 +50,7 @@ namespace TelroVo.Core.DocumentHelper.Mail
             val += subjectMail;
             val += bodyMail;
 
-            val = CalculateEmailUniqueGuiD(val);
+            val = CalculateEmailUniqueID(val);
 
             return val;
         }
