@@ -16,8 +16,6 @@ namespace TelroVo.Core.DocumentHelper.Mail
         /// <returns>	The new thread identifier. </returns>
         public static string CreateThreadID()
         {
-            string threadIDString = string.Empty;
-
             // Create a unique 22-character identifier
             string shortGuidEncoded = ShortGuidEncode(Guid.NewGuid());
 
@@ -25,9 +23,7 @@ namespace TelroVo.Core.DocumentHelper.Mail
             int checksum = CalculateThreadIDChecksum(shortGuidEncoded);
 
             // format: [#{Id}{checksum}#] - e.g. "[#DzPc97xARUOB40c7ZNjTAQ1#]"
-            threadIDString = string.Format("[#{0}{1}#]", shortGuidEncoded, checksum.ToString());
-
-            return threadIDString;
+            return string.Format("[#{0}{1}#]", shortGuidEncoded, checksum.ToString());
         }
 
         /// <summary>	Searches for the last thread identifier. </summary>
@@ -246,9 +242,7 @@ namespace TelroVo.Core.DocumentHelper.Mail
             foreach (char c in value)
                 sb.Append((int)c);
 
-            int checksumValue = ChecksumCompute(sb.ToString());
-
-            return checksumValue;
+            return ChecksumCompute(sb.ToString());
         }
 
         /// <summary>	base64 encode a Guid. </summary>

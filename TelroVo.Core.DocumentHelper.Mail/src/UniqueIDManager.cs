@@ -50,9 +50,7 @@ namespace TelroVo.Core.DocumentHelper.Mail
             val += subjectMail;
             val += bodyMail;
 
-            val = CalculateEmailUniqueID(val);
-
-            return val;
+            return CalculateEmailUniqueID(val);
         }
     }
 }
