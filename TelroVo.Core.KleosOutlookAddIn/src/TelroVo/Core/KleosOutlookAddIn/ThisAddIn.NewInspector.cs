@@ -30,8 +30,8 @@ using Exception = System.Exception;
 namespace TelroVo.Core.KleosOutlookAddIn
 {
     /// <summary>
-    /// The part of ThisAddIn that only this version of the class had: the selection lock, the cached
-    /// default-sending-account flag and the inspector handler. Every other member stands in ThisAddIn.cs.
+    /// The part of ThisAddIn that wraps each new inspector (mail window) and gives it its Kleos pane, with the
+    /// selection lock and the cached default-sending-account flag that ThisAddIn.cs uses.
     /// </summary>
     public sealed partial class ThisAddIn : Microsoft.Office.Tools.Outlook.OutlookAddInBase
     {
