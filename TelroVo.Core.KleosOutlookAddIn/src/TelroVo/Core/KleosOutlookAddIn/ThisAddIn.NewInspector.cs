@@ -58,10 +58,10 @@ namespace TelroVo.Core.KleosOutlookAddIn
                 if (Inspector.CurrentItem is Microsoft.Office.Interop.Outlook.MailItem)
                 {
                     MailHelper mailHelper = new MailHelper((Inspector.CurrentItem as Microsoft.Office.Interop.Outlook.MailItem));
-                    MailItemInfo Info = mailHelper.GetMailInfo(await GetCurrentUserInfo(), twi => ActionAfterSendMail(twi), null, show => showHideItem(show), (body, costante) => OpenNewPreparedEmail(body, costante));
+                    MailItemInfo mailInfo = mailHelper.GetMailInfo(await GetCurrentUserInfo(), mailItemInfo => ActionAfterSendMail(mailItemInfo), null, show => showHideItem(show), (body, costante) => OpenNewPreparedEmail(body, costante));
                     // The inspector's pane, hidden, with the mail its shell starts from (found again below: the last
                     // pane added for a window with this caption, as two mail windows can share a caption).
-                    CustomTaskPanes.Add(new TaskPaneWpfControlHost(() => outlookAddinApplication, () => settingsService, Info, Settings.Default.IsKleosAddinEnabled), "Kleos", Inspector);
+                    CustomTaskPanes.Add(new TaskPaneWpfControlHost(() => outlookAddinApplication, () => settingsService, mailInfo, Settings.Default.IsKleosAddinEnabled), "Kleos", Inspector);
                     while (CustomTaskPanes.Count == 0)
                     {
                         await Task.Delay(10);
@@ -79,7 +79,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                             var shellViewModel = ((TaskPaneWpfControlHost)wrappedWindow.TaskPane.Control).GetShell().DataContext as IShellViewModel;
                             if (shellViewModel != null)
                             {
-                                shellViewModel.NotifyMailItemChanged(Info);
+                                shellViewModel.NotifyMailItemChanged(mailInfo);
                             }
                         }
                         outlookAddinApplication.UntrackShellViewModel((wrappedWindow.TaskPane.Control as TaskPaneWpfControlHost).GetShell().DataContext as IShellViewModel);

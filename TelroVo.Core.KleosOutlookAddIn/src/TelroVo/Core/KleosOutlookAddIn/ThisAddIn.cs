@@ -317,7 +317,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
 
                         // Recipients, sender and attachments are read from the sent item once,
                         // here, and copied into whichever pending entry matches below.
-                        MailItemInfo Info = new MailHelper(mailItem).GetMailInfo(await GetCurrentUserInfo(), 
+                        MailItemInfo mailInfo = new MailHelper(mailItem).GetMailInfo(await GetCurrentUserInfo(), 
                             (mailItemInfo) => ActionAfterSendMail(mailItemInfo),
                             () => SendMailInlineResponse(),
                             (show) => showHideItem(show),
@@ -370,11 +370,11 @@ namespace TelroVo.Core.KleosOutlookAddIn
                                         break;
                                 }
 
-                                onSentInfo.Item2.From = Info.From;
-                                onSentInfo.Item2.TO = Info.TO;
-                                onSentInfo.Item2.CC = Info.CC;
-                                onSentInfo.Item2.BCC = Info.BCC;
-                                onSentInfo.Item2.Attachments = Info.Attachments;
+                                onSentInfo.Item2.From = mailInfo.From;
+                                onSentInfo.Item2.TO = mailInfo.TO;
+                                onSentInfo.Item2.CC = mailInfo.CC;
+                                onSentInfo.Item2.BCC = mailInfo.BCC;
+                                onSentInfo.Item2.Attachments = mailInfo.Attachments;
 
                                 try
                                 {
@@ -405,7 +405,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                             else
                             {
                                 Log.Information("mail not found in sent items of kfo");
-                                Log.Information(JsonConvert.SerializeObject(Info));
+                                Log.Information(JsonConvert.SerializeObject(mailInfo));
                             }
 
                         }
@@ -425,7 +425,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                                 {
                                     // Removed as on the first path, so a later mail of the thread does not match it again.
                                     MailInSending.Remove(sent.Key);
-                                    await ManageSentMail((MailItem)item, threadId, sent.Value, Info);
+                                    await ManageSentMail((MailItem)item, threadId, sent.Value, mailInfo);
                                 }
 
                             }
