@@ -58,7 +58,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                 if (Inspector.CurrentItem is Microsoft.Office.Interop.Outlook.MailItem)
                 {
                     MailHelper mailHelper = new MailHelper((Inspector.CurrentItem as Microsoft.Office.Interop.Outlook.MailItem));
-                    MailItemInfo mailInfo = mailHelper.GetMailInfo(await GetCurrentUserInfo(), mailItemInfo => ActionAfterSendMail(mailItemInfo), null, show => showHideItem(show), (body, costante) => OpenNewPreparedEmail(body, costante));
+                    MailItemInfo mailInfo = mailHelper.GetMailInfo(await GetCurrentUserInfo(), mailItemInfo => ActionAfterSendMail(mailItemInfo), null, show => showHideItem(show), (body, propertyName) => OpenNewPreparedEmail(body, propertyName));
                     // The inspector's pane, hidden, with the mail its shell starts from (found again below: the last
                     // pane added for a window with this caption, as two mail windows can share a caption).
                     CustomTaskPanes.Add(new TaskPaneWpfControlHost(() => outlookAddinApplication, () => settingsService, mailInfo, Settings.Default.IsKleosAddinEnabled), "Kleos", Inspector);

@@ -321,7 +321,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                             (mailItemInfo) => ActionAfterSendMail(mailItemInfo),
                             () => SendMailInlineResponse(),
                             (show) => showHideItem(show),
-                            (body, costante) => OpenNewPreparedEmail(body, costante));
+                            (body, propertyName) => OpenNewPreparedEmail(body, propertyName));
 
                         try
                         {
@@ -614,10 +614,10 @@ namespace TelroVo.Core.KleosOutlookAddIn
 
         /// <summary>
         /// Opens a new, unaddressed low-importance mail with the given body. It also adds a yes/no
-        /// user property named by costante, set to false. Display(false) opens the window without
+        /// user property named by propertyName, set to false. Display(false) opens the window without
         /// making it modal.
         /// </summary>
-        private void OpenNewPreparedEmail(string body, string costante)
+        private void OpenNewPreparedEmail(string body, string propertyName)
         {
             var oApp = new Microsoft.Office.Interop.Outlook.Application();
             var oNewMail = (_MailItem)oApp.CreateItem(OlItemType.olMailItem);
@@ -625,9 +625,9 @@ namespace TelroVo.Core.KleosOutlookAddIn
             oNewMail.To = "";
             oNewMail.Body = body;
             oNewMail.Importance = OlImportance.olImportanceLow;
-            oNewMail.UserProperties.Add(costante, OlUserPropertyType.olYesNo,
+            oNewMail.UserProperties.Add(propertyName, OlUserPropertyType.olYesNo,
                 Type.Missing, Type.Missing);
-            oNewMail.UserProperties[costante].Value = false;
+            oNewMail.UserProperties[propertyName].Value = false;
             oNewMail.Display(false);
         }
 
@@ -1156,7 +1156,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                                                 (mailItemInfo) => ActionAfterSendMail(mailItemInfo),
                                                 () => SendMailInlineResponse(),
                                                 (show) => showHideItem(show),
-                                                (body, costante) => OpenNewPreparedEmail(body, costante)));
+                                                (body, propertyName) => OpenNewPreparedEmail(body, propertyName)));
                                         }
                                         catch (COMException e)
                                         {
@@ -1284,7 +1284,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                             (mailItemInfo) => ActionAfterSendMail(mailItemInfo),
                             () => SendMailInlineResponse(),
                             (show) => showHideItem(show),
-                            (body, costante) => OpenNewPreparedEmail(body, costante));
+                            (body, propertyName) => OpenNewPreparedEmail(body, propertyName));
                         result = mail?.EntryId;
                     }
                 }
@@ -1341,7 +1341,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                         (mailItemInfo) => ActionAfterSendMail(mailItemInfo),
                         () => SendMailInlineResponse(),
                         (show) => showHideItem(show),
-                        (body, costante) => OpenNewPreparedEmail(body, costante));
+                        (body, propertyName) => OpenNewPreparedEmail(body, propertyName));
 
                     //for the new mail case
                     if (string.IsNullOrEmpty(((MailItem)Item).EntryID) && mail != null)
@@ -1384,7 +1384,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                     emailAddress,
                     null, null,
                     (show) => showHideItem(show),
-                    (body, costante) => OpenNewPreparedEmail(body, costante)));
+                    (body, propertyName) => OpenNewPreparedEmail(body, propertyName)));
             }
 
             shellViewModel.NotifyMultipleMailItemSelected(mailItemsDto.ToArray());
@@ -1455,7 +1455,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                             var mailInfoWithoutBody = new MailHelper(oi.Window.CurrentItem as MailItem).GetMailInfo(await GetCurrentUserInfo(),
                                 (mailItemInfo) => ActionAfterSendMail(mailItemInfo), null,
                                 (show) => showHideItem(show),
-                                (body, costante) => OpenNewPreparedEmail(body, costante));
+                                (body, propertyName) => OpenNewPreparedEmail(body, propertyName));
 
                             viewModel.NotifyMailItemChanged(mailInfoWithoutBody);
                         }
