@@ -67,10 +67,10 @@ namespace TelroVo.Core.KleosOutlookAddIn
                         await Task.Delay(10);
                     }
                     var taskPanes = CustomTaskPanes.ToList();
-                    CustomTaskPane customtask = taskPanes.Last(s => !s.Visible && (s.Window as Inspector)?.Caption == Inspector.Caption);
+                    CustomTaskPane customTaskPane = taskPanes.Last(s => !s.Visible && (s.Window as Inspector)?.Caption == Inspector.Caption);
 
-                    wrappedWindow.TaskPane = customtask;
-                    if (customtask != null && !Settings.Default.IsKleosAddinEnabled)
+                    wrappedWindow.TaskPane = customTaskPane;
+                    if (customTaskPane != null && !Settings.Default.IsKleosAddinEnabled)
                     {
                         wrappedWindow.RefreshToken();
 

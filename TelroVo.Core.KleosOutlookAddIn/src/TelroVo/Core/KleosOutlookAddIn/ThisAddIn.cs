@@ -112,10 +112,10 @@ namespace TelroVo.Core.KleosOutlookAddIn
         {
             // A sent item that is not a MailItem, or that has no wrapped inspector, yields null
             // here. The null checks below then let the send go ahead without a prompt.
-            var oi2 = FindOutlookInspector((Item as MailItem)?.GetInspector);
-            if (oi2?.TaskPane != null && oi2.TaskPane.Control is TaskPaneWpfControlHost)
+            var oi = FindOutlookInspector((Item as MailItem)?.GetInspector);
+            if (oi?.TaskPane != null && oi.TaskPane.Control is TaskPaneWpfControlHost)
             {
-                var viewModel = ((TaskPaneWpfControlHost)oi2.TaskPane.Control).GetShell().DataContext as IShellViewModel;
+                var viewModel = ((TaskPaneWpfControlHost)oi.TaskPane.Control).GetShell().DataContext as IShellViewModel;
 
                 if (viewModel != null)
                 {
@@ -607,7 +607,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
 
                 myTaskPane.Visible = show;
             }
-            catch (Exception exx)
+            catch (Exception)
             {
             }
         }
@@ -745,11 +745,11 @@ namespace TelroVo.Core.KleosOutlookAddIn
         /// </summary>
         internal static OutlookExplorer FindOutlookExplorer(object window)
         {
-            foreach (OutlookExplorer ie in _activeWindows)
+            foreach (OutlookExplorer explorer in _activeWindows)
             {
-                if (ie.Window == window)
+                if (explorer.Window == window)
                 {
-                    return ie;
+                    return explorer;
                 }
             }
             return null;
@@ -761,11 +761,11 @@ namespace TelroVo.Core.KleosOutlookAddIn
         /// </summary>
         internal static OutlookInspector FindOutlookInspector(object window)
         {
-            foreach (OutlookInspector ie in _activeinspectors)
+            foreach (OutlookInspector inspector in _activeinspectors)
             {
-                if (ie.Window == window)
+                if (inspector.Window == window)
                 {
-                    return ie;
+                    return inspector;
                 }
             }
             return null;
@@ -818,7 +818,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
 
                 UserStatus userStatus = UserStatus.Unknown;
                 AddinInstanceStatus addinStatus = AddinInstanceStatus.Unknown;
-                CourtesyStatus crtStatus = CourtesyStatus.Unknown;
+                CourtesyStatus courtesyStatus = CourtesyStatus.Unknown;
 
                 if (Explorer != null)
                 {
@@ -842,11 +842,11 @@ namespace TelroVo.Core.KleosOutlookAddIn
                         case OlNavigationModuleType.olModuleMail:
                             // Any non-null IsCurrentInstanceEnabled, even false, counts as
                             // Enabled. Only null gives Disabled.
-                            var tempInstanceSatus = IsCurrentInstanceEnabled;
+                            var instanceStatus = IsCurrentInstanceEnabled;
 
-                            tempInstanceSatus = tempInstanceSatus ?? IsCurrentInstanceEnabled;
+                            instanceStatus = instanceStatus ?? IsCurrentInstanceEnabled;
 
-                            addinStatus = tempInstanceSatus == null ?
+                            addinStatus = instanceStatus == null ?
                                     AddinInstanceStatus.Disabled :
                                         AddinInstanceStatus.Enabled;
 
@@ -888,7 +888,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
 
                     shell?.NotifyAccountChanged();
 
-                    outlookAddinApplication.HandleButtonPanelStatusChangedFromOutlook(addinStatus, userStatus, crtStatus);
+                    outlookAddinApplication.HandleButtonPanelStatusChangedFromOutlook(addinStatus, userStatus, courtesyStatus);
                 }
             }
             catch (Exception)
@@ -897,12 +897,12 @@ namespace TelroVo.Core.KleosOutlookAddIn
                 // replaced by a default: Logged, Enabled and GUIDE_SEND_AND_FILE.
                 UserStatus userStatus = UserStatus.Unknown;
                 AddinInstanceStatus addinStatus = AddinInstanceStatus.Unknown;
-                CourtesyStatus crtStatus = CourtesyStatus.Unknown;
+                CourtesyStatus courtesyStatus = CourtesyStatus.Unknown;
                 try
                 {
                     userStatus = outlookAddinApplication.TryGetUserHasLoggedKleos(false);
                     addinStatus = IsCurrentInstanceEnabled == null ? AddinInstanceStatus.Disabled : AddinInstanceStatus.Enabled;
-                    crtStatus = GetCourtesyStatus();
+                    courtesyStatus = GetCourtesyStatus();
 
                     if (userStatus == UserStatus.Unknown)
                     {
@@ -914,9 +914,9 @@ namespace TelroVo.Core.KleosOutlookAddIn
                         addinStatus = AddinInstanceStatus.Enabled;
                     }
 
-                    if (crtStatus == CourtesyStatus.Unknown)
+                    if (courtesyStatus == CourtesyStatus.Unknown)
                     {
-                        crtStatus = CourtesyStatus.GUIDE_SEND_AND_FILE;
+                        courtesyStatus = CourtesyStatus.GUIDE_SEND_AND_FILE;
                     }
                 }
                 catch
@@ -927,7 +927,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                 {
                     // Statuses are reported even when reading them failed, so the ribbon and panel
                     // always receive some state.
-                    outlookAddinApplication.HandleButtonPanelStatusChangedFromOutlook(addinStatus, userStatus, crtStatus);
+                    outlookAddinApplication.HandleButtonPanelStatusChangedFromOutlook(addinStatus, userStatus, courtesyStatus);
                 }
             }
             finally
