@@ -43,7 +43,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
         /// <summary>
         /// Cancels the work started with Token.
         /// </summary>
-        public void InvalidToken()
+        public void InvalidateToken()
         {
             _tokenSource.Cancel();
         }

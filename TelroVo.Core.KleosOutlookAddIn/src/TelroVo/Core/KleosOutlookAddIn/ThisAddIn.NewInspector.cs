@@ -53,7 +53,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                 wrappedWindow.InvalidateControl += WrappedInspectorWindow_InvalidateControl;
                 wrappedWindow.Close += WrappedInspectorWindow_Close;
 
-                _activeinspectors.Add(wrappedWindow);
+                _activeInspectors.Add(wrappedWindow);
 
                 if (Inspector.CurrentItem is Microsoft.Office.Interop.Outlook.MailItem)
                 {

@@ -32,7 +32,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
     public sealed partial class ThisAddIn : Microsoft.Office.Tools.Outlook.OutlookAddInBase
     {
         private static List<OutlookExplorer> _activeWindows = new List<OutlookExplorer>();
-        private static List<OutlookInspector> _activeinspectors = new List<OutlookInspector>();
+        private static List<OutlookInspector> _activeInspectors = new List<OutlookInspector>();
 
         public System.Windows.Threading.Dispatcher Dispatcher => _dispatcher;
 
@@ -761,7 +761,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
         /// </summary>
         internal static OutlookInspector FindOutlookInspector(object window)
         {
-            foreach (OutlookInspector inspector in _activeinspectors)
+            foreach (OutlookInspector inspector in _activeInspectors)
             {
                 if (inspector.Window == window)
                 {
@@ -866,7 +866,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                             userStatus = UserStatus.Logged;
                             if (oe.CurrentMail != null)
                             {
-                                oe.InvalidToken();
+                                oe.InvalidateToken();
                                 ComObject.Release(oe.CurrentMail);
                             }
                             if (oe.TaskPane.Control != null) oe.TaskPane.Control.Enabled = false;
@@ -1500,12 +1500,12 @@ namespace TelroVo.Core.KleosOutlookAddIn
 
             if (oi.CurrentMail != null)
             {
-                oi.InvalidToken();
+                oi.InvalidateToken();
 
                 ComObject.Release(oi.CurrentMail);
             }
 
-            _activeinspectors.Remove(oi);
+            _activeInspectors.Remove(oi);
         }
 
         private void WrappedWindow_InvalidateControl(object sender, InvalidateEventArgs e)
