@@ -425,7 +425,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                                 {
                                     // Removed as on the first path, so a later mail of the thread does not match it again.
                                     MailInSending.Remove(sent.Key);
-                                    await ManageSentMail((MailItem)item, threadId, sent.Value, mailInfo);
+                                    await ManageSentMail(mailItem, threadId, sent.Value, mailInfo);
                                 }
 
                             }
@@ -1309,9 +1309,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
             MailItem mailItem = null;
             try
             {
-                Explorer oExplorer = null;
-
-                oExplorer = Application.ActiveExplorer();
+                Explorer oExplorer = Application.ActiveExplorer();
                 mailItem = oExplorer.GetType().InvokeMember("ActiveInlineResponse", System.Reflection.BindingFlags.Public |
                     System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.GetProperty,
                     null, oExplorer, null) as MailItem;
