@@ -69,7 +69,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
 
             public override void AddRecipient(RecipientInfo recipient) => _mail.AddRecipient(recipient);
 
-            public override void ClearUserProperties() => _mail.clearUserProperties();
+            public override void ClearUserProperties() => _mail.ClearUserProperties();
 
             public override string SaveOnDisk(MailFormat mailFormat, bool mailSent) => _mail.SaveOnDisk(mailFormat, mailSent);
 

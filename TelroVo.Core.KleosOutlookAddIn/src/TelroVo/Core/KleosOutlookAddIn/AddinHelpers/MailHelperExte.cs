@@ -41,19 +41,19 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
         /// <summary>
         /// Clear UserProperties of the MailItem
         /// </summary>
-        /// <param name="mailInfo"></param>
-        public static void clearUserProperties(this Microsoft.Office.Interop.Outlook.MailItem mailInfo)
+        /// <param name="mail"></param>
+        public static void ClearUserProperties(this Microsoft.Office.Interop.Outlook.MailItem mail)
         {
             try
             {
-                if (mailInfo.UserProperties != null)
+                if (mail.UserProperties != null)
                 {
                     // The count is read once and item 1 is removed each time. Outlook collections
                     // start at 1 and shift down after each removal, so this empties them.
-                    int i = mailInfo.UserProperties.Count;
-                    for (int o = 0; o < i; o++)
+                    int count = mail.UserProperties.Count;
+                    for (int i = 0; i < count; i++)
                     {
-                        mailInfo.UserProperties.Remove(1); //1 base dell'itemCollection
+                        mail.UserProperties.Remove(1); //1 base dell'itemCollection
                     }
                 }
             }
@@ -272,7 +272,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
             int id = 0;
             try
             {
-                string stringId = getPropertyfromAttachment(attachment, ATT_CUSTOM_ID);
+                string stringId = GetPropertyFromAttachment(attachment, ATT_CUSTOM_ID);
                 // A missing or non-numeric custom ID leaves ID at 0.
                 int.TryParse(stringId, out id);
             }
@@ -299,7 +299,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
             return attInfo;
         }
 
-        public static string getPropertyfromAttachment(this Microsoft.Office.Interop.Outlook.Attachment attachment, string property)
+        public static string GetPropertyFromAttachment(this Microsoft.Office.Interop.Outlook.Attachment attachment, string property)
         {
             string ret = string.Empty;
             Microsoft.Office.Interop.Outlook.PropertyAccessor accessor = null;
