@@ -772,10 +772,10 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
             string endTag = image.Substring(0, image.Length - 2);
 
             byte[] imageBytes = Convert.FromBase64String(imageBase64);
-            var image2 = Image.FromStream(new MemoryStream(imageBytes));
+            var decodedImage = Image.FromStream(new MemoryStream(imageBytes));
             string id = Guid.NewGuid().ToString();
             string dirTemp = Path.Combine(Path.GetTempPath(), id);
-            image2.Save(dirTemp);
+            decodedImage.Save(dirTemp);
 
             Microsoft.Office.Interop.Outlook.PropertyAccessor accessor = null;
 
@@ -810,7 +810,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                 File.Delete(dirTemp);
             }
 
-            image2.Dispose();
+            decodedImage.Dispose();
 
             // The new tag points at the embedded attachment through the GUID that was written into
             // its content-id property.
@@ -892,11 +892,11 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
             // "C:\tmp\a.pdf". GetDisplayName reads the display name and id from that same first
             // segment.
             string atPath = String.Join("\\", path.Split(new char[] { '\\' }).Skip(1));
-            var t = GetDisplayName(path);
+            var displayNameAndId = GetDisplayName(path);
             // When the file does not exist, nothing is attached and no error is raised.
             if (File.Exists(atPath))
             {
-                mail.Attachments.Add(atPath, Microsoft.Office.Interop.Outlook.OlAttachmentType.olByValue, 1, t.Item1);
+                mail.Attachments.Add(atPath, Microsoft.Office.Interop.Outlook.OlAttachmentType.olByValue, 1, displayNameAndId.Item1);
 
                 foreach (Microsoft.Office.Interop.Outlook.Attachment attachment in mail.Attachments)
                 {
@@ -904,7 +904,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                     {
                         //Intercetto l'attachment dall'array di appartenenza e modifico il key value pari all'id di KLEOS
                         //per poterlo referenziare in maniera univoca a livello applicativo in ogni tipo di situazione.
-                        if (attachment.DisplayName == t.Item1)
+                        if (attachment.DisplayName == displayNameAndId.Item1)
                         {
                             Microsoft.Office.Interop.Outlook.PropertyAccessor propertyAccessor = null;
                             try
@@ -920,8 +920,8 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                                 //Qualora l'allegato sia un doppione tra S3E e dell'utente, lo escludiamo dall'assegnazione della chiave.
                                 if (string.IsNullOrEmpty(current))
                                 {
-                                    attachment.DisplayName = t.Item1;
-                                    propertyAccessor.SetProperty(ATT_CUSTOM_ID, t.Item2);
+                                    attachment.DisplayName = displayNameAndId.Item1;
+                                    propertyAccessor.SetProperty(ATT_CUSTOM_ID, displayNameAndId.Item2);
                                     break;
                                 }
                             }
