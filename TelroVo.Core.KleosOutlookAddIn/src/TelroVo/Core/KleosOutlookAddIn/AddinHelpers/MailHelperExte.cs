@@ -175,8 +175,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                         // this throws and the method logs and returns an empty string.
                         if (rdoRecipient.Address.ToLower() == recipient.Address.ToLower())
                         {
-                            var ret = rdoRecipient.Resolve();
-                            if (ret)
+                            if (rdoRecipient.Resolve())
                             {
                                 return rdoRecipient.SMTPAddress;
                             }
@@ -614,10 +613,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
 
         public static string GetBodyHtml(this Microsoft.Office.Interop.Outlook.MailItem mail)
         {
-            var body = mail.HTMLBody;
-            var bodyBase64 = mail.GetBodyHtmlWithBase64(body);
-
-            return bodyBase64;
+            return mail.GetBodyHtmlWithBase64(mail.HTMLBody);
         }
 
         private static string GetCidFromImageTag(HtmlAgilityPack::HtmlAgilityPack.HtmlNode imageTag)
@@ -626,8 +622,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
             if (source.StartsWith("cid:"))
             {
                 // Replace removes every "cid:" in the value, not only the prefix.
-                var cid = source.Replace("cid:", "");
-                return cid;
+                return source.Replace("cid:", "");
             }
             else
                 return "";
@@ -709,7 +704,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                             {
                                 try
                                 {
-                                    var sa = ComObject.Release(rdoAttachment);
+                                    ComObject.Release(rdoAttachment);
                                 }
                                 catch { }
                             }
@@ -719,7 +714,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                     {
                         try
                         {
-                            var s = ComObject.Release(rdoAttachments);
+                            ComObject.Release(rdoAttachments);
                         }
                         catch { }
                         try
@@ -730,7 +725,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                         { Log.Error($"Error in GetBodyHtmlWithBase64: mailItem.Delete() {ex}"); }
                         try
                         {
-                            var ds = ComObject.Release(rDOMail);
+                            ComObject.Release(rDOMail);
                         }
                         catch { }
                     }
@@ -882,7 +877,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
         public static object MailCustomPropertyChanged(this Microsoft.Office.Interop.Outlook.MailItem mail, string propertyName)
         {
             var customProperty = mail.UserProperties.Find(propertyName);
-            return customProperty?.Value ?? null;
+            return customProperty?.Value;
         }
 
         public static void AddAttachment(this Microsoft.Office.Interop.Outlook.MailItem mail, string path)
