@@ -218,11 +218,11 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
         {
             switch (type)
             {
-                case 1:
+                case (int)Microsoft.Office.Interop.Outlook.OlMailRecipientType.olTo:
                     return RecipientTypeInfo.TO;
-                case 2:
+                case (int)Microsoft.Office.Interop.Outlook.OlMailRecipientType.olCC:
                     return RecipientTypeInfo.CC;
-                case 3:
+                case (int)Microsoft.Office.Interop.Outlook.OlMailRecipientType.olBCC:
                     return RecipientTypeInfo.BCC;
                 default:
                     return RecipientTypeInfo.FROM;
