@@ -43,14 +43,14 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
 
         #endregion
 
-        public async Task GetCancToken(System.Action _action)
+        public async Task RunWithCancellation(System.Action action)
         {
             try
             {
                 // Cancellation is honoured only before the action starts; a started action runs on
                 // unless it checks the token itself. Only TaskCanceledException is swallowed,
                 // other exceptions reach the caller.
-                await Task.Run(_action, _cancToken);
+                await Task.Run(action, _cancToken);
             }
             catch (TaskCanceledException)
             {
