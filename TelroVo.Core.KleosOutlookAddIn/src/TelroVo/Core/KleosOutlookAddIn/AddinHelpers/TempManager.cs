@@ -7,11 +7,11 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
 {
     public class TempManager
     {
-        private const string pathFolder = "attachments";
+        private const string AttachmentsFolderName = "attachments";
 
         public static void DeleteTempAttachmentsFolder()
         {
-            var tempPath = Path.Combine(Path.GetTempPath(), pathFolder);
+            var tempPath = Path.Combine(Path.GetTempPath(), AttachmentsFolderName);
 
             if (Directory.Exists(tempPath))
                 Directory.Delete(tempPath, true);
