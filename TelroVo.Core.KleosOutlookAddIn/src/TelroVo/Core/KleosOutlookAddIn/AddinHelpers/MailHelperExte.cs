@@ -324,9 +324,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
 
         private static Int64 ParseEMLSize()
         {
-            Int64 size = 0;
-
-            return size;
+            return 0;
         }
 
         private static bool IsEmbeddedAttachment(Microsoft.Office.Interop.Outlook.Attachment attachment, Microsoft.Office.Interop.Outlook.MailItem mail)
