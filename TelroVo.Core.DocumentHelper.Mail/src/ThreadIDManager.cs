@@ -16,8 +16,6 @@ namespace TelroVo.Core.DocumentHelper.Mail
         /// <returns>	The new thread identifier. </returns>
         public static string CreateThreadID()
         {
-            string threadIDString = string.Empty;
-
             // Create a unique 22-character identifier
             string shortGuidEncoded = ShortGuidEncode(Guid.NewGuid());
 
@@ -25,9 +23,7 @@ namespace TelroVo.Core.DocumentHelper.Mail
             int checksum = CalculateThreadIDChecksum(shortGuidEncoded);
 
             // format: [#{Id}{checksum}#] - e.g. "[#DzPc97xARUOB40c7ZNjTAQ1#]"
-            threadIDString = string.Format("[#{0}{1}#]", shortGuidEncoded, checksum.ToString());
-
-            return threadIDString;
+            return string.Format("[#{0}{1}#]", shortGuidEncoded, checksum.ToString());
         }
 
         /// <summary>	Searches for the last thread identifier. </summary>
@@ -152,11 +148,11 @@ namespace TelroVo.Core.DocumentHelper.Mail
             if (!string.IsNullOrEmpty(message))
             {
                 // get last index to be replace the found thread id
-                int lastInedx = message.LastIndexOf(sourceThreadID);
+                int lastIndex = message.LastIndexOf(sourceThreadID);
 
-                string newMessage = message.Remove(lastInedx, sourceThreadID.Length);
+                string newMessage = message.Remove(lastIndex, sourceThreadID.Length);
 
-                newMessage = newMessage.Insert(lastInedx, destinationThreadID);
+                newMessage = newMessage.Insert(lastIndex, destinationThreadID);
 
                 message = newMessage;
             }
@@ -194,15 +190,15 @@ namespace TelroVo.Core.DocumentHelper.Mail
                     pattern = @"\[\#[^\[\]]+\#\]";
                 }
 
-                Regex xPathRegex = new Regex(pattern);
+                Regex threadIdRegex = new Regex(pattern);
 
-                MatchCollection xPathMatchVals = xPathRegex.Matches(message);
+                MatchCollection threadIdMatches = threadIdRegex.Matches(message);
 
-                if (xPathMatchVals.Count > 0)
+                if (threadIdMatches.Count > 0)
                 {
                     result = new List<string>();
 
-                    foreach (Match match in xPathMatchVals)
+                    foreach (Match match in threadIdMatches)
                     {
                         string val = match.Value;
 
@@ -246,9 +242,7 @@ namespace TelroVo.Core.DocumentHelper.Mail
             foreach (char c in value)
                 sb.Append((int)c);
 
-            int checksumValue = ChecksumCompute(sb.ToString());
-
-            return checksumValue;
+            return ChecksumCompute(sb.ToString());
         }
 
         /// <summary>	base64 encode a Guid. </summary>

@@ -32,7 +32,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
     public sealed partial class ThisAddIn : Microsoft.Office.Tools.Outlook.OutlookAddInBase
     {
         private static List<OutlookExplorer> _activeWindows = new List<OutlookExplorer>();
-        private static List<OutlookInspector> _activeinspectors = new List<OutlookInspector>();
+        private static List<OutlookInspector> _activeInspectors = new List<OutlookInspector>();
 
         public System.Windows.Threading.Dispatcher Dispatcher => _dispatcher;
 
@@ -112,10 +112,10 @@ namespace TelroVo.Core.KleosOutlookAddIn
         {
             // A sent item that is not a MailItem, or that has no wrapped inspector, yields null
             // here. The null checks below then let the send go ahead without a prompt.
-            var oi2 = FindOutlookInspector((Item as MailItem)?.GetInspector);
-            if (oi2?.TaskPane != null && oi2.TaskPane.Control is TaskPaneWpfControlHost)
+            var oi = FindOutlookInspector((Item as MailItem)?.GetInspector);
+            if (oi?.TaskPane != null && oi.TaskPane.Control is TaskPaneWpfControlHost)
             {
-                var viewModel = ((TaskPaneWpfControlHost)oi2.TaskPane.Control).GetShell().DataContext as IShellViewModel;
+                var viewModel = ((TaskPaneWpfControlHost)oi.TaskPane.Control).GetShell().DataContext as IShellViewModel;
 
                 if (viewModel != null)
                 {
@@ -317,11 +317,11 @@ namespace TelroVo.Core.KleosOutlookAddIn
 
                         // Recipients, sender and attachments are read from the sent item once,
                         // here, and copied into whichever pending entry matches below.
-                        MailItemInfo Info = new MailHelper(mailItem).GetMailInfo(await GetCurrentUserInfo(), 
+                        MailItemInfo mailInfo = new MailHelper(mailItem).GetMailInfo(await GetCurrentUserInfo(), 
                             (mailItemInfo) => ActionAfterSendMail(mailItemInfo),
                             () => SendMailInlineResponse(),
                             (show) => showHideItem(show),
-                            (body, costante) => OpenNewPreparedEmail(body, costante));
+                            (body, propertyName) => OpenNewPreparedEmail(body, propertyName));
 
                         try
                         {
@@ -370,11 +370,11 @@ namespace TelroVo.Core.KleosOutlookAddIn
                                         break;
                                 }
 
-                                onSentInfo.Item2.From = Info.From;
-                                onSentInfo.Item2.TO = Info.TO;
-                                onSentInfo.Item2.CC = Info.CC;
-                                onSentInfo.Item2.BCC = Info.BCC;
-                                onSentInfo.Item2.Attachments = Info.Attachments;
+                                onSentInfo.Item2.From = mailInfo.From;
+                                onSentInfo.Item2.TO = mailInfo.TO;
+                                onSentInfo.Item2.CC = mailInfo.CC;
+                                onSentInfo.Item2.BCC = mailInfo.BCC;
+                                onSentInfo.Item2.Attachments = mailInfo.Attachments;
 
                                 try
                                 {
@@ -405,7 +405,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                             else
                             {
                                 Log.Information("mail not found in sent items of kfo");
-                                Log.Information(JsonConvert.SerializeObject(Info));
+                                Log.Information(JsonConvert.SerializeObject(mailInfo));
                             }
 
                         }
@@ -425,7 +425,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                                 {
                                     // Removed as on the first path, so a later mail of the thread does not match it again.
                                     MailInSending.Remove(sent.Key);
-                                    await ManageSentMail((MailItem)item, threadId, sent.Value, Info);
+                                    await ManageSentMail(mailItem, threadId, sent.Value, mailInfo);
                                 }
 
                             }
@@ -607,17 +607,17 @@ namespace TelroVo.Core.KleosOutlookAddIn
 
                 myTaskPane.Visible = show;
             }
-            catch (Exception exx)
+            catch (Exception)
             {
             }
         }
 
         /// <summary>
         /// Opens a new, unaddressed low-importance mail with the given body. It also adds a yes/no
-        /// user property named by costante, set to false. Display(false) opens the window without
+        /// user property named by propertyName, set to false. Display(false) opens the window without
         /// making it modal.
         /// </summary>
-        private void OpenNewPreparedEmail(string body, string costante)
+        private void OpenNewPreparedEmail(string body, string propertyName)
         {
             var oApp = new Microsoft.Office.Interop.Outlook.Application();
             var oNewMail = (_MailItem)oApp.CreateItem(OlItemType.olMailItem);
@@ -625,9 +625,9 @@ namespace TelroVo.Core.KleosOutlookAddIn
             oNewMail.To = "";
             oNewMail.Body = body;
             oNewMail.Importance = OlImportance.olImportanceLow;
-            oNewMail.UserProperties.Add(costante, OlUserPropertyType.olYesNo,
+            oNewMail.UserProperties.Add(propertyName, OlUserPropertyType.olYesNo,
                 Type.Missing, Type.Missing);
-            oNewMail.UserProperties[costante].Value = false;
+            oNewMail.UserProperties[propertyName].Value = false;
             oNewMail.Display(false);
         }
 
@@ -745,11 +745,11 @@ namespace TelroVo.Core.KleosOutlookAddIn
         /// </summary>
         internal static OutlookExplorer FindOutlookExplorer(object window)
         {
-            foreach (OutlookExplorer ie in _activeWindows)
+            foreach (OutlookExplorer explorer in _activeWindows)
             {
-                if (ie.Window == window)
+                if (explorer.Window == window)
                 {
-                    return ie;
+                    return explorer;
                 }
             }
             return null;
@@ -761,11 +761,11 @@ namespace TelroVo.Core.KleosOutlookAddIn
         /// </summary>
         internal static OutlookInspector FindOutlookInspector(object window)
         {
-            foreach (OutlookInspector ie in _activeinspectors)
+            foreach (OutlookInspector inspector in _activeInspectors)
             {
-                if (ie.Window == window)
+                if (inspector.Window == window)
                 {
-                    return ie;
+                    return inspector;
                 }
             }
             return null;
@@ -818,7 +818,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
 
                 UserStatus userStatus = UserStatus.Unknown;
                 AddinInstanceStatus addinStatus = AddinInstanceStatus.Unknown;
-                CourtesyStatus crtStatus = CourtesyStatus.Unknown;
+                CourtesyStatus courtesyStatus = CourtesyStatus.Unknown;
 
                 if (Explorer != null)
                 {
@@ -842,11 +842,11 @@ namespace TelroVo.Core.KleosOutlookAddIn
                         case OlNavigationModuleType.olModuleMail:
                             // Any non-null IsCurrentInstanceEnabled, even false, counts as
                             // Enabled. Only null gives Disabled.
-                            var tempInstanceSatus = IsCurrentInstanceEnabled;
+                            var instanceStatus = IsCurrentInstanceEnabled;
 
-                            tempInstanceSatus = tempInstanceSatus ?? IsCurrentInstanceEnabled;
+                            instanceStatus = instanceStatus ?? IsCurrentInstanceEnabled;
 
-                            addinStatus = tempInstanceSatus == null ?
+                            addinStatus = instanceStatus == null ?
                                     AddinInstanceStatus.Disabled :
                                         AddinInstanceStatus.Enabled;
 
@@ -866,7 +866,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                             userStatus = UserStatus.Logged;
                             if (oe.CurrentMail != null)
                             {
-                                oe.InvalidToken();
+                                oe.InvalidateToken();
                                 ComObject.Release(oe.CurrentMail);
                             }
                             if (oe.TaskPane.Control != null) oe.TaskPane.Control.Enabled = false;
@@ -888,7 +888,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
 
                     shell?.NotifyAccountChanged();
 
-                    outlookAddinApplication.HandleButtonPanelStatusChangedFromOutlook(addinStatus, userStatus, crtStatus);
+                    outlookAddinApplication.HandleButtonPanelStatusChangedFromOutlook(addinStatus, userStatus, courtesyStatus);
                 }
             }
             catch (Exception)
@@ -897,12 +897,12 @@ namespace TelroVo.Core.KleosOutlookAddIn
                 // replaced by a default: Logged, Enabled and GUIDE_SEND_AND_FILE.
                 UserStatus userStatus = UserStatus.Unknown;
                 AddinInstanceStatus addinStatus = AddinInstanceStatus.Unknown;
-                CourtesyStatus crtStatus = CourtesyStatus.Unknown;
+                CourtesyStatus courtesyStatus = CourtesyStatus.Unknown;
                 try
                 {
                     userStatus = outlookAddinApplication.TryGetUserHasLoggedKleos(false);
                     addinStatus = IsCurrentInstanceEnabled == null ? AddinInstanceStatus.Disabled : AddinInstanceStatus.Enabled;
-                    crtStatus = GetCourtesyStatus();
+                    courtesyStatus = GetCourtesyStatus();
 
                     if (userStatus == UserStatus.Unknown)
                     {
@@ -914,9 +914,9 @@ namespace TelroVo.Core.KleosOutlookAddIn
                         addinStatus = AddinInstanceStatus.Enabled;
                     }
 
-                    if (crtStatus == CourtesyStatus.Unknown)
+                    if (courtesyStatus == CourtesyStatus.Unknown)
                     {
-                        crtStatus = CourtesyStatus.GUIDE_SEND_AND_FILE;
+                        courtesyStatus = CourtesyStatus.GUIDE_SEND_AND_FILE;
                     }
                 }
                 catch
@@ -927,7 +927,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                 {
                     // Statuses are reported even when reading them failed, so the ribbon and panel
                     // always receive some state.
-                    outlookAddinApplication.HandleButtonPanelStatusChangedFromOutlook(addinStatus, userStatus, crtStatus);
+                    outlookAddinApplication.HandleButtonPanelStatusChangedFromOutlook(addinStatus, userStatus, courtesyStatus);
                 }
             }
             finally
@@ -1156,7 +1156,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                                                 (mailItemInfo) => ActionAfterSendMail(mailItemInfo),
                                                 () => SendMailInlineResponse(),
                                                 (show) => showHideItem(show),
-                                                (body, costante) => OpenNewPreparedEmail(body, costante)));
+                                                (body, propertyName) => OpenNewPreparedEmail(body, propertyName)));
                                         }
                                         catch (COMException e)
                                         {
@@ -1284,7 +1284,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                             (mailItemInfo) => ActionAfterSendMail(mailItemInfo),
                             () => SendMailInlineResponse(),
                             (show) => showHideItem(show),
-                            (body, costante) => OpenNewPreparedEmail(body, costante));
+                            (body, propertyName) => OpenNewPreparedEmail(body, propertyName));
                         result = mail?.EntryId;
                     }
                 }
@@ -1309,9 +1309,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
             MailItem mailItem = null;
             try
             {
-                Explorer oExplorer = null;
-
-                oExplorer = Application.ActiveExplorer();
+                Explorer oExplorer = Application.ActiveExplorer();
                 mailItem = oExplorer.GetType().InvokeMember("ActiveInlineResponse", System.Reflection.BindingFlags.Public |
                     System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.GetProperty,
                     null, oExplorer, null) as MailItem;
@@ -1341,7 +1339,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                         (mailItemInfo) => ActionAfterSendMail(mailItemInfo),
                         () => SendMailInlineResponse(),
                         (show) => showHideItem(show),
-                        (body, costante) => OpenNewPreparedEmail(body, costante));
+                        (body, propertyName) => OpenNewPreparedEmail(body, propertyName));
 
                     //for the new mail case
                     if (string.IsNullOrEmpty(((MailItem)Item).EntryID) && mail != null)
@@ -1384,7 +1382,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                     emailAddress,
                     null, null,
                     (show) => showHideItem(show),
-                    (body, costante) => OpenNewPreparedEmail(body, costante)));
+                    (body, propertyName) => OpenNewPreparedEmail(body, propertyName)));
             }
 
             shellViewModel.NotifyMultipleMailItemSelected(mailItemsDto.ToArray());
@@ -1455,7 +1453,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                             var mailInfoWithoutBody = new MailHelper(oi.Window.CurrentItem as MailItem).GetMailInfo(await GetCurrentUserInfo(),
                                 (mailItemInfo) => ActionAfterSendMail(mailItemInfo), null,
                                 (show) => showHideItem(show),
-                                (body, costante) => OpenNewPreparedEmail(body, costante));
+                                (body, propertyName) => OpenNewPreparedEmail(body, propertyName));
 
                             viewModel.NotifyMailItemChanged(mailInfoWithoutBody);
                         }
@@ -1500,12 +1498,12 @@ namespace TelroVo.Core.KleosOutlookAddIn
 
             if (oi.CurrentMail != null)
             {
-                oi.InvalidToken();
+                oi.InvalidateToken();
 
                 ComObject.Release(oi.CurrentMail);
             }
 
-            _activeinspectors.Remove(oi);
+            _activeInspectors.Remove(oi);
         }
 
         private void WrappedWindow_InvalidateControl(object sender, InvalidateEventArgs e)

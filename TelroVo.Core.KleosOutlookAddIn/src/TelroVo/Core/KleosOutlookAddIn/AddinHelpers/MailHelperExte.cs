@@ -41,19 +41,19 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
         /// <summary>
         /// Clear UserProperties of the MailItem
         /// </summary>
-        /// <param name="mailInfo"></param>
-        public static void clearUserProperties(this Microsoft.Office.Interop.Outlook.MailItem mailInfo)
+        /// <param name="mail"></param>
+        public static void ClearUserProperties(this Microsoft.Office.Interop.Outlook.MailItem mail)
         {
             try
             {
-                if (mailInfo.UserProperties != null)
+                if (mail.UserProperties != null)
                 {
                     // The count is read once and item 1 is removed each time. Outlook collections
                     // start at 1 and shift down after each removal, so this empties them.
-                    int i = mailInfo.UserProperties.Count;
-                    for (int o = 0; o < i; o++)
+                    int count = mail.UserProperties.Count;
+                    for (int i = 0; i < count; i++)
                     {
-                        mailInfo.UserProperties.Remove(1); //1 base dell'itemCollection
+                        mail.UserProperties.Remove(1); //1 base dell'itemCollection
                     }
                 }
             }
@@ -175,8 +175,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                         // this throws and the method logs and returns an empty string.
                         if (rdoRecipient.Address.ToLower() == recipient.Address.ToLower())
                         {
-                            var ret = rdoRecipient.Resolve();
-                            if (ret)
+                            if (rdoRecipient.Resolve())
                             {
                                 return rdoRecipient.SMTPAddress;
                             }
@@ -219,11 +218,11 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
         {
             switch (type)
             {
-                case 1:
+                case (int)Microsoft.Office.Interop.Outlook.OlMailRecipientType.olTo:
                     return RecipientTypeInfo.TO;
-                case 2:
+                case (int)Microsoft.Office.Interop.Outlook.OlMailRecipientType.olCC:
                     return RecipientTypeInfo.CC;
-                case 3:
+                case (int)Microsoft.Office.Interop.Outlook.OlMailRecipientType.olBCC:
                     return RecipientTypeInfo.BCC;
                 default:
                     return RecipientTypeInfo.FROM;
@@ -272,7 +271,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
             int id = 0;
             try
             {
-                string stringId = getPropertyfromAttachment(attachment, ATT_CUSTOM_ID);
+                string stringId = GetPropertyFromAttachment(attachment, ATT_CUSTOM_ID);
                 // A missing or non-numeric custom ID leaves ID at 0.
                 int.TryParse(stringId, out id);
             }
@@ -299,7 +298,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
             return attInfo;
         }
 
-        public static string getPropertyfromAttachment(this Microsoft.Office.Interop.Outlook.Attachment attachment, string property)
+        public static string GetPropertyFromAttachment(this Microsoft.Office.Interop.Outlook.Attachment attachment, string property)
         {
             string ret = string.Empty;
             Microsoft.Office.Interop.Outlook.PropertyAccessor accessor = null;
@@ -325,9 +324,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
 
         private static Int64 ParseEMLSize()
         {
-            Int64 size = 0;
-
-            return size;
+            return 0;
         }
 
         private static bool IsEmbeddedAttachment(Microsoft.Office.Interop.Outlook.Attachment attachment, Microsoft.Office.Interop.Outlook.MailItem mail)
@@ -614,10 +611,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
 
         public static string GetBodyHtml(this Microsoft.Office.Interop.Outlook.MailItem mail)
         {
-            var body = mail.HTMLBody;
-            var bodyBase64 = mail.GetBodyHtmlWithBase64(body);
-
-            return bodyBase64;
+            return mail.GetBodyHtmlWithBase64(mail.HTMLBody);
         }
 
         private static string GetCidFromImageTag(HtmlAgilityPack::HtmlAgilityPack.HtmlNode imageTag)
@@ -626,8 +620,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
             if (source.StartsWith("cid:"))
             {
                 // Replace removes every "cid:" in the value, not only the prefix.
-                var cid = source.Replace("cid:", "");
-                return cid;
+                return source.Replace("cid:", "");
             }
             else
                 return "";
@@ -709,7 +702,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                             {
                                 try
                                 {
-                                    var sa = ComObject.Release(rdoAttachment);
+                                    ComObject.Release(rdoAttachment);
                                 }
                                 catch { }
                             }
@@ -719,7 +712,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                     {
                         try
                         {
-                            var s = ComObject.Release(rdoAttachments);
+                            ComObject.Release(rdoAttachments);
                         }
                         catch { }
                         try
@@ -730,7 +723,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                         { Log.Error($"Error in GetBodyHtmlWithBase64: mailItem.Delete() {ex}"); }
                         try
                         {
-                            var ds = ComObject.Release(rDOMail);
+                            ComObject.Release(rDOMail);
                         }
                         catch { }
                     }
@@ -772,10 +765,10 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
             string endTag = image.Substring(0, image.Length - 2);
 
             byte[] imageBytes = Convert.FromBase64String(imageBase64);
-            var image2 = Image.FromStream(new MemoryStream(imageBytes));
+            var decodedImage = Image.FromStream(new MemoryStream(imageBytes));
             string id = Guid.NewGuid().ToString();
             string dirTemp = Path.Combine(Path.GetTempPath(), id);
-            image2.Save(dirTemp);
+            decodedImage.Save(dirTemp);
 
             Microsoft.Office.Interop.Outlook.PropertyAccessor accessor = null;
 
@@ -810,7 +803,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                 File.Delete(dirTemp);
             }
 
-            image2.Dispose();
+            decodedImage.Dispose();
 
             // The new tag points at the embedded attachment through the GUID that was written into
             // its content-id property.
@@ -882,7 +875,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
         public static object MailCustomPropertyChanged(this Microsoft.Office.Interop.Outlook.MailItem mail, string propertyName)
         {
             var customProperty = mail.UserProperties.Find(propertyName);
-            return customProperty?.Value ?? null;
+            return customProperty?.Value;
         }
 
         public static void AddAttachment(this Microsoft.Office.Interop.Outlook.MailItem mail, string path)
@@ -892,11 +885,11 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
             // "C:\tmp\a.pdf". GetDisplayName reads the display name and id from that same first
             // segment.
             string atPath = String.Join("\\", path.Split(new char[] { '\\' }).Skip(1));
-            var t = GetDisplayName(path);
+            var displayNameAndId = GetDisplayName(path);
             // When the file does not exist, nothing is attached and no error is raised.
             if (File.Exists(atPath))
             {
-                mail.Attachments.Add(atPath, Microsoft.Office.Interop.Outlook.OlAttachmentType.olByValue, 1, t.Item1);
+                mail.Attachments.Add(atPath, Microsoft.Office.Interop.Outlook.OlAttachmentType.olByValue, 1, displayNameAndId.Item1);
 
                 foreach (Microsoft.Office.Interop.Outlook.Attachment attachment in mail.Attachments)
                 {
@@ -904,7 +897,7 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                     {
                         //Intercetto l'attachment dall'array di appartenenza e modifico il key value pari all'id di KLEOS
                         //per poterlo referenziare in maniera univoca a livello applicativo in ogni tipo di situazione.
-                        if (attachment.DisplayName == t.Item1)
+                        if (attachment.DisplayName == displayNameAndId.Item1)
                         {
                             Microsoft.Office.Interop.Outlook.PropertyAccessor propertyAccessor = null;
                             try
@@ -920,8 +913,8 @@ namespace TelroVo.Core.KleosOutlookAddIn.AddinHelpers
                                 //Qualora l'allegato sia un doppione tra S3E e dell'utente, lo escludiamo dall'assegnazione della chiave.
                                 if (string.IsNullOrEmpty(current))
                                 {
-                                    attachment.DisplayName = t.Item1;
-                                    propertyAccessor.SetProperty(ATT_CUSTOM_ID, t.Item2);
+                                    attachment.DisplayName = displayNameAndId.Item1;
+                                    propertyAccessor.SetProperty(ATT_CUSTOM_ID, displayNameAndId.Item2);
                                     break;
                                 }
                             }

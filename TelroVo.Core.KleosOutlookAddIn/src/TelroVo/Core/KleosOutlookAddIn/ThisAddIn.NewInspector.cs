@@ -30,8 +30,8 @@ using Exception = System.Exception;
 namespace TelroVo.Core.KleosOutlookAddIn
 {
     /// <summary>
-    /// The part of ThisAddIn that only this version of the class had: the selection lock, the cached
-    /// default-sending-account flag and the inspector handler. Every other member stands in ThisAddIn.cs.
+    /// The part of ThisAddIn that wraps each new inspector (mail window) and gives it its Kleos pane, with the
+    /// selection lock and the cached default-sending-account flag that ThisAddIn.cs uses.
     /// </summary>
     public sealed partial class ThisAddIn : Microsoft.Office.Tools.Outlook.OutlookAddInBase
     {
@@ -53,24 +53,24 @@ namespace TelroVo.Core.KleosOutlookAddIn
                 wrappedWindow.InvalidateControl += WrappedInspectorWindow_InvalidateControl;
                 wrappedWindow.Close += WrappedInspectorWindow_Close;
 
-                _activeinspectors.Add(wrappedWindow);
+                _activeInspectors.Add(wrappedWindow);
 
                 if (Inspector.CurrentItem is Microsoft.Office.Interop.Outlook.MailItem)
                 {
                     MailHelper mailHelper = new MailHelper((Inspector.CurrentItem as Microsoft.Office.Interop.Outlook.MailItem));
-                    MailItemInfo Info = mailHelper.GetMailInfo(await GetCurrentUserInfo(), twi => ActionAfterSendMail(twi), null, show => showHideItem(show), (body, costante) => OpenNewPreparedEmail(body, costante));
+                    MailItemInfo mailInfo = mailHelper.GetMailInfo(await GetCurrentUserInfo(), mailItemInfo => ActionAfterSendMail(mailItemInfo), null, show => showHideItem(show), (body, propertyName) => OpenNewPreparedEmail(body, propertyName));
                     // The inspector's pane, hidden, with the mail its shell starts from (found again below: the last
                     // pane added for a window with this caption, as two mail windows can share a caption).
-                    CustomTaskPanes.Add(new TaskPaneWpfControlHost(() => outlookAddinApplication, () => settingsService, Info, Settings.Default.IsKleosAddinEnabled), "Kleos", Inspector);
+                    CustomTaskPanes.Add(new TaskPaneWpfControlHost(() => outlookAddinApplication, () => settingsService, mailInfo, Settings.Default.IsKleosAddinEnabled), "Kleos", Inspector);
                     while (CustomTaskPanes.Count == 0)
                     {
                         await Task.Delay(10);
                     }
                     var taskPanes = CustomTaskPanes.ToList();
-                    CustomTaskPane customtask = taskPanes.Last(s => !s.Visible && (s.Window as Inspector)?.Caption == Inspector.Caption);
+                    CustomTaskPane customTaskPane = taskPanes.Last(s => !s.Visible && (s.Window as Inspector)?.Caption == Inspector.Caption);
 
-                    wrappedWindow.TaskPane = customtask;
-                    if (customtask != null && !Settings.Default.IsKleosAddinEnabled)
+                    wrappedWindow.TaskPane = customTaskPane;
+                    if (customTaskPane != null && !Settings.Default.IsKleosAddinEnabled)
                     {
                         wrappedWindow.RefreshToken();
 
@@ -79,7 +79,7 @@ namespace TelroVo.Core.KleosOutlookAddIn
                             var shellViewModel = ((TaskPaneWpfControlHost)wrappedWindow.TaskPane.Control).GetShell().DataContext as IShellViewModel;
                             if (shellViewModel != null)
                             {
-                                shellViewModel.NotifyMailItemChanged(Info);
+                                shellViewModel.NotifyMailItemChanged(mailInfo);
                             }
                         }
                         outlookAddinApplication.UntrackShellViewModel((wrappedWindow.TaskPane.Control as TaskPaneWpfControlHost).GetShell().DataContext as IShellViewModel);
